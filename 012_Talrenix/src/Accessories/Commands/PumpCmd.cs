@@ -1,0 +1,8 @@
+namespace Talrenix.Accessories.Commands
+{
+    public enum PumpCmd
+    {
+        GETPSPD,
+        GETXYZSPD,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talrenix.Accessories.Data
+{
+    public class FlexFluidicsData
+    {
+        internal FlexFluidicsData()
+        {
+        }
+    }
+}
