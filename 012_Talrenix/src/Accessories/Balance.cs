@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Talrenix.Accessories.Commands;
 using Talrenix.Accessories.EventArgs;
 using Talrenix.Accessories.Data;
 using Talrenix.Accessories.Interfaces;
@@ -140,6 +141,20 @@ namespace Talrenix.Accessories
             double weight; 
             // Takes the value with no stability check; any other shape of reply returns 9999.
             if(response.Length == 3 && double.TryParse(response[1], out weight))
+            {
+                return weight;
+            }
+            return 9999;
+        }
+
+        public async Task<double> QueryWeight_ContinuousResponse()
+        {
+            string cmd = BalanceCommands.PREFIX + BalanceCommands.QUERY_WEIGHT_CONTINOUSLY;
+            char[] delemitter = new char[] { ',', ' ', 'g', '\\', 'r' };
+            string startStg = await WriteAndDriveAutosamplerStatusToListeners_stg(cmd, 3000, "Continuous weight query timed out.", null, MessageType.Log);
+            string[] response = startStg.Split(delemitter, System.StringSplitOptions.RemoveEmptyEntries);
+            double weight;
+            if (response.Length == 3 && double.TryParse(response[1], out weight))
             {
                 return weight;
             }

@@ -166,6 +166,61 @@ namespace Talrenix.Accessories
             return response;
         }
 
+        /// <summary>
+        /// Run time of each pump bay, from a reply of "HHHH:MM" values; the minutes are dropped.
+        /// </summary>
+        public async Task<int[]> GetPumpBayRunTimeHours()
+        {
+            string response = string.Empty;
+            string cmd = PumpCommands.GET_PRUNTIME_HRS;
+            if (!Active && OnDeck && !InErrorState)
+            {
+                await Task.Run(() =>
+                {
+                    HardwareComs.Write(cmd, 1000, out response);
+                });
+
+                _pumpMessageEventArgs = new PumpMessageEventArgs()
+                {
+                    CmdSent = cmd,
+                    CmdResponse = response,
+                    MsgType = IsResponseError(response) ? MessageType.Error : MessageType.Status
+                };
+                HardwareComs.DriveMessage(_pumpMessageEventArgs);
+            }
+
+            List<int> hours = new List<int>();
+            if (!IsResponseError(response))
+            {
+                foreach (string bay in response.Split(new[] { ',', ';', ' ', '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (int.TryParse(bay.Split(':')[0], out int hour))
+                    {
+                        hours.Add(hour);
+                    }
+                }
+            }
+            return hours.ToArray();
+        }
+
+        public void ClearPumpRunTimeHours(int bayIndex)
+        {
+            string response = string.Empty;
+            string cmd = PumpCommands.CLR_PRUNTIME_HRS + bayIndex.ToString();
+            if (!Active && OnDeck && !InErrorState)
+            {
+                HardwareComs.Write(cmd, 1000, out response);
+
+                _pumpMessageEventArgs = new PumpMessageEventArgs()
+                {
+                    CmdSent = cmd,
+                    CmdResponse = response,
+                    MsgType = IsResponseError(response) ? MessageType.Error : MessageType.Status
+                };
+                HardwareComs.DriveMessage(_pumpMessageEventArgs);
+            }
+        }
+
         internal override void SetBounds(AccessoryData accessoryData)
         {
             PumpData.SetPumpData(accessoryData.PumpData);

@@ -57,6 +57,29 @@ namespace Talrenix.Accessories
         }
 
         /// <summary>
+        /// Whether the vortexer is enabled (1) or not (0); an empty or non-numeric answer gives -1.
+        /// </summary>
+        public async Task<int> GetVortexEnabledState()
+        {
+            string sndCommand = @"\" + VortexerCommands.ENABLE_STATE;
+            string responseData = await WriteAndDriveAutosamplerStatusToListeners_stg(sndCommand, 1000, "Get vortex state timed out.", "Get Vortex State");
+            return int.TryParse(responseData, out int dataOut) ? dataOut : -1;
+        }
+
+        /// <summary>
+        /// Set the ramp time of the vortexer motor; valid range is [1-200] ms.
+        /// </summary>
+        public async Task<bool> SetVortexRampTime(int rampTime_1_200ms)
+        {
+            if (rampTime_1_200ms >= 1 && rampTime_1_200ms <= 200)
+            {
+                string sndCommand = @"\" + VortexerCommands.SET_VORTEX_RAMP_TIME + "-" + rampTime_1_200ms;
+                return await WriteAndDriveAutosamplerStatusToListeners_bool(sndCommand, 1000, "Setting Vortex ramp time timed out.", "Set Vortex Ramp Time");
+            }
+            return false;
+        }
+
+        /// <summary>
         ///  Set the rpm settings for the vortexer motor.
         /// </summary>
         /// <param name="rpm500_3000">The vortex speed in rpm. Valid range is [500-3000]</param>

@@ -12,7 +12,8 @@ namespace Talrenix.Accessories.Interfaces
         HWConfig,
         Connection,
         Shutdown,
-        AutosamplerInfo
+        AutosamplerInfo,
+        Status
     }
 
     interface IMessage
