@@ -63,7 +63,7 @@ namespace Talrenix.Mirario
         {
             ftdi.Open(this.Info1, false);
             ftdi.BitMask = 0;
-            ftdi.BitMode = BitMode.RESET;
+            ftdi.BitMode = BitMode.Reset;
             //It seems like the drivers for windows make a call to EE_Read, which we can not support directly.
             //Following the example from the user manual for the FTDI SDK, we can fake it out with 
             //a simple 1 byte write (on windows) only after setting bitmode=RESET and bitmask = 0                

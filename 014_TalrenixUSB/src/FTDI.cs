@@ -10,8 +10,6 @@ using AdvancedDLSupport;
 using Talrenix.USB.D2XX;
 
 using static Talrenix.USB.Windows.Native;
-using static Talrenix.USB.Windows.Native.Kernel32;
-using static Talrenix.USB.Windows.Native.SetupApi;
 
 namespace Talrenix.USB {
 
@@ -1078,12 +1076,12 @@ namespace Talrenix.USB {
       uint count = 0;
 
       Guid guid = InterfaceGuid;
-      var devInfoSet = SetupDiGetClassDevs(ref guid, IntPtr.Zero, IntPtr.Zero, DIGCF.PRESENT | DIGCF.DEVICEINTERFACE);
+      var devInfoSet = SetupApi.SetupDiGetClassDevs(ref guid, IntPtr.Zero, IntPtr.Zero, DIGCF.PRESENT | DIGCF.DEVICEINTERFACE);
       if(devInfoSet != INVALID_HANDLE) {
         var info = new SP_DEVINFO_DATA() { cbSize = Marshal.SizeOf<SP_DEVINFO_DATA>() };
         // Counts every present device exposing the interface GUID.
-        for(var i = 0; SetupDiEnumDeviceInfo(devInfoSet, i++, ref info);) count++;
-        SetupDiDestroyDeviceInfoList(devInfoSet);
+        for(var i = 0; SetupApi.SetupDiEnumDeviceInfo(devInfoSet, i++, ref info);) count++;
+        SetupApi.SetupDiDestroyDeviceInfoList(devInfoSet);
       }
 
       return count;
@@ -1093,7 +1091,7 @@ namespace Talrenix.USB {
       var list = new List<Info>();
 
       var guid = InterfaceGuid;
-      var devInfoSet = SetupDiGetClassDevs(ref guid, IntPtr.Zero, IntPtr.Zero, DIGCF.PRESENT | DIGCF.DEVICEINTERFACE);
+      var devInfoSet = SetupApi.SetupDiGetClassDevs(ref guid, IntPtr.Zero, IntPtr.Zero, DIGCF.PRESENT | DIGCF.DEVICEINTERFACE);
       if(devInfoSet != INVALID_HANDLE) {
         var info = new SP_DEVINFO_DATA() { cbSize = Marshal.SizeOf(typeof(SP_DEVINFO_DATA)) };
 
@@ -1101,19 +1099,19 @@ namespace Talrenix.USB {
         var buffer1 = Marshal.AllocHGlobal(256);
         var buffer2 = Marshal.AllocHGlobal(256);
         try {
-          for(int i = 0; SetupDiEnumDeviceInfo(devInfoSet, i++, ref info);) {
+          for(int i = 0; SetupApi.SetupDiEnumDeviceInfo(devInfoSet, i++, ref info);) {
 
             // retrieve the friendly instance & controller names
             var instanceId = string.Empty;
-            if(CM_Get_Device_ID(info.DevInst, buffer1, 256, 0) == 0) instanceId = Marshal.PtrToStringUni(buffer1);
+            if(SetupApi.CM_Get_Device_ID(info.DevInst, buffer1, 256, 0) == 0) instanceId = Marshal.PtrToStringUni(buffer1);
             var deviceId = string.Empty;
-            if(CM_Get_Parent(out var parent, info.DevInst, 0) == 0 && CM_Get_Device_ID(parent, buffer2, 256, 0) == 0) deviceId = Marshal.PtrToStringUni(buffer2);
+            if(SetupApi.CM_Get_Parent(out var parent, info.DevInst, 0) == 0 && SetupApi.CM_Get_Device_ID(parent, buffer2, 256, 0) == 0) deviceId = Marshal.PtrToStringUni(buffer2);
 
             // The open path has the form \\?\USB#VID_0403&PID_6001[&MI_nn]#<InstanceID>#{guid}.
             var devInfo = new Info(instanceId, deviceId);
 
             // retrieve the details of the device
-            var hRead = CreateFile(WindowsPath(devInfo), FileAccess.GenericRead | FileAccess.GenericWrite, FileShare.None, IntPtr.Zero, FileMode.OpenExisting, 0, IntPtr.Zero);
+            var hRead = Kernel32.CreateFile(WindowsPath(devInfo), FileAccess.GenericRead | FileAccess.GenericWrite, FileShare.None, IntPtr.Zero, FileMode.OpenExisting, 0, IntPtr.Zero);
             // A device that cannot be opened is still listed, with Unknown type and no port, which
             // Enumerate treats as not yet ready.
             if(hRead != INVALID_HANDLE) {
@@ -1127,8 +1125,8 @@ namespace Talrenix.USB {
               try {
                 // Both calls must succeed and return exactly the expected sizes, or the entry
                 // keeps its defaults.
-                if(DeviceIoControl(hRead, IOCTL_GETDEVICEINFO, infoBuffer, infoSize, infoBuffer, infoSize, out int returned, IntPtr.Zero) && returned == infoSize &&
-                   DeviceIoControl(hRead, IOCTL_GETCOMPORT, IntPtr.Zero, 0, comBuffer, comSize, out returned, IntPtr.Zero) && returned == comSize) {
+                if(Kernel32.DeviceIoControl(hRead, IOCTL_GETDEVICEINFO, infoBuffer, infoSize, infoBuffer, infoSize, out int returned, IntPtr.Zero) && returned == infoSize &&
+                   Kernel32.DeviceIoControl(hRead, IOCTL_GETCOMPORT, IntPtr.Zero, 0, comBuffer, comSize, out returned, IntPtr.Zero) && returned == comSize) {
                   infoNode = Marshal.PtrToStructure<FT_DEVICE_LIST_INFO_NODE>(infoBuffer);
                   devInfo.DeviceType = infoNode.RawDeviceType.ToDeviceType();
                   devInfo.SerialNumber = infoNode.SerialNumber;
@@ -1142,7 +1140,7 @@ namespace Talrenix.USB {
               finally {
                 Marshal.FreeHGlobal(infoBuffer);
                 Marshal.FreeHGlobal(comBuffer);
-                CloseHandle(hRead);
+                Kernel32.CloseHandle(hRead);
               }
             }
 
@@ -1150,7 +1148,7 @@ namespace Talrenix.USB {
           }
         }
         finally {
-          SetupDiDestroyDeviceInfoList(devInfoSet);
+          SetupApi.SetupDiDestroyDeviceInfoList(devInfoSet);
           Marshal.FreeHGlobal(buffer1);
           Marshal.FreeHGlobal(buffer2);
         }

@@ -270,7 +270,7 @@ namespace Talrenix.USB
         /// DataBits goes through byte before int, so the enum's underlying value is returned. The
         /// stop-bit and parity converters throw on values they do not map, such as 1.5 stop bits.
         /// </summary>
-        public override (int Baudrate, int DataBits, System.IO.Ports.StopBits StopBits, System.IO.Ports.Parity Parity) GetCommParams()
+        public override (int, int, System.IO.Ports.StopBits, System.IO.Ports.Parity) GetCommParams()
         {
             return ((int)ftdi.Baudrate, (byte)ftdi.DataBits, ConvertStopBits(ftdi.StopBits), ConvertParity(ftdi.Parity));
         }
