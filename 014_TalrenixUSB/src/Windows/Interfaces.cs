@@ -1,7 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
-
-[assembly: InternalsVisibleTo(AdvancedDLSupport.NativeLibraryBuilder.BindingAssemblyName)]
 
 namespace Talrenix.USB.Windows
 {
