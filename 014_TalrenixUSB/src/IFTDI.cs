@@ -40,5 +40,7 @@ namespace Talrenix.USB
         FTDI.Status Write(params byte[] buffer);
         FTDI.Status Write(byte[] buffer, uint length);
         IEnumerable<FTDI.Info> Enumerate(string deviceId = null);
+        FTDI.Status ReadEEPROM<T>(out T eeprom) where T : EEPROM;
+        FTDI.Status ProgramEEPROM<T>(T eeprom) where T : EEPROM;
     }
 }

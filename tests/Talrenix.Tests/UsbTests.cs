@@ -71,6 +71,9 @@ namespace Talrenix.Tests
             if (Reply != null) Receive(Reply(Encoding.ASCII.GetString(buffer, 0, (int)length)));
             return Status.OK;
         }
+        public EEPROM Eeprom;
+        public FTDI.Status ReadEEPROM<T>(out T eeprom) where T : EEPROM { Calls.Add("ReadEEPROM " + typeof(T).Name); eeprom = (T)Eeprom; return Status.OK; }
+        public FTDI.Status ProgramEEPROM<T>(T eeprom) where T : EEPROM { Calls.Add("ProgramEEPROM"); Eeprom = eeprom; return Status.OK; }
         public IEnumerable<FTDI.Info> Enumerate(string deviceId = null)
         {
             Calls.Add("Enumerate " + deviceId);

@@ -45,8 +45,8 @@ namespace Talrenix.Mirario.Programming
 		public bool Connect() => Connect(serial.GetCommParams().Item1);
 
 		/// <summary>
-		/// Keeps the port's settings for Disconnect, restarts the board into the bootloader when a
-		/// reboot action was given, and syncs at the given speed.
+		/// Keeps the port's settings for Disconnect, sets the given speed, restarts the board into
+		/// the bootloader when a reboot action was given, and syncs.
 		/// </summary>
 		public bool Connect(int baudrate)
 		{
@@ -54,8 +54,8 @@ namespace Talrenix.Mirario.Programming
 			{
 				saved = serial.GetCommParams();
 			}
-			reboot?.Invoke(true);
 			serial.SetCommParams(baudrate, 8, StopBits.One, Parity.Even);
+			reboot?.Invoke(true);
 			return Sync();
 		}
 
