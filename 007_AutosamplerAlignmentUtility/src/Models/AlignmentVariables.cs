@@ -147,7 +147,7 @@ namespace Autosampler_Alignment_Utility.Models
                     ScalarX = 1.0;
 
                     OffsetX = Convert.ToInt32((Convert.ToDouble(focusedZone.LandMarks[0].UserAdjustedX) - (ScalarX * Convert.ToDouble(focusedZone.LandMarks[0].X) * Math.Cos(ThetaX) + ScalarY * Convert.ToDouble(focusedZone.LandMarks[0].Y) * Math.Sin(ThetaY))) * 1e3);
-                    OffsetY = Convert.ToInt32((Convert.ToDouble(focusedZone.LandMarks[0].UserAdjustedY) - (ScalarY * Convert.ToDouble(focusedZone.LandMarks[0].Y) * Math.Cos(ThetaY) + ScalarX * Convert.ToDouble(focusedZone.LandMarks[0].X) * Math.Sin(ThetaY))) * 1e3);
+                    OffsetY = Convert.ToInt32((Convert.ToDouble(focusedZone.LandMarks[0].UserAdjustedY) - (ScalarY * Convert.ToDouble(focusedZone.LandMarks[0].Y) * Math.Cos(ThetaY) + ScalarX * Convert.ToDouble(focusedZone.LandMarks[0].X) * Math.Sin(ThetaX))) * 1e3);
                 }
 
                 CalculateValidationPoint();

@@ -399,7 +399,7 @@ namespace Autosampler_Alignment_Utility.Models
 
                 BCargs = new BroadCastEventArgs()
                 {
-                    Topic = BroadCastEventArgs.BroadCastTopics.SystemMessage,
+                    Topic = BroadCastEventArgs.BroadCastTopics.AlignmentZoneSelectionChanged,
                     BroadcastMessage = "Alignment Zone Selection has changed"
                 };
                 Portal.BroadcastMessage(BCargs);

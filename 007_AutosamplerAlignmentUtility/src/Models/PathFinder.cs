@@ -13,7 +13,7 @@ namespace Autosampler_Alignment_Utility.Models
         //*===============================================================================
         public static string LogDirectoryPath
             = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) +
-              "\\Zenritro Labworks\\Autosampler Alignment Utility\\Logs";
+              "\\Zenritro Labworks\\Autosampler Alignment Utility\\Logs\\";
 
         //*===============================================================================
         //*===============================================================================

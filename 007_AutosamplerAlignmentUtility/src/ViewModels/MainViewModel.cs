@@ -102,14 +102,14 @@ namespace Autosampler_Alignment_Utility.ViewModels
 
       public MainViewModel()
       {
-         // The portal is built for the Small model. The connected model is read later from the
+         // The portal is built for the Aquila (S-series) model. The connected model is read later from the
          // device's model response.
-         Portal = new Portal(Portal.AutosamplerModel.Small);
+         Portal = new Portal(Portal.AutosamplerModel.Aquila);
 
          AvailableComPorts = Portal.PortNames;
          Busy = false;
 
-         Logger = new Talrenix.logging.Logging("logfile", PathFinder.LogDirectoryPath);
+         Logger = new Talrenix.logging.Logging("logfile.txt", PathFinder.LogDirectoryPath);
          // Log files older than 30 are deleted at start-up.
          Logger.NukeOldLogFiles(30, PathFinder.LogDirectoryPath);
 
@@ -714,7 +714,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
       /// </summary>
       async void Disconnect()
       {
-         var logMessage = new BroadCastEventArgs { Topic = BroadCastEventArgs.BroadCastTopics.Debug, State = true };
+         var logMessage = new BroadCastEventArgs { Topic = BroadCastEventArgs.BroadCastTopics.Log, State = true };
          _portal.BroadcastMessage(logMessage);
 
          await WaitIfBusy();
@@ -722,7 +722,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
          // Enable Disabled features
          await Enable_SmrtStir_SmplAvoidance();
 
-         await _portal.Pump.PumpOff();
+         await _portal.Pump.PumpOff(0);
 
          await Portal.Close();
          AvailableComPorts = null;
@@ -757,7 +757,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
       public override async void OnClosing(CancelEventArgs e)
       {
          // Last chance to do something before application unloads
-         var logMessage = new BroadCastEventArgs { Topic = BroadCastEventArgs.BroadCastTopics.Debug, State = true };
+         var logMessage = new BroadCastEventArgs { Topic = BroadCastEventArgs.BroadCastTopics.Log, State = true };
 
          await Enable_SmrtStir_SmplAvoidance();
 
@@ -809,7 +809,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
          valid = cleanParams.Length != 0;
 
          if (valid)
-            BroadCastMessage(BroadCastEventArgs.BroadCastTopics.MaxExtents, $"{cleanParams[0]},{cleanParams[1]},{cleanParams[2]}", valid);
+            BroadCastMessage(BroadCastEventArgs.BroadCastTopics.GetMaxCoordinates, $"{cleanParams[0]},{cleanParams[1]},{cleanParams[2]}", valid);
 
          return valid;
       }
@@ -874,7 +874,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
             {
                DialogManager.ShowDialog(new Dialog
                                         {
-                                           DialogStyle = DialogStyle.OkOnly, 
+                                           DialogStyle = DialogStyle.Okay, 
                                            Title = "Zone Message",
                                            Content = $"{Autosampler_Alignment_Utility.Properties.Resources.Msg_ZOrder_ZCount_Discrepancy} {ex.Message}"
                                         });
@@ -894,7 +894,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
             {
                var promptDialog = new Dialog
                                   {
-                                     DialogStyle = DialogStyle.OkOnly, 
+                                     DialogStyle = DialogStyle.Okay, 
                                      Title = "Zone Message",
                                      Content = promptMessage
                                   };
@@ -953,14 +953,14 @@ namespace Autosampler_Alignment_Utility.ViewModels
          {
             var progressDialog = new Dialog
                                  {
-                                    DialogStyle = DialogStyle.NoButtons, 
+                                    DialogStyle = DialogStyle.None, 
                                     Title = "Preparing alignment zones...",
                                     IsProgress = true
                                  };
 
             DialogManager.Show(progressDialog);
 
-            BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableZones, $"Disabling Alignmenet Zones 0-15 Starting", false);
+            BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableGrid, $"Disabling Alignmenet Zones 0-15 Starting", false);
             for (var i = 0; i < Zone_COUNT; i++)
             {
                var cmd = $"DISABLEZONE-{i}";
@@ -968,7 +968,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                if (!response.Contains("OK"))
                { await AddToRitchText($"Failed to disable zone {i + 1}"); }
             }
-            BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableZones, $"Disabling Alignmenet Zones 0-15 Completed", true);
+            BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableGrid, $"Disabling Alignmenet Zones 0-15 Completed", true);
             progressDialog.Close();
 
             SaveOriginEnabled = false;
@@ -980,7 +980,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
             DialogManager
                .Show(new Dialog
                      {
-                        DialogStyle = DialogStyle.OkOnly, 
+                        DialogStyle = DialogStyle.Okay, 
                         Title = "Origin Offset", 
                         Content = "Failed to erase origin offset."
                      });
@@ -1153,11 +1153,11 @@ namespace Autosampler_Alignment_Utility.ViewModels
 
          CrashDetected = false;
 
-         var setZHeightMessage = new Dialog { DialogStyle = DialogStyle.OkOnly, Title = "Zone Height",  
+         var setZHeightMessage = new Dialog { DialogStyle = DialogStyle.Okay, Title = "Zone Height",  
                                               Content = "Place alignment rod into NMR. Remove all other alignment aids in all other zones." };
          DialogManager.ShowDialog(setZHeightMessage);
 
-         var settingZHeightDialog = new Dialog { DialogStyle = DialogStyle.OkOnly, Title = "Zone Height", 
+         var settingZHeightDialog = new Dialog { DialogStyle = DialogStyle.Okay, Title = "Zone Height", 
                                                  Content = "Setting Z Height, click 'STOP' at any time to stop process.", ButtonOne = "Stop" };
          DialogManager.Show(settingZHeightDialog);
 
@@ -1185,7 +1185,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
             var vialDetected = false;
 
             await Portal.Autosampler.CustomCommandAsync("GRP-0", DEVICE_CONNECT_TIMEOUT);
-            BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableZones, $"Setting Z Height, disabling grid", false);
+            BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableGrid, $"Setting Z Height, disabling grid", false);
 
             await MoveRelativeZ(incZby150, true);
 
@@ -1261,7 +1261,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
          await Portal.Autosampler.ProbeUp();
          await Portal.Autosampler.Home();
 
-         BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableZones, $"Setting Z Height, enabling grid", true);
+         BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableGrid, $"Setting Z Height, enabling grid", true);
       }
 
 
@@ -1306,7 +1306,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
 
                if (DoOriginOnly)
                {
-                  DialogManager.Show(new Dialog { DialogStyle = DialogStyle.OkOnly,
+                  DialogManager.Show(new Dialog { DialogStyle = DialogStyle.Okay,
                                                   Title = "Alignment", Content = "Home/Origin position has been set" } );
 
                   DoOriginOnly = false;
@@ -1384,7 +1384,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
          }
 
          // When zones are picked by hand, the save stops here, and the next zone starts from the
-         // map selection (see ProbeColorUpdated).
+         // map selection (see AlignmentZoneSelectionChanged).
          if (!UserDecisionForOriginFirstForAlignments)
          {
             return;
@@ -1411,7 +1411,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
             await AddToRitchText("");
 
             RealignHomeEnabled = true;
-            DialogManager.Show(new Dialog { DialogStyle = DialogStyle.OkOnly, 
+            DialogManager.Show(new Dialog { DialogStyle = DialogStyle.Okay, 
                                             Title = "Alignment", 
                                             Content = $"All available zones have been successfully saved" } );
             VerifyAlignmentEnabled = true;
@@ -1427,13 +1427,13 @@ namespace Autosampler_Alignment_Utility.ViewModels
       /// </summary>
       public async void VerifyAlignment()
       {
-         BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableZones, $"Running Verify Alignment Function", false);
+         BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableGrid, $"Running Verify Alignment Function", false);
 
          StartAlignmentEnabled = false;
 
          var verifyAlignmentDialog = new Dialog
                                      {
-                                        DialogStyle = DialogStyle.OkOnly, 
+                                        DialogStyle = DialogStyle.Okay, 
                                         Title = "Alignment Verification",
                                         Content = "Verifying alignment targets prior to performing an alignment could result in missed targets. " +
                                                   "Click 'STOP' at any time to stop movement.", ButtonOne = "Stop"
@@ -1530,7 +1530,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
 
          await GoHomeAndUpdatePosition();
 
-         BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableZones, $"Completed Verify Alignment Function", true);
+         BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableGrid, $"Completed Verify Alignment Function", true);
 
          verifyAlignmentDialog.Close();
       }
@@ -2212,7 +2212,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
             var success = await Portal.Gripper.OpenGripper();
 
             if (!success)
-            { DialogManager.ShowDialog(new Dialog { DialogStyle = DialogStyle.OkOnly, Title = "Gripper Access", 
+            { DialogManager.ShowDialog(new Dialog { DialogStyle = DialogStyle.Okay, Title = "Gripper Access", 
                                                     Content = "Gripper Access is not available." }); }
 
             EnableGripperControls = true;
@@ -2228,7 +2228,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
             var success = await Portal.Gripper.CloseGripper();
 
             if (!success)
-            { DialogManager.ShowDialog(new Dialog { DialogStyle = DialogStyle.OkOnly, Title = "Gripper Access", 
+            { DialogManager.ShowDialog(new Dialog { DialogStyle = DialogStyle.Okay, Title = "Gripper Access", 
                                                     Content = "Gripper Access is not available." }); }
 
             EnableGripperControls = true;
@@ -2246,7 +2246,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
          {
             var eraseAllZonesDialog = new Dialog
                                       {
-                                         DialogStyle = DialogStyle.OkCancel, 
+                                         DialogStyle = DialogStyle.OkayCancel, 
                                          Title = "Erase All Zones",
                                          Content = "This will erase all zones, click 'OKAY' to continue."
                                       };
@@ -2392,7 +2392,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                   AttentionIconVisibility = Visibility.Visible;
                   await AddToRitchText($"{Autosampler_Alignment_Utility.Properties.Resources.Msg_Error} {ame.CmdResponse}", "⚠");
                   break;
-               case MessageType.Response:
+               case MessageType.AutosamplerInfo:
                   if (ame.CmdSent.Equals(_portal.Autosampler.AutosamplerData.Alias_Model))
                   {
                      // The model reply ends with one terminator character, which is dropped here.
@@ -2423,7 +2423,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                      var progressed = await BroadCast_MaxExtents(ame.CmdResponse);
                      if (!progressed)
                      {
-                        BroadCastMessage(BroadCastEventArgs.BroadCastTopics.MaxExtents, "Failed", false);
+                        BroadCastMessage(BroadCastEventArgs.BroadCastTopics.GetMaxCoordinates, "Failed", false);
                      }
                   }
                   break;
@@ -2447,10 +2447,10 @@ namespace Autosampler_Alignment_Utility.ViewModels
             var discardMsg = re.Topic;
             switch (discardMsg)
             {
-               case BroadCastEventArgs.BroadCastTopics.DisableZones:
+               case BroadCastEventArgs.BroadCastTopics.DisableGrid:
                   GridEnabled = re.State;
                   break;
-               case BroadCastEventArgs.BroadCastTopics.DeviceInfo:
+               case BroadCastEventArgs.BroadCastTopics.GetDeviceInfo:
                   if (re.BroadcastMessage.Contains("Serial Number"))
                   {
                      if (re.BroadcastMessage.Contains("S23"))
@@ -2463,7 +2463,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                      }
                   }
                   break;
-               case BroadCastEventArgs.BroadCastTopics.ZoneUpdated:
+               case BroadCastEventArgs.BroadCastTopics.PopulateZone:
                   if (drawZones != null)
                   {
                      ZoneLabels = drawZones.GetZoneLabelCollection;
@@ -2473,7 +2473,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                      Zones = drawZones.GetZoneCollecion;
                   }
                   break;
-               case BroadCastEventArgs.BroadCastTopics.MaxExtents:
+               case BroadCastEventArgs.BroadCastTopics.GetMaxCoordinates:
                   if (re.State)
                   {
                      const int xIndex = 0;
@@ -2490,7 +2490,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                   break;
                case BroadCastEventArgs.BroadCastTopics.Error:
                   break;
-               case BroadCastEventArgs.BroadCastTopics.ProbeColorUpdated:
+               case BroadCastEventArgs.BroadCastTopics.AlignmentZoneSelectionChanged:
                   if (drawZones != null)
                   {
                      // When zones are picked by hand, selecting a zone on the map starts its

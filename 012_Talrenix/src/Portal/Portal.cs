@@ -140,7 +140,9 @@ namespace Talrenix.Portal
             LiquidLevelDetecton,
             UpdateFileCollection,
             ASXPlatformChanged,
-            SyringeStatusError
+            SyringeStatusError,
+            PopulateZone,
+            Error
         }
 
         public BroadCastTopics Topic { get; set; }
