@@ -84,12 +84,12 @@ namespace SplashGenerator
                 Resources.MergedDictionaries.Add(ThemeManager.Resources);
 
                 // Build suitable themes
-                ThemeManager.SetTheme(AppTheme.EntropyLight);
+                ThemeManager.SetTheme(AppTheme.Light);
                 GenerateSplash(newAssemblyInfo, splashFile);
 
                 // Each theme is set just before its own render, so the light image is written
                 // before the dark theme is applied.
-                ThemeManager.SetTheme(AppTheme.EntropyDark);
+                ThemeManager.SetTheme(AppTheme.Dark);
                 GenerateSplash(newAssemblyInfo, splashDarkFile);
 
                 // Persist to obj\, as this version hasn't been created yet

@@ -12,6 +12,12 @@ namespace Talrenix.WPF.Controls
         YesNo,
         YesNoCancel,
         AgreeDisagree,
-        Custom
+        Custom,
+        Cancel,
+        Message,
+        BusyIndicator,
+        Error,
+        Warning,
+        ConfirmCancel
     }
 }

@@ -39,7 +39,7 @@ namespace Talrenix.WPF.Framework
             IsCancelable = false; // prevent users from cancelling the dialog unintentionally
             // In the dark theme all four text blocks drop to 0.78 opacity; other themes keep the
             // XAML defaults.
-            if (ThemeManager.Theme == Theme.Dark)
+            if (ThemeManager.Theme == Themes.AppTheme.Dark)
             {
                 // HACK: force lighter opacity for dark themes
                 txtTitle.Opacity = 0.78;

@@ -213,6 +213,8 @@ namespace Talrenix.WPF.Framework
                     b = MessageBoxButton.OK;
                     break;
                 case DialogStyle.OkayCancel:
+                case DialogStyle.Warning:
+                case DialogStyle.ConfirmCancel:
                     b = MessageBoxButton.OKCancel;
                     break;
                 case DialogStyle.YesNo:
@@ -235,9 +237,9 @@ namespace Talrenix.WPF.Framework
                 case MessageBoxResult.Yes:
                     return true;
                 case MessageBoxResult.Cancel:
-                    // For OkayCancel, Cancel means false. For YesNoCancel it means null, so it
-                    // stays distinct from No.
-                    if (style == DialogStyle.OkayCancel)
+                    // For the OK/Cancel styles, Cancel means false. For YesNoCancel it means null,
+                    // so it stays distinct from No.
+                    if (style == DialogStyle.OkayCancel || style == DialogStyle.Warning || style == DialogStyle.ConfirmCancel)
                     {
                         return false;
                     }
