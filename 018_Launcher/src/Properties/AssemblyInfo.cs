@@ -1,19 +1,16 @@
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Windows;
 
 [assembly: AssemblyTitle("Launcher")]
 [assembly: AssemblyDescription("Starts the installed programs of the suite")]
 [assembly: AssemblyConfiguration("")]
-[assembly: AssemblyCompany("Talrenix")]
+[assembly: AssemblyCompany("Zenritro Labworks")]
 [assembly: AssemblyProduct("Launcher")]
-[assembly: AssemblyCopyright("Copyright © Talrenix")]
+[assembly: AssemblyCopyright("Copyright © Zenritro Labworks")]
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyCulture("")]
 
 [assembly: ComVisible(false)]
-
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.0")]

@@ -72,7 +72,7 @@ namespace Launcher.ViewModels
             {
                 DialogManager.Show(this, new Dialog()
                 {
-                    DialogStyle = DialogStyle.OK,
+                    DialogStyle = DialogStyle.Okay,
                     Title = "Error",
                     Content = result.Error
                 });
@@ -91,7 +91,7 @@ namespace Launcher.ViewModels
             {
                 DialogManager.Show(this, new Dialog()
                 {
-                    DialogStyle = DialogStyle.OK,
+                    DialogStyle = DialogStyle.Okay,
                     Title = "Error",
                     Content = result.Error
                 });
