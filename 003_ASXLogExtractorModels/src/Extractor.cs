@@ -1,4 +1,5 @@
 using Talrenix.Mirario;
+using CommandSet = Talrenix.Mirario.CommandSet;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

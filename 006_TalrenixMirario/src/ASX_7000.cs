@@ -97,6 +97,8 @@ namespace Talrenix.Mirario
                         "Relative Move metacommand FAILED. See log for details.",
                         "Message from ASX_7K_DLL: " };
 
+      internal enum LogMsgIndx { unsuccessfulCmdExecution = logIDX.logCmdErrIndicator }
+
       internal static String[] loggerMessages = {
                         "Device Response to ABS_Meta command (",
                         ") indicated an error",
@@ -295,7 +297,7 @@ namespace Talrenix.Mirario
       public Boolean Is_AUX_PUMP
         {get; internal set;}
 
-      public Boolean Is_METROHM_BOD
+      public Boolean Is_VELVIVEL_BOD
         {get; internal set;}
 
       public Boolean Is_XY_ONLY
@@ -304,7 +306,7 @@ namespace Talrenix.Mirario
       public Boolean Is_HOME_ON_RESET
         {get; internal set;}
 
-      public Boolean Is_ADVION_7100
+      public Boolean Is_OBRINIX_7100
         {get; internal set;}
 
       public String lastErrorReported_as_string
@@ -605,7 +607,7 @@ namespace Talrenix.Mirario
         }
 
       /// <summary>
-      /// The loop walks every integer from AuxIOType_0 to Advion7100_7, and the switch ignores
+      /// The loop walks every integer from AuxIOType_0 to Obrinix7100_7, and the switch ignores
       /// values with no case. The AuxIOType_0 case assigns rather than appends, so it must stay the
       /// first value visited.
       /// </summary>
@@ -615,7 +617,7 @@ namespace Talrenix.Mirario
           String rawValue    = String.Empty;
 
           for (GETDVCPARAM.parameterIndex idx = GETDVCPARAM.parameterIndex.AuxIOType_0;
-               idx <= GETDVCPARAM.parameterIndex.Advion7100_7; idx++)
+               idx <= GETDVCPARAM.parameterIndex.Obrinix7100_7; idx++)
             {
               switch (idx)
                 {
@@ -635,8 +637,8 @@ namespace Talrenix.Mirario
                   case GETDVCPARAM.parameterIndex.AuxPump_2:
                     description = description + idx.ToString() + ": " + (Is_AUX_PUMP ? "true" : "false") + "\n\n";
                     break;
-                  case GETDVCPARAM.parameterIndex.MetrOhmBOD_3:
-                    description = description + idx.ToString() + ": " + (Is_METROHM_BOD ? "true" : "false") + "\n\n";
+                  case GETDVCPARAM.parameterIndex.VelviVelBOD_3:
+                    description = description + idx.ToString() + ": " + (Is_VELVIVEL_BOD ? "true" : "false") + "\n\n";
                     break;
                   case GETDVCPARAM.parameterIndex.XY_ONLY_Autosampler_4:
                     description = description + idx.ToString() + ": " + (Is_XY_ONLY ? "true" : "false") + "\n\n";
@@ -647,8 +649,8 @@ namespace Talrenix.Mirario
                   case GETDVCPARAM.parameterIndex.ErrorLevel_6:
                     description = description + idx.ToString() + ": unimplemented.\n\n";
                     break;
-                  case GETDVCPARAM.parameterIndex.Advion7100_7:
-                    description = description + idx.ToString() + ": " + (Is_ADVION_7100 ? "true" : "false") + "\n\n";
+                  case GETDVCPARAM.parameterIndex.Obrinix7100_7:
+                    description = description + idx.ToString() + ": " + (Is_OBRINIX_7100 ? "true" : "false") + "\n\n";
                     break;
                 }
             }
@@ -798,7 +800,7 @@ namespace Talrenix.Mirario
               // it timed out above, this waits up to another 5000 ms.
               if ((pCmd != null) && pCmd.WaitForCommandCompletion (5000))   // "injectorCount" reply in ?
                 {
-                  InstrumentSpecificData specifics = _p7x00_DLL.instSpecific;
+                  TALRENIX.Mirario.InstrumentSpecific.InstrumentSpecific specifics = _p7x00_DLL.instSpecific;
 
                   // The array is sized from the injectorCount reply. A count of 0 gives an empty
                   // array and no queries. A negative count makes the allocation throw
@@ -1177,7 +1179,7 @@ namespace Talrenix.Mirario
 
         public Boolean AddToViaticum (Object item, int idx)
         {
-          if (common.inRange (idx, 0, Viaticum.Length))
+          if (common.inRange (idx, 0, Viaticum.Length - 1))
             {
               Viaticum [idx] = item;
               return true;
@@ -1190,7 +1192,7 @@ namespace Talrenix.Mirario
         /// </summary>
         public Object RetrieveFromViaticum (int idx)
         {
-          if (common.inRange (idx, 0, Viaticum.Length))
+          if (common.inRange (idx, 0, Viaticum.Length - 1))
             {
               return Viaticum [idx];
             }

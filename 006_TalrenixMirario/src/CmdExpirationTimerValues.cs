@@ -143,7 +143,7 @@ namespace Talrenix.Mirario
                 { "HOMEZ",           new expirationStack(secs_20_Permanent)},
                 { "HOMEW",           new expirationStack(secs_20_Permanent)},
                 
-                { "MOVE_INJ",        new expirationStack(secs_15_Permanent)},
+                { "MOV_INJ",         new expirationStack(secs_15_Permanent)},
                 { "PARK",            new expirationStack(secs_15_Permanent)},
                 { "WAIT",            new expirationStack(secs_15_Permanent)},
                 { "RELX",            new expirationStack(secs_15_Permanent)},

@@ -266,12 +266,11 @@ internal class Delegation
   {
     string[] positionAsStrings = (string[])instPositionAsStrings;
 
-    // Reads the handler from the Autosampler, not from this object's positionReportEvent, and
-    // passes this Delegation as sender.
-    if (Autosampler.positionReportEvent != null)
+    // Passes this Delegation as sender.
+    if (positionReportEvent != null)
       try
       {
-        Autosampler.positionReportEvent (this, positionAsStrings);
+        positionReportEvent (this, positionAsStrings);
       }
       catch (Exception ill)
       {

@@ -14,6 +14,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 	/// </summary>
 	internal class ABS : InstCommand
 	{
+		internal const string ALIAS = "ABS";
 		private enum parameter
 		{
 			name = 0,

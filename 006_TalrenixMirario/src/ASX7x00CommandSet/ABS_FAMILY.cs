@@ -10,6 +10,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 {
 	public class ABS_FAMILY : InstCommand
 	{
+		internal const string ABSXY = "ABSXY", X_AXIS = "ABSX", Y_AXIS = "ABSY", Z_AXIS = "ABSZ", W_AXIS = "ABSW";
 		internal string[] destinationArgs;
 
 		// Includes count of command NAME

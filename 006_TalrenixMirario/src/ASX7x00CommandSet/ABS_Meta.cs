@@ -8,6 +8,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet {
 
 
     public class ABS_Meta : InstCommand {
+        internal const string ALIAS = "ABSOLUTEMOVE";
 
         /// <summary>
         /// Members index the token array: the name sits at 0, axes x to w at 1 to 4, and count (5)

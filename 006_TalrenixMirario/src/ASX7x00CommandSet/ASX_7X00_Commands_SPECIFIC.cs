@@ -23,6 +23,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class SETDVCSTRPARAM : InstCommand
   {
+    internal const string ALIAS = "SETDEVICESTRPARAM";
 		internal enum function { SetTALRENIX_SerialNo, count };   // The argumentString "SetTALRENIX_SerialNo is
                                                   // specific to the ASX-7000.
 
@@ -108,6 +109,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class SETINJO : InstCommand
   {
+    internal const string ALIAS = "SETINJO";
     internal static int ParameterCount { get { return 5; } }
 
     string injectorPort { get; set; }
@@ -191,6 +193,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class SETSPD : InstCommand
   {
+    internal const string ALIAS = "SETSPD";
     enum parameter { name, xySpd, zwSpd, newDefault, count };
     internal enum retentionState { discard, retain };
 
@@ -296,6 +299,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class SetPassThruTimeOut : InstCommand
   {
+    internal const string ALIAS = "SETTIMEOUT";
     enum parameter { name, delayTime, count };
 
     internal static int ParameterCount { get { return (int)parameter.count; } }
@@ -332,6 +336,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class SN : InstCommand
   {
+    internal const string ALIAS = "SN";
     enum parameter { name, constant1, serNo, count };
     internal static int ParameterCount { get { return (int)parameter.count; } }
 
@@ -413,6 +418,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class SET_VALVE : InstCommand
   {
+    internal const string ALIAS = "SET_VALVE";
     enum parameter { name, valveNo, valvePos, count };
 
     internal static int ParameterCount { get { return (int)parameter.count; } }
@@ -467,6 +473,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class STATUS : InstCommand  /* GUI STATUS BAR */
   {
+    internal const string ALIAS = "STATUS";
     private string status_7K //possible overkill ...
     {
       get;
@@ -519,8 +526,8 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     internal enum parameter { name, count };
     new internal static int ParameterCount { get { return (int)parameter.count; } }
 
-    private static string FORMAL_NAME = "UP",
-                          W_VARIANT = "WUP";
+    internal const string FORMAL_NAME = "UP",
+                          W_VARIANT = "WUP", ALIAS = FORMAL_NAME;
 
     Talrenix.Mirario.ASX_7000 dvcSpecific;
 
@@ -560,6 +567,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class DNZ : InstCommand
   {
+    internal const string ALIAS = "DNZ", HR_NAME = "HRDNZ", UP_NAME = "UPZ", HR_UP_NAME = "HRUPZ";
     enum parameter { name, distance, count };
     new internal static int ParameterCount { get { return (int)parameter.count; } }
 
@@ -718,6 +726,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class VER : InstCommand
   {
+    internal const string ALIAS = "VER";
     static int requiredParameterCount = 1;
 
     internal static int ParameterCount { get { return requiredParameterCount; } }
@@ -769,6 +778,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class VERSS : InstCommand
   {
+    internal const string ALIAS = "VERSS";
     static int requiredParameterCount = 1;
 
     internal static int ParameterCount { get { return requiredParameterCount; } }
@@ -816,6 +826,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class VIALPLACE : InstCommand
   {
+    internal const string ALIAS = "VIALPLACE";
     enum parameter { name, tubeno, count };
 
     static int requiredParameterCount = 2;
@@ -900,6 +911,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class VIALPICK : InstCommand
   {
+    internal const string ALIAS = "VIALPICK";
     enum parameter { name, tubeno, count };
 
     internal static int ParameterCount

@@ -9,6 +9,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 	/// </summary>
 	public class AUX : InstCommand
 	{
+		internal const string ALIAS = "AUX";
 		internal static int ParameterCount
 		{
 			get { return 1; }

@@ -9,6 +9,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class AUX_IO_IN : InstCommand
     {
+        internal const string ALIAS = "IN";
         internal static int ParameterCount { get { return (int)parameter.count; } }
         /// <summary>
         /// Valid ports run from 1 to 4; port0 is only a placeholder so that the enum values match

@@ -9,6 +9,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class COLOR : InstCommand
     {
+        internal const string ALIAS = "COLOR";
         internal static int ParameterCount { get { return requiredParameterCount; } }
         static int requiredParameterCount = (int)parameter.count;
         int[] RGB = new int[3];

@@ -12,6 +12,8 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class ERRORDUMP : InstCommand
     {
+        internal const string ALIAS = "ERRORDUMP";
+        internal enum parameter { name, retain_0_erase_1, count }
         static internal int ParameterCount { get { return 2; } }
 
         internal string retain_0_erase_1;

@@ -9,6 +9,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class FcSolCmd : InstCommand
     {
+        internal const string ALIAS = "FC_SOL";
         static internal int ParameterCount { get { return 2; } }
 
         private string argument;

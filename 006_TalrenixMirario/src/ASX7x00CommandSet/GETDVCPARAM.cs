@@ -12,6 +12,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class GETDVCPARAM : InstCommand
     {
+        internal const string ALIAS = "GETDEVICEPARAM";
         /// <summary>
         /// Keys are upper-cased enum names so named arguments match in any case; the values are the
         /// digits the instrument expects.
@@ -101,13 +102,9 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         {
             CommCompliantClass cmdClassInst = this;
 
-            foreach (string token in argument)
-            {
-                // Tokens are joined with dashes, and the trailing dash is then cut off and
-                // replaced by CR, e.g. "GETDVCPARAM-8-2\r".
-                CommandAsTransmitted += token + "-";
-            }
-            CommandAsTransmitted = CommandAsTransmitted.Substring(0, CommandAsTransmitted.Length - 1) + "\r";
+            // The name is followed by '=' and the arguments are joined with dashes, e.g.
+            // "GETDEVICEPARAM=8-2\r".
+            CommandAsTransmitted = CmdName + "=" + string.Join("-", argument.Skip(1)) + "\r";
 
             queueForTransmission(cmdClassInst);
         }

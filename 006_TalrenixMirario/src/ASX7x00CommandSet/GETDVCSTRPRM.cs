@@ -11,6 +11,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class GETDVCSTRPRM : InstCommand
     {
+        internal const string ALIAS = "GETDEVICESTRPARAM";
         string translationProduct;
 
         static internal int ParameterCount { get { return 2; } }

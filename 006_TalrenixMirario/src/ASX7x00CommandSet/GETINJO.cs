@@ -12,6 +12,8 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class GETINJO : InstCommand
     {
+        internal const string ALIAS = "GETINJO";
+        internal enum parameter { name, injPort, count }
         static internal int ParameterCount { get { return 2; } }
 
         private string injectorPort;

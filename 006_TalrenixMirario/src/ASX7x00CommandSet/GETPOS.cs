@@ -18,6 +18,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class GETPOS : InstCommand
     {
+        internal const string ALIAS = "GETPOS";
         static private int requiredParameterCount = 1;
         internal static int ParameterCount { get { return GETPOS.requiredParameterCount; } }
 
@@ -61,7 +62,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
                 // The position is reported only when a listener is attached, so no event is queued
                 // without one.
-                if( Autosampler.positionReportEvent != null )
+                if( Autosampler.p7x00_DLL.events.positionReportEvent != null )
                 {
                     Autosampler.p7x00_DLL.events.sequesterPositionReportEvent(
                         Autosampler.p7x00_DLL.instSpecific.instPosition.AsStringArray());

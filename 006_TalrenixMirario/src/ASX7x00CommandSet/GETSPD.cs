@@ -9,6 +9,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class GETSPD : InstCommand
     {
+        internal const string ALIAS = "GETSPD";
         /// <summary>
         /// The count is taken from the enum, so this command has exactly one token, its name.
         /// </summary>

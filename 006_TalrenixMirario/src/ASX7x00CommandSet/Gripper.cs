@@ -9,6 +9,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class Gripper : InstCommand
     {
+        internal const string ALIAS = "GRP";
         static internal int ParameterCount { get { return 2; } }
 
         internal enum gripperState { open, close, count }

@@ -5,6 +5,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class HOME : InstCommand
     {
+        internal const string ALIAS = "HOME", X_AXIS = "HOMEX", Y_AXIS = "HOMEY", Z_AXIS = "HOMEZ", W_AXIS = "HOMEW";
         Talrenix.Mirario.ASX_7000 dvcSpecific;
         internal static int ParameterCount { get { return 1; } }
 

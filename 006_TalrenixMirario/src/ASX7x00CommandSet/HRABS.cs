@@ -8,6 +8,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class HRABS : InstCommand
     {
+        internal const string ALIAS = "HRABS";
         string[] xyz_Args;
         internal static int ParameterCount { get { return (int)parameter.count; } }
 

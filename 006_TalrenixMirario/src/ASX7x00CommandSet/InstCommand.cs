@@ -47,6 +47,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         }
 
         protected string[] GETPOS_tokens = new string[] { "GETPOS" };
+        protected const string GETPOS_cmd = GETPOS.ALIAS;
 
         /// <summary>
         /// Each construction increments the shared sequence number on the instrument object, so
@@ -1083,6 +1084,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class ENcoderREAD : InstCommand
     {
+        internal const string ALIAS = "ENREAD";
         internal static int ParameterCount { get { return requiredParameterCount; } }
 
         private string designatedAxis;

@@ -10,6 +10,8 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class LASTERR : InstCommand
     {
+        internal const string ALIAS = "LASTERR";
+        private enum parameter { name, count }
         static internal int ParameterCount { get { return 1; } }
 
         internal LASTERR(ASX_7000 UI_ptr, string[] tokens)

@@ -10,6 +10,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class MAX : InstCommand
     {
+        internal const string ALIAS = "MAX";
         internal static int ParameterCount { get { return requiredParameterCount; } }
         static int requiredParameterCount = 1;
         internal const int expectedExtentsCount = 3;

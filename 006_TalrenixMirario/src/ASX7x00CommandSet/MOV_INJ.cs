@@ -8,6 +8,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class MOV_INJ : InstCommand
     {
+        internal const string ALIAS = "MOV_INJ";
         internal static int ParameterCount { get { return (int)parameter.count; } }
 
         string portno = string.Empty;

@@ -5,6 +5,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class PARK : InstCommand
     {
+        internal const string ALIAS = "PARK";
         Talrenix.Mirario.ASX_7000 dvcSpecific;
         internal static int ParameterCount { get { return 1; } }
 

@@ -7,6 +7,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class PmpCmd : InstCommand
     {
+        internal const string ALIAS = "PMP", PARAM_ON = "PN", PARAM_OFF = "PF";
         internal static int ParameterCount { get { return 1; } }
 
         private const string sPMP_FORMAT = "PMP {0}\r";

@@ -9,6 +9,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class PmpSpdCmd : InstCommand
     {
+        internal const string ALIAS = "PMPSPD";
         internal static int ParameterCount { get { return 2; } }
 
         private string argument = string.Empty;

@@ -10,6 +10,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class REL_FAMILY : InstCommand
     {
+        internal const string X_AXIS = "RELX", Y_AXIS = "RELY", Z_AXIS = "RELZ", W_AXIS = "RELW";
         internal static int ParameterCount { get { return (int)parameter.count; } }
 
         internal string XY_or_Z;

@@ -12,6 +12,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class REL_Meta : InstCommand
     {
+        internal const string ALIAS = "RELATIVEMOVE";
         internal static int ParameterCount { get { return (int)parameter.count; } }
         internal static readonly string RelMoveCmdName = "RelativeMove";
 

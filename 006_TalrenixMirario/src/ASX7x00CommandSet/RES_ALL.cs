@@ -11,14 +11,13 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     {
         internal static int ParameterCount { get { return (int)parameter.count; } }
 
+        internal const string ALIAS_RA = "RA", FORMAL_NAME = @"RES ALL";
         internal static string ALIAS { get; private set; }
-        internal static string FORMAL_NAME { get; private set; }
 
 
         static RES_ALL()
         {          
-            ALIAS = "RA";
-            FORMAL_NAME = @"RES ALL";
+            ALIAS = ALIAS_RA;
         }
         internal RES_ALL(Talrenix.Mirario.ASX_7000 UI_ptr, string[] tokens)
             : base(tokens[(int)parameter.name], UI_ptr)

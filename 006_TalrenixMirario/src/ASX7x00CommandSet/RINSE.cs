@@ -2,6 +2,8 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 {
     public class RINSE : InstCommand
     {
+        internal const string ALIAS = "RINSE";
+        private enum parameter { name, count }
         internal static int ParameterCount { get { return (int)parameter.count; } }
 
         internal RINSE(Talrenix.Mirario.ASX_7000 UI_ptr, string[] tokens)

@@ -12,6 +12,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class SETDVCPARAM : InstCommand
     {
+        internal const string ALIAS = "SETDEVICEPARAM";
         internal static int ParameterCount { get { return (int)parameter.count; } }
 
         private string[] argument = new string[6];//6 parameters

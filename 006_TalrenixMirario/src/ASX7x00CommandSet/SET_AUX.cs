@@ -8,6 +8,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
     /// </summary>
     public class SET_AUX : InstCommand
     {
+        internal const string SET_OUT = "SX", RESET_OUT = "RX";
         internal static int ParameterCount { get { return (int)parameter.count; } }
         internal static int portRange_LoLimit { get { return (int)ports.port1; } }
         internal static int portRange_HiLimit { get { return (int)ports.port4; } }

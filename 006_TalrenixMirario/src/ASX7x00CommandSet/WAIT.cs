@@ -5,6 +5,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 {
     public class WAIT : InstCommand
     {
+        internal const string ALIAS = "WAIT";
         internal static int ParameterCount { get { return 2; } }
 
         private const int overhead_IN_SECS = 5;

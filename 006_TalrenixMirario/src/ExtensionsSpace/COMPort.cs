@@ -5,7 +5,7 @@ using System.IO.Ports;
 using TALRENIX.Mirario.ASX7x00;
 
 namespace extensionsSpace {
-  using VCP_descriptorSpace;
+  using TALRENIX.Mirario.ASX7x00.VCP_descriptorSpace;
 
   public static class extensions
   {

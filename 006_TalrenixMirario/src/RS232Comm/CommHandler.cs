@@ -1122,6 +1122,13 @@ namespace TALRENIX.Mirario.RS232Comm
                     // A failed write marks the link as not established.
                     CommLink_Established = false;
                 }
+                // A command with no reply left the queue above; nothing will clear it as current,
+                // so that is done here and the next queued command is sent.
+                if (pCmdCopy != null && !pCmdCopy.ResponseExpected)
+                {
+                    pCommand = pCmdCopy = null;
+                    initiateTransmission();
+                }
                 pCmdCopy = null;
             }
             else if (Autosampler.p7x00_DLL.events.messageDisplayRequest != null)

@@ -27,11 +27,7 @@ namespace TALRENIX.Mirario.RS232Comm
         internal bool ResponseExpected { get; set; }
         internal int CmdExecutionTime { get; set; }
 
-        /// <summary>
-        /// Read back with "as Regex"; any other type gives null there and a NullReferenceException
-        /// when the reply is parsed.
-        /// </summary>
-        internal Object terminatingRegex;            // Type Regex is to be assume.
+        internal Regex terminatingRegex;
 
         internal delegate string ResponseAnalysisFunction();
         internal const string nullResponsePointer = "null";

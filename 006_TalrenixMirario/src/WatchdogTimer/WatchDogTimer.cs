@@ -99,7 +99,7 @@ namespace TALRENIX.Mirario.WatchdogTimer
                 {
                     // IsActive is cleared before the handler runs, and that false is passed as
                     // sender.
-                    WatchDogTimerHandler(IsActive = false, new WatchDogTimerArgs(this));
+                    WatchDogTimerHandler(IsActive = false, new WatchDogTimerArgs(new object[] { this }));
                 }
             }
             catch (Exception e)

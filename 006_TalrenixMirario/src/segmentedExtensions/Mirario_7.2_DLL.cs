@@ -288,7 +288,7 @@ namespace extensibles {
 namespace Talrenix.Mirario
 {
 using TALRENIX.Mirario.ASX7x00;
-using Scaling;
+using TALRENIX.Mirario.ASX7x00.Scaling;
 
 internal class ASX_7x00
 {
@@ -375,6 +375,8 @@ internal class ASX_7x00
           // Subscribe before InitializeDevice so a line test raised during initialisation is
           // handled.
           pComm.serialLineTest += new CommHandler.SerialLineTest( serialLineTestHandler );
+          // Lines that answer no command go to the unsolicited-response handler held in events.
+          pComm.unsolicitedResponse += (sender, e) => events.unsolicitedResponse?.Invoke(sender, e);
 
           if (pComm.venueOpen)
             session = Autosampler.InitializeDevice();
@@ -470,10 +472,9 @@ internal class ASX_7x00
     InstCommand newInstCommand;
     string[] SLtestCommand = { validatedTest, SLT[1] };
 
-    if ((newInstCommand = InstCommand.processUserDesignatedCommand(Autosampler, SLtestCommand)) != null)
+    // processUserDesignatedCommand submits the command itself, with the given transmission alert.
+    if ((newInstCommand = InstCommand.processUserDesignatedCommand(Autosampler, SLtestCommand, events.transmissionAlert)) != null)
     {
-      newInstCommand.setTransmissionAlertTo (events.transmissionAlert);
-      newInstCommand.SubmitForTransmission();
       await_EmptyCmdBuffer_UpTo(5000);
     }
   }
