@@ -10,10 +10,8 @@ using System.Windows;
 using System.Xml.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Talrenix.WPF.Framework.Commands;
 using System.Text.RegularExpressions;
 using Talrenix.WPF;
-using Talrenix.Autosampler.Communication;
 using System.Threading;
 using Microsoft.Win32;
 using System.Net.NetworkInformation;
@@ -426,6 +424,23 @@ namespace ASX_IQOQ.Models
             List<string> values = Array.ConvertAll(response.Split(COMMA), p => p.Trim()).ToList();
             return values[0] == PRESENT;
         }
+
+        /// <summary>
+        /// A solenoid is fitted when the first comma-separated field of the GETDEVICEPARAM-25 reply
+        /// is 2 or 3. Like IsZtravelPresent, every read sends a serial query.
+        /// </summary>
+        public bool IsSolenoidPresent
+        {
+            get
+            {
+                string response = Send_Serial_Command(SOLENOID_RESPONSE);
+                if (response == null)
+                    return false;
+
+                string value = response.Split(COMMA)[0].Trim();
+                return value == solPresent_2 || value == solPresent_3;
+            }
+        }
        
         /// <summary>
         /// Corner1 to Corner4 come from ParseLimits, so InitiateMaxExtents must have run first or
@@ -755,70 +770,7 @@ namespace ASX_IQOQ.Models
             {
                 try
                 {
-     
-                    StringBuilder sb = new StringBuilder();
-                    sb.Append("Generation Date: " + dt.ToString());
-                    sb.Append(Environment.NewLine).Append(Environment.NewLine);
-                    sb.Append("Version: " + Send_Serial_Command(VER));
-                    sb.Append(Environment.NewLine).Append(Environment.NewLine);
-                    sb.Append("SN: " + Send_Serial_Command(SERIAL_NUMBER));
-                    sb.Append(Environment.NewLine).Append(Environment.NewLine);
-                    sb.Append(FOUR_CORNER + FourCornerResults);
-                    sb.Append(Environment.NewLine).Append(Environment.NewLine);
-                    // The stirrer and pump 2 lines are left out for the 560 family. Pump 1 lines
-                    // are replaced by solenoid lines when a solenoid is fitted. Both flags are
-                    // static, so they apply to every instance.
-                    if (!is560Family)
-                    {
-                        sb.Append(PUMP0_ON_OPERATIONS + Pump0On_OpResults);
-                        sb.Append(Environment.NewLine);
-                        sb.Append(PUMP0_OFF_OPERATIONS + Pump0Off_OpResults);
-                        sb.Append(Environment.NewLine);
-                    }
-                        if (!hasSolenoid)
-                        {
-                            sb.Append(PUMP1_ON_OPERATIONS + Pump1On_OpResults);
-                            sb.Append(Environment.NewLine);
-                            sb.Append(PUMP1_OFF_OPERATIONS + Pump1Off_OpResults);
-                            sb.Append(Environment.NewLine);
-                        }
-                        else 
-                        {
-                            sb.Append(SOLENOID_OPEN_OPERATIONS + SolenoidOn_OpResults);
-                            sb.Append(Environment.NewLine);
-                            sb.Append(SOLENOID_CLOSE_OPERATIONS + solenoidOff_OpResults);
-                            sb.Append(Environment.NewLine);
-                        }
-                    if (!is560Family)
-                    {
-                        sb.Append(PUMP2_ON_OPERATIONS + Pump2On_OpResults);
-                        sb.Append(Environment.NewLine);
-                        sb.Append(PUMP2_OFF_OPERATIONS + Pump2Off_OpResults);
-                        sb.Append(Environment.NewLine).Append(Environment.NewLine);
-                    }
-                    // InputResults and OutputResults stay null until Validate_IO runs. The
-                    // resulting exception is caught here, and the report states the IO test was
-                    // not performed.
-                    try
-                    {
-                        foreach (string str in InputResults.Values)
-                        {
-                            sb.Append(str).Append(Environment.NewLine);
-                        }
-                        sb.Append(Environment.NewLine);
-                        foreach (string str in OutputResults.Values)
-                        {
-                            sb.Append(str).Append(Environment.NewLine);
-                        }
-                    }
-                    catch (Exception)
-                    {
-
-                        sb.Append("IO Test: Not performed");
-                    }
-
-                   
-                    File.WriteAllText(dialog.FileName, sb.ToString());
+                    File.WriteAllText(dialog.FileName, ReportText(dt));
                 }
                 catch (IOException e)
                 {
@@ -826,6 +778,76 @@ namespace ASX_IQOQ.Models
                 }
             }
 
+        }
+
+        /// <summary>
+        /// The text GenerateReport saves: date, version and serial number, then the results of each
+        /// test this unit runs.
+        /// </summary>
+        internal string ReportText(DateTime dt)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("Generation Date: " + dt.ToString());
+            sb.Append(Environment.NewLine).Append(Environment.NewLine);
+            sb.Append("Version: " + Send_Serial_Command(VER));
+            sb.Append(Environment.NewLine).Append(Environment.NewLine);
+            sb.Append("SN: " + Send_Serial_Command(SERIAL_NUMBER));
+            sb.Append(Environment.NewLine).Append(Environment.NewLine);
+            sb.Append(FOUR_CORNER + FourCornerResults);
+            sb.Append(Environment.NewLine).Append(Environment.NewLine);
+            // The stirrer and pump 2 lines are left out for the 560 family. Pump 1 lines
+            // are replaced by solenoid lines when a solenoid is fitted. Both flags are
+            // static, so they apply to every instance.
+            if (!is560Family)
+            {
+                sb.Append(PUMP0_ON_OPERATIONS + Pump0On_OpResults);
+                sb.Append(Environment.NewLine);
+                sb.Append(PUMP0_OFF_OPERATIONS + Pump0Off_OpResults);
+                sb.Append(Environment.NewLine);
+            }
+                if (!hasSolenoid)
+                {
+                    sb.Append(PUMP1_ON_OPERATIONS + Pump1On_OpResults);
+                    sb.Append(Environment.NewLine);
+                    sb.Append(PUMP1_OFF_OPERATIONS + Pump1Off_OpResults);
+                    sb.Append(Environment.NewLine);
+                }
+                else 
+                {
+                    sb.Append(SOLENOID_OPEN_OPERATIONS + SolenoidOn_OpResults);
+                    sb.Append(Environment.NewLine);
+                    sb.Append(SOLENOID_CLOSE_OPERATIONS + solenoidOff_OpResults);
+                    sb.Append(Environment.NewLine);
+                }
+            if (!is560Family)
+            {
+                sb.Append(PUMP2_ON_OPERATIONS + Pump2On_OpResults);
+                sb.Append(Environment.NewLine);
+                sb.Append(PUMP2_OFF_OPERATIONS + Pump2Off_OpResults);
+                sb.Append(Environment.NewLine).Append(Environment.NewLine);
+            }
+            // InputResults and OutputResults stay null until Validate_IO runs. The
+            // resulting exception is caught here, and the report states the IO test was
+            // not performed.
+            try
+            {
+                foreach (string str in InputResults.Values)
+                {
+                    sb.Append(str).Append(Environment.NewLine);
+                }
+                sb.Append(Environment.NewLine);
+                foreach (string str in OutputResults.Values)
+                {
+                    sb.Append(str).Append(Environment.NewLine);
+                }
+            }
+            catch (Exception)
+            {
+
+                sb.Append("IO Test: Not performed");
+            }
+
+            return sb.ToString();
         }
 
         #endregion

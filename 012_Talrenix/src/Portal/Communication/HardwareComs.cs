@@ -35,15 +35,15 @@ namespace Talrenix.Portal.Communication
 
         private Regex CommPortCandidate;
 
-        internal bool BusyFlag { get; set; }
+        public bool BusyFlag { get; internal set; }
 
-        internal string Response { get { return stringBuilder.ToString(); } }
+        public string Response { get { return stringBuilder.ToString(); } }
 
-        internal bool IsPortOpen { get { return serialPort.IsOpen; } }
+        public bool IsPortOpen { get { return serialPort.IsOpen; } }
 
         private readonly string AutosamplerIdentity;
 
-        internal HardwareComs(string autosamplerIdentity = null)
+        protected internal HardwareComs(string autosamplerIdentity = null)
         {
             AutosamplerIdentity = autosamplerIdentity;
 
@@ -59,7 +59,7 @@ namespace Talrenix.Portal.Communication
         // Find a list of all detected serial ports
         // that may be USB thumbdrives, Com port mice, or
         // the Talrenix ASX autosampler
-        internal List<string> SeekValidPortNames()
+        public List<string> SeekValidPortNames()
         {
             // False suppresses connection messages during probing.
             bool open_port = false;
@@ -228,7 +228,7 @@ namespace Talrenix.Portal.Communication
             return rv;
         }
 
-        internal Result Open(string portName, bool driveConnectionMessage = true)
+        public Result Open(string portName, bool driveConnectionMessage = true)
         {
             if (serialPort.IsOpen)
             {
@@ -279,7 +279,7 @@ namespace Talrenix.Portal.Communication
             return serialPort.IsOpen;
         }
 
-        internal void Close(bool driveConnectionStatus = true)
+        public void Close(bool driveConnectionStatus = true)
         {
             if (serialPort.IsOpen)
             {
@@ -298,7 +298,7 @@ namespace Talrenix.Portal.Communication
             }
         }
 
-        private Result Write(string command, int timeOur_ms)
+        protected Result Write(string command, int timeOur_ms)
         {
             // Reply text is gathered by ResponseHandler on the port's event thread into this
             // shared builder.
@@ -335,7 +335,7 @@ namespace Talrenix.Portal.Communication
             return true;
         }
 
-        internal void Write(string command, int timeOut_ms, out string response)
+        public void Write(string command, int timeOut_ms, out string response)
         {
             // BusyFlag is shared by all accessories through Accessory.Active.
             BusyFlag = true;
