@@ -35,6 +35,14 @@ namespace ASX_IQOQ.ViewModels
         public ICommand ConnectCommand { get { return new RelayCommand(Connect); } }
 
         /// <summary>
+        /// The window calls this once it has loaded.
+        /// </summary>
+        public override void OnLoad()
+        {
+            FindPorts();
+        }
+
+        /// <summary>
         /// Probing opens each port in turn, so the link is closed first.
         /// </summary>
         private async void FindPorts()
