@@ -194,17 +194,17 @@ namespace XpressConfig
                         if (RunCmdList(cmdFactory.Commands, out methodSettingsData))
                         {
                             TemplateSettingsData.CmdListType cmdType;
-                            // The syringe macro takes precedence. Vacuum mode picks CV when
+                            // The syringe macro takes precedence. Vacuum mode picks ELE when
                             // ExtraLoopRinse is set (the value after arguments were applied) and
-                            // PV otherwise. With neither macro enabled, MacroDisabled is used.
+                            // ELD otherwise. With neither macro enabled, MacroDisabled is used.
                             if (methodSettingsData.EnableSyringeMacro)
                                 cmdType = TemplateSettingsData.CmdListType.PS;
                             else
                                 if (methodSettingsData.EnableVacuumMacro)
                                 if (methodSettingsData.ExtraLoopRinse)
-                                    cmdType = TemplateSettingsData.CmdListType.CV;
+                                    cmdType = TemplateSettingsData.CmdListType.ELE;
                                 else
-                                    cmdType = TemplateSettingsData.CmdListType.PV;
+                                    cmdType = TemplateSettingsData.CmdListType.ELD;
                             else
                                     cmdType = TemplateSettingsData.CmdListType.MacroDisabled;
 

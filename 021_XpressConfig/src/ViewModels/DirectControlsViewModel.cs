@@ -1,7 +1,5 @@
 using Talrenix.WPF.Framework;
-using Talrenix.WPF.Framework.Logging;
 using Talrenix.WPF.MVVM;
-using Talrenix.WPF.Threads;
 using Talrenix.XML;
 using NLog;
 using System.Threading;
@@ -380,8 +378,8 @@ namespace XpressConfig.ViewModels
             else
             {
                 cmdListType = (_methodSettingsData.ExtraLoopRinse ?
-                    TemplateSettingsData.CmdListType.SLTsI :
-                    TemplateSettingsData.CmdListType.SLTsEI);
+                    TemplateSettingsData.CmdListType.DemoELE :
+                    TemplateSettingsData.CmdListType.DemoELD);
             }
 
             // The template for the chosen list type is read fresh on each run. The factory
@@ -585,7 +583,7 @@ namespace XpressConfig.ViewModels
             // The && binds tighter than ||. A message is shown either when it is non-blank and
             // high priority, or whenever a communication failure is flagged, even if the message
             // is blank.
-            if (!string.IsNullOrWhiteSpace(messageToDisplay) && command.MessagePriority == Command.Priority.HighPriority ||
+            if (!string.IsNullOrWhiteSpace(messageToDisplay) && command.MessagePriority == Command.MsgPriority.user ||
                 Command.CommunicationFailure)
             {
                 DisplayMessageToUser(messageToDisplay, Resources.Communication_Response);

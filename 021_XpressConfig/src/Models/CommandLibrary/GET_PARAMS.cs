@@ -1,4 +1,3 @@
-using XpressConfig.Models.Interface;
 using XpressConfig.Properties;
 
 namespace XpressConfig.Models.CommandLibrary

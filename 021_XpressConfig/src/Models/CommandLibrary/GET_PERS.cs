@@ -1,5 +1,4 @@
 using System;
-using XpressConfig.Models.Interface;
 using XpressConfig.Properties;
 
 namespace XpressConfig.Models.CommandLibrary

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using XpressConfig.Models.Interface;
-using XpressConfig.Utilities;
 using XpressConfig.Properties;
 
 namespace XpressConfig.Models.CommandLibrary
