@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows;
 using XpressConfig.Models;
 using XpressConfig.Models.CommandLibrary;
+using XpressConfig.ViewModels;
 using Talrenix.WPF.Themes;
 using System.IO;
 using System.Text;
@@ -449,7 +450,20 @@ namespace XpressConfig
         void Start()
         {
             // If we are here, no process arguments were passed in, we will open GUI
+            // The direct controls run on the last used port. The manual cycle reads the shipped
+            // template with the default method settings and the syringe settings file; a missing
+            // file leaves an empty section or zero syringe values.
+            instrument = new InstrumentCOM();
+            instrument.Open(instrument.LastUsedComPort());
             var main = new MainWindow();
+            main.DataContext = new DirectControlsViewModel
+            {
+                InstrumentCOM = instrument,
+                Logger = new Talrenix.logging.Logging(),
+                TemplateSettingsData = new TemplateSettingsData(FilePathProvider.ToStandardMacro, out _),
+                MethodSettingsData = new MethodSettingsData(),
+                SyringeSettingsData = new SyringeSettingsData(FilePathProvider.ToSyringeSettingsData, out _)
+            };
             main.Show();
         }
 
