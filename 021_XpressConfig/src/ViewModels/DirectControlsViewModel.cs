@@ -581,7 +581,7 @@ namespace XpressConfig.ViewModels
             command.ReviewCmdResponse(command.HWResponse, out messageToDisplay);
 
             // The && binds tighter than ||. A message is shown either when it is non-blank and
-            // high priority, or whenever a communication failure is flagged, even if the message
+            // user priority, or whenever a communication failure is flagged, even if the message
             // is blank.
             if (!string.IsNullOrWhiteSpace(messageToDisplay) && command.MessagePriority == Command.MsgPriority.user ||
                 Command.CommunicationFailure)
