@@ -4,9 +4,9 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyTitle("Launcher")]
 [assembly: AssemblyDescription("Starts the installed programs of the suite")]
 [assembly: AssemblyConfiguration("")]
-[assembly: AssemblyCompany("Zenritro Labworks")]
+[assembly: AssemblyCompany("Zenritro TALRENIX")]
 [assembly: AssemblyProduct("Launcher")]
-[assembly: AssemblyCopyright("Copyright © Zenritro Labworks")]
+[assembly: AssemblyCopyright("Copyright © Zenritro TALRENIX")]
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyCulture("")]
 
