@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 [assembly: AssemblyTitle("Autosampler Alignment Utility")]
 [assembly: AssemblyDescription("Aligns an autosampler's zones from an alignment file")]
-[assembly: AssemblyCompany("Zenritro Labworks")]
+[assembly: AssemblyCompany("Zenritro TALRENIX")]
 [assembly: AssemblyProduct("Autosampler Alignment Utility")]
 [assembly: AssemblyCopyright("Copyright © Zenritro Labworks")]
 [assembly: ComVisible(false)]
