@@ -47,7 +47,7 @@ namespace Talrenix.CUP.Params
         public override string RawValue
         {
             get => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            set => Value = string.IsNullOrEmpty(value) ? Min ?? 0 : double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+            set => Value = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public void SetMin(string min) => Min = Parse(min);
