@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows;
 using XpressConfig.Models;
 using XpressConfig.Models.CommandLibrary;
+using XpressConfig.ViewModels;
 using Talrenix.WPF.Themes;
 using System.IO;
 using System.Text;
@@ -194,17 +195,17 @@ namespace XpressConfig
                         if (RunCmdList(cmdFactory.Commands, out methodSettingsData))
                         {
                             TemplateSettingsData.CmdListType cmdType;
-                            // The syringe macro takes precedence. Vacuum mode picks CV when
+                            // The syringe macro takes precedence. Vacuum mode picks ELE when
                             // ExtraLoopRinse is set (the value after arguments were applied) and
-                            // PV otherwise. With neither macro enabled, MacroDisabled is used.
+                            // ELD otherwise. With neither macro enabled, MacroDisabled is used.
                             if (methodSettingsData.EnableSyringeMacro)
                                 cmdType = TemplateSettingsData.CmdListType.PS;
                             else
                                 if (methodSettingsData.EnableVacuumMacro)
                                 if (methodSettingsData.ExtraLoopRinse)
-                                    cmdType = TemplateSettingsData.CmdListType.CV;
+                                    cmdType = TemplateSettingsData.CmdListType.ELE;
                                 else
-                                    cmdType = TemplateSettingsData.CmdListType.PV;
+                                    cmdType = TemplateSettingsData.CmdListType.ELD;
                             else
                                     cmdType = TemplateSettingsData.CmdListType.MacroDisabled;
 
@@ -449,7 +450,20 @@ namespace XpressConfig
         void Start()
         {
             // If we are here, no process arguments were passed in, we will open GUI
+            // The direct controls run on the last used port. The manual cycle reads the shipped
+            // template with the default method settings and the syringe settings file; a missing
+            // file leaves an empty section or zero syringe values.
+            instrument = new InstrumentCOM();
+            instrument.Open(instrument.LastUsedComPort());
             var main = new MainWindow();
+            main.DataContext = new DirectControlsViewModel
+            {
+                InstrumentCOM = instrument,
+                Logger = new Talrenix.logging.Logging(),
+                TemplateSettingsData = new TemplateSettingsData(FilePathProvider.ToStandardMacro, out _),
+                MethodSettingsData = new MethodSettingsData(),
+                SyringeSettingsData = new SyringeSettingsData(FilePathProvider.ToSyringeSettingsData, out _)
+            };
             main.Show();
         }
 
