@@ -55,20 +55,23 @@ namespace ASX_Config.Models
 			UpdateComUsed( device.PortName );
 		}
 
-		public static IEnumerable<DeviceInfo> Refresh()
+		/// <summary>
+		/// Listed once: the enumeration is lazy and would build new device objects on every pass.
+		/// </summary>
+		public static IEnumerable<IUSBDevice> Refresh()
 		{
-			return Device.Enumerate();
+			return USBDeviceManager.Enumerate().ToList();
 		}
 		
 		/// <summary>
 		/// Returns an error text instead of throwing; an unsupported unit has its device disposed
 		/// before returning.
 		/// </summary>
-		public static Result<ASX, string> Connect( DeviceInfo info )
+		public static Result<ASX, string> Connect( IUSBDevice info )
 		{
 			try
 			{
-				var device = Device.Create( info ) as Device;
+				var device = Device.Create( info );
 				device.Timeout = 5 * 1000;
 				device.Open();
 				
@@ -267,10 +270,10 @@ namespace ASX_Config.Models
 		{
 			ASXType type;
 			string serial = "N/A";
-			string firmware = "N/A";
+			string model = "N/A";
 			string platform = "N/A";
 			string version = "N/A";
-			string location = "N/A";
+			string date = "N/A";
 			int xlimit = 0;
 			int ylimit = 0;
 			int zlimit = 0;
@@ -287,7 +290,7 @@ namespace ASX_Config.Models
 
 					type = ASXType.ASX7x00;
 					version = match.Groups[ VER_NUM_GROUP_NAME ].Value;
-					platform = match.Groups[ MODEL_GROUP_NAME ].Value;
+					model = match.Groups[ MODEL_GROUP_NAME ].Value;
 				}
 				else {
 
@@ -297,13 +300,16 @@ namespace ASX_Config.Models
 
 						type = ASXType.ASX560;
 						version = match.Groups[ VER_NUM_GROUP_NAME ].Value;
-						platform = match.Groups[ MODEL_GROUP_NAME ].Value;
+						model = match.Groups[ MODEL_GROUP_NAME ].Value;
 
 					}
 					else {
 						return new ASXInfo( ASXType.Unsupported );
 					}
 				}
+
+				// Both patterns end with the date after the version.
+				date = Regex.Match( result.Value.Substring( match.Groups[ VER_NUM_GROUP_NAME ].Index ), DATE_PATTERN, RegexOptions.IgnoreCase ).Value;
 			}
 			else {
 				return new ASXInfo( ASXType.Unsupported );
@@ -312,7 +318,7 @@ namespace ASX_Config.Models
 			result = Send( device, "GETDEVICESTRPARAM", 3 );
 			if( !result.IsError ) {
 
-				location = result.Value;
+				serial = result.Value;
 			}
 
 			result = Send( device, "MAX" );
@@ -334,20 +340,14 @@ namespace ASX_Config.Models
 			var saResult = Send( device, "GETSA" );
 			supportsStandardStirring = !saResult.IsError;
 
+			// GETDEVICESTRPARAM-1 is the platform, -2 the device type and -3 the serial number.
 			result = Send( device, "GETDEVICESTRPARAM", 1 );
 			if( !result.IsError ) {
 
-				firmware = result.Value;
+				platform = result.Value;
 			}
 
-			result = Send( device, "GETDEVICESTRPARAM", 2 );
-			if( !result.IsError ) {
-
-				serial = result.Value;
-			}
-
-
-			return new ASXInfo( type, serial, firmware, platform, version, location, xlimit, ylimit, zlimit, supportsPumpsAndDevices, supportsStandardStirring );
+			return new ASXInfo( type, model, platform, version, date, serial, xlimit, ylimit, zlimit, supportsPumpsAndDevices, supportsStandardStirring );
 		}
 
         private static ResultString Send(Device device, string command, params object[] parameters)

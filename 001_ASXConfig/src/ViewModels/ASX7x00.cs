@@ -119,10 +119,10 @@ namespace ASX_Config.ViewModels
 		/// </summary>
 		public Visibility StirStandardsVisible => Rack.Type == RackType.BelArt60 || Rack.Type == RackType.Talrenix60 || Rack.Type == RackType.Talrenix80 || Rack.Type == RackType.JanusOE4 ? Visibility.Visible : Visibility.Collapsed;
 		/// <summary>
-		/// The timeout field is shown only when the platform string read from the unit contains
+		/// The timeout field is shown only when the model named in the VERSS reply contains
 		/// "OILS".
 		/// </summary>
-		public Visibility PumpTimeoutVisible => Asx.Info.Platform?.Contains( "OILS" ) == true ? Visibility.Visible : Visibility.Collapsed;
+		public Visibility PumpTimeoutVisible => Asx.Info.Model?.Contains( "OILS" ) == true ? Visibility.Visible : Visibility.Collapsed;
 
 		/// <summary>
 		/// OnRead matches against this list in order, so two presets with identical geometry would

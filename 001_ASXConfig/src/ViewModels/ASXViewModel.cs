@@ -27,7 +27,7 @@ namespace ASX_Config.ViewModels
         /// <summary>
         /// Attempt connection to a device
         /// </summary>
-        public static async Task<Result<ASXViewModel, string>> Connect(DeviceInfo info, ICommand testSpeedCommand)
+        public static async Task<Result<ASXViewModel, string>> Connect(IUSBDevice info, ICommand testSpeedCommand)
         {
             // Stays this message if the device type matches neither case of the switch.
             Result<ASXViewModel, string> result = "Unknown connection error";
@@ -140,7 +140,7 @@ namespace ASX_Config.ViewModels
             var setPumpResult = Asx.SetPump(index, on);
             if (((Result<bool, string>)setPumpResult).IsError)
             {
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.OkOnly, Content = ((Result<bool, string>)setPumpResult).Error });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Content = ((Result<bool, string>)setPumpResult).Error });
             }
         }
         protected void SetPump(bool on)
@@ -148,7 +148,7 @@ namespace ASX_Config.ViewModels
             var setPumpResult = Asx.SetPump(on);
             if (((Result<bool, string>)setPumpResult).IsError)
             {
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.OkOnly, Content = ((Result<bool, string>)setPumpResult).Error });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Content = ((Result<bool, string>)setPumpResult).Error });
             }
         }
         protected virtual void OnConnect() { }

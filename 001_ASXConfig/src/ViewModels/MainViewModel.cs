@@ -78,8 +78,8 @@ namespace ASX_Config.ViewModels
         /// Every action goes through Do, which ignores actions not valid for this state.
         /// </summary>
         private AppState State = AppState.Disconnected;
-        private IEnumerable<DeviceInfo> _Devices;
-        private DeviceInfo _SelectedDevice;
+        private IEnumerable<IUSBDevice> _Devices;
+        private IUSBDevice _SelectedDevice;
         private bool _Connected;
         private bool _Busy;
         private ASXViewModel _AsxViewModel;
@@ -90,7 +90,7 @@ namespace ASX_Config.ViewModels
         /// </summary>
         public MainViewModel()
         {
-            Devices = new List<DeviceInfo>();
+            Devices = new List<IUSBDevice>();
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace ASX_Config.ViewModels
             if (SelectedDevice == null || Devices.Count() == 0)
             {
                 Do(AppAction.ConnectComplete);
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.OkOnly, Title = "Error", Content = "No COM port selected" });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Title = "Error", Content = "No COM port selected" });
                 return;
             }
 
@@ -285,7 +285,7 @@ namespace ASX_Config.ViewModels
             {
                 DialogManager.Show(this, new Dialog()
                 {
-                    DialogStyle = DialogStyle.OkOnly,
+                    DialogStyle = DialogStyle.Okay,
                     Title = "Connection Error",
                     Content = result.Error,
                     OnClosed = (_) => Do(AppAction.ConnectComplete)
@@ -351,7 +351,7 @@ namespace ASX_Config.ViewModels
             var readResult = await AsxViewModel.Read();
             if (((Result<bool, string>)readResult).IsError)
             {
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.OkOnly, Title = "Read Error", Content = ((Result<bool, string>)readResult).Error });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Title = "Read Error", Content = ((Result<bool, string>)readResult).Error });
             }
 
             // Reset after every read so later reads ask again when edits exist.
@@ -364,7 +364,7 @@ namespace ASX_Config.ViewModels
             var writeResult = await AsxViewModel.Write();
             if (((Result<bool, string>)writeResult).IsError)
             {
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.OkOnly, Title = "Write Error", Content = ((Result<bool, string>)writeResult).Error });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Title = "Write Error", Content = ((Result<bool, string>)writeResult).Error });
             }
 
             // Sent whether or not the write failed, so the app always leaves Writing.
@@ -380,12 +380,12 @@ namespace ASX_Config.ViewModels
         }
 
 
-        public IEnumerable<DeviceInfo> Devices
+        public IEnumerable<IUSBDevice> Devices
         {
             get => _Devices;
             private set => SetProperty(ref _Devices, value);
         }
-        public DeviceInfo SelectedDevice
+        public IUSBDevice SelectedDevice
         {
             get => _SelectedDevice;
             set => SetProperty(ref _SelectedDevice, value);
