@@ -1,6 +1,6 @@
 using Talrenix;
 using Talrenix.Mirario;
-using Talrenix.USB.FTDI;
+using static Talrenix.USB.FTDI;
 
 namespace ASX_Programming_Utility.Models
 {

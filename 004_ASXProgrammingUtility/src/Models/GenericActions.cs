@@ -132,7 +132,7 @@ namespace ASX_Programming_Utility.Models
 			}, 1);
 			// On failure the whole pipeline is repeated and Cleanup disposes the bootloader and
 			// port.
-			var flash = new Pipeline<GenericContext>("Firmware", Cleanup, RetryPolicy.Repeat, 2, 1);
+			var flash = new Pipeline<GenericContext>("Firmware", Cleanup, RetryPolicy.Retry, 2, 1);
 			flash.Add(OpenDevice(false));
 			flash.Add(open);
 			flash.Add(unprotect);
@@ -155,7 +155,7 @@ namespace ASX_Programming_Utility.Models
 				{
 					if (!c.Device.WaitForBoot()) { throw new Exception("Boot failure"); }  //Wait for a normal app boot to complete
 				}
-			}, onError:(ref GenericContext c, Exception e)=> c.RebootBeforeConfig = true, RetryPolicy.Never, 0, 0);
+			}, onError:(ref GenericContext c, Exception e)=> c.RebootBeforeConfig = true, RetryPolicy.None, 0, 0);
 			var program = new PipeAction<GenericContext>("Program", canExecute: (ref GenericContext c) => c.Device?.IsOpen ?? false, execute: (ref GenericContext c, PipeProgress p) =>
 			{
 				c.Device.Timeout = 5000;  //Need some long options
@@ -171,8 +171,8 @@ namespace ASX_Programming_Utility.Models
 					p.Report((index * 100.0) / count);
 					++index;
 				}
-			}, RetryPolicy.Never, 1, 1);
-			var flash = new Pipeline<GenericContext>("Configuration", Cleanup, RetryPolicy.Repeat, 2, 1);
+			}, RetryPolicy.None, 1, 1);
+			var flash = new Pipeline<GenericContext>("Configuration", Cleanup, RetryPolicy.Retry, 2, 1);
 			//Need to follow bootloader with a Open and Close
 			flash.Add(OpenDevice(true));
 			flash.Add(reboot);
@@ -190,7 +190,7 @@ namespace ASX_Programming_Utility.Models
 				c.Device?.Dispose();
 				c.Device = new GenericDevice(c.Port);
 				c.Device.Open();
-			}, RetryPolicy.Repeat, 2);
+			}, RetryPolicy.Retry, 2);
 		}
 
 		private static IPipeAction<GenericContext> CloseDevice()
@@ -223,11 +223,8 @@ namespace ASX_Programming_Utility.Models
 				try
 				{
 					token.ThrowIfCancellationRequested();
-					device.Clear();
-					device.WriteLine(command);
-					device.Flush();
-					// The command is written here and again inside SendCommand, which clears the
-					// input first and returns the next line read.
+					// SendCommand clears the input, writes the command once and returns the next
+					// line read.
 					result = device.SendCommand(command);  //Time consuming
 					break;   //Success, break out of loop
 				}

@@ -44,9 +44,9 @@ namespace ASX_Programming_Utility.Models
         public SmoothProgress Total { get; private set; } = new SmoothProgress();
 
         /// <summary>
-        /// Only one of the two pipelines is set in a run; with neither set the state is Invalid.
+        /// Only one of the two pipelines is set in a run; with neither set the state is NotStarted.
         /// </summary>
-        public PipeActionState State => program?.State ?? programGeneric?.State ?? PipeActionState.Invalid;
+        public PipeActionState State => program?.State ?? programGeneric?.State ?? PipeActionState.NotStarted;
 
         public string Log { get; private set; } = string.Empty;
 
@@ -59,13 +59,13 @@ namespace ASX_Programming_Utility.Models
             stopwatch.Restart();
             await pipeline.Execute(context, p =>
             {
-                if (p.Progress.HasValue)
+                if (p.value.HasValue)
                 {
-                    Total.ProgressTarget = p.Progress.Value;
+                    Total.ProgressTarget = p.value.Value;
                 }
-                if (p.Status != null)
+                if (p.message != null)
                 {
-                    Log += p.Status + "\n";
+                    Log += p.message + "\n";
                 }
             });
             stopwatch.Stop();
@@ -104,20 +104,21 @@ namespace ASX_Programming_Utility.Models
             Directory.CreateDirectory(path);
             var date = DateTime.Now;
 
-            // This is read even on the generic path, where it only matters if Update is called.
-            GenerationNumber = info.MirarioUSBDevice.GenerationNumber;
+            // A generic RS-232 board has no USB device and so no generation; Update does not read
+            // it on the generic path.
+            GenerationNumber = info.MirarioUSBDevice?.GenerationNumber ?? 0;
 
             if (info.IsGeneric)
             {
                 // generic upgrade
                 var context = new GenericContext(info.GenericPort, upgrade, serialNumber);
 
-                // RetryPolicy.Invalid is passed to the outer pipeline while each inner step keeps
+                // RetryPolicy.None is passed to the outer pipeline while each inner step keeps
                 // its own policy; the handler cleans up the context on failure.
                 programGeneric = new Pipeline<GenericContext>("Programming", (ref GenericContext c, Exception ex) =>
                 {
                     c.Cleanup();
-                }, RetryPolicy.Invalid);
+                }, RetryPolicy.None);
 
                 // A step is only added when it is selected and the package holds data for it, so
                 // an empty section never runs.
@@ -143,7 +144,7 @@ namespace ASX_Programming_Utility.Models
                 program = new Pipeline<Context>("Programming", (ref Context c, Exception ex) =>
                 {
                     c.Cleanup();
-                }, RetryPolicy.Invalid);
+                }, RetryPolicy.None);
 
                 // Test data is only collected in production mode for units shipped directly from
                 // the factory.
@@ -249,14 +250,14 @@ namespace ASX_Programming_Utility.Models
         }
 
         /// <summary>
-        /// Only Okay and Error map to a finished result; every other state leaves the bar
+        /// Only Finished and Error map to a finished result; every other state leaves the bar
         /// undecided.
         /// </summary>
         private static bool? StateToBool(PipeActionState state)
         {
             switch (state)
             {
-                case PipeActionState.Okay:
+                case PipeActionState.Finished:
                     return true;
                 case PipeActionState.Error:
                     return false;

@@ -4,7 +4,7 @@ using Talrenix.Mirario;
 using Talrenix.Mirario.Programming;
 using Talrenix.Serial;
 using System;
-using Talrenix.USB.FTDI;
+using static Talrenix.USB.FTDI;
 
 namespace ASX_Programming_Utility.Models
 {

@@ -22,6 +22,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Data;
 using System.Windows.Input;
+using DeviceInfo = ASX_Programming_Utility.Models.DeviceInfo;
+using FTDI = Talrenix.USB.FTDI;
 
 namespace ASX_Programming_Utility.ViewModels
 {
@@ -640,7 +642,7 @@ namespace ASX_Programming_Utility.ViewModels
             {
                 App.Current.Shutdown();
             }
-            if (ProgrammingViewModel.State == PipeActionState.Passed)
+            if (ProgrammingViewModel.State == PipeActionState.Finished)
             {
                 Navigate(Page.Success);
             }
@@ -690,10 +692,15 @@ namespace ASX_Programming_Utility.ViewModels
 
         /// <summary>
         /// A package with no MCU part is rejected, because an unlisted firmware type falls to
-        /// false.
+        /// false. A generic RS-232 board has no generation to check, and the package filter shows
+        /// it every package.
         /// </summary>
         private static bool CupMatchesDevice(CUPFile selectedConfig, DeviceInfo selectedDevice)
         {
+            if (selectedDevice.IsGeneric)
+            {
+                return true;
+            }
             var type = selectedConfig.MCU.Type;
             var device = selectedDevice.MirarioUSBDevice.GenerationNumber;
             return IsFirmwareCompatibleWithDevice(type, device);

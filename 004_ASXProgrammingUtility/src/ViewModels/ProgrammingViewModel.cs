@@ -109,7 +109,7 @@ namespace ASX_Programming_Utility.ViewModels
             await program.Program(info, upgrade, serialNumber, prog_ftdi, prog_fpga, prog_mcu, prog_config);
             // On success, wait for the smoothed Total bar to reach 100 before stopping the timer,
             // or the bar would freeze short of full.
-            if (program.State == PipeActionState.Complete)
+            if (program.State == PipeActionState.Finished)
             {
 				// This loop ends only through timer ticks driving Total to 100; stopping the timer
 				// first would leave it waiting forever.
