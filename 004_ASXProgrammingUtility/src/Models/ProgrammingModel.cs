@@ -51,6 +51,13 @@ namespace ASX_Programming_Utility.Models
         public string Log { get; private set; } = string.Empty;
 
         /// <summary>
+        /// Set from App before each run: the folder that holds a log folder per serial number, and
+        /// whether the run is a production one.
+        /// </summary>
+        public string LogPath { get; set; }
+        public bool ProductionMode { get; set; }
+
+        /// <summary>
         /// Reports from the whole pipeline drive the total bar and are appended to the run log, and
         /// the stopwatch times the run for the log file.
         /// </summary>
@@ -100,7 +107,7 @@ namespace ASX_Programming_Utility.Models
             Reset();
             // Each serial number gets its own folder; the log file is named by the run's start
             // time, so repeated runs never overwrite each other.
-            var path = Path.Combine(App.LogPath, serialNumber);
+            var path = Path.Combine(LogPath, serialNumber);
             Directory.CreateDirectory(path);
             var date = DateTime.Now;
 
@@ -148,7 +155,7 @@ namespace ASX_Programming_Utility.Models
 
                 // Test data is only collected in production mode for units shipped directly from
                 // the factory.
-                if (App.Current.ProductionMode && info.IsFactoryDirect()) // skip data for customers
+                if (ProductionMode && info.IsFactoryDirect()) // skip data for customers
                 {
                     program.Add(testData, p => ProgressHandler(TestData, p));
                 }

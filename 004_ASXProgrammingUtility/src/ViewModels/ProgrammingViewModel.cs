@@ -106,6 +106,8 @@ namespace ASX_Programming_Utility.ViewModels
             FirmwareVisible = prog_mcu && (!upgrade.MCU.IsEmpty);
             ConfigVisible = prog_config && (!upgrade.Configuration.IsEmpty);
             timer.Start();
+            program.LogPath = App.LogPath;
+            program.ProductionMode = App.Current.ProductionMode;
             await program.Program(info, upgrade, serialNumber, prog_ftdi, prog_fpga, prog_mcu, prog_config);
             // On success, wait for the smoothed Total bar to reach 100 before stopping the timer,
             // or the bar would freeze short of full.
