@@ -157,7 +157,7 @@ namespace Talrenix.Tests
             Directory.CreateDirectory(Path.Combine(local, "Gone"));
             File.WriteAllText(Path.Combine(local, "gone.cup"), "removed from the share");
 
-            Assert.True(Sync.Folder(share, local, false, true, "*obsolete*"));
+            Assert.True(Sync.Folder(share, local, false, true, "obsolete"));
 
             Assert.Equal("new package", File.ReadAllText(Path.Combine(local, "ASX", "a.cup")));
             Assert.False(Directory.Exists(Path.Combine(local, "ASX", "obsolete")));
