@@ -269,7 +269,7 @@ namespace ASX_Programming_Utility.Models
                 case PipeActionState.Error:
                     return false;
             }
-            // invalid, executing, pass, ready, cancelled
+            // not started, executing, awaiting retry, skipped, canceled
             return null;
         }
 
