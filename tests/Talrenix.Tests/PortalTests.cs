@@ -48,10 +48,10 @@ namespace Talrenix.Tests
         }
 
         [Fact]
-        public void SyringeConvertsVolumesToStepsAndFlowToVelocity()
+        public async Task SyringeConvertsVolumesToStepsAndFlowToVelocity()
         {
             var portal = new Portal.Portal(Portal.Portal.AutosamplerModel.Any);
-            portal.Open("/dev/no-such-autosampler-port").Wait();
+            await portal.Open("/dev/no-such-autosampler-port");
             var syringe = portal.Syringe;
 
             Assert.Equal("960", syringe.GetNumberOfStepsFromVolume(1m));
