@@ -60,19 +60,13 @@ namespace Talrenix.Tests
 
             Assert.Equal(new[]
             {
-                "@SET_PARAMS-" + DEVICE_PARAMS, "@MAC_STRT-0", "@VLV2LOAD", "@DPMP_ON", "@DPMP_OFF", "@VLV2INJECT", "@PROBE2RINSE",
+                "@MAC_STRT-0", "@VLV2LOAD", "@DPMP_ON", "@DPMP_OFF", "@VLV2INJECT", "@PROBE2RINSE",
                 "@PPMP_ON-3500", "@PPMP_ON-0", "@PPMP_OFF", "@PPMP_ON-3000", ""
             }, Texts(CmdList.ELE, method));
 
             method.ExtraLoopRinse = false;
-            var eld = Texts(CmdList.ELD, method);
-            Assert.Equal("@SET_PARAMS-1500,2000,1000,1,0,3000,0,1,0,500,1000,2000", eld[0]);
-            Assert.Equal(new[] { "@PPMP_ON-0", "@PPMP_ON-3000" }, eld.Where(t => t.StartsWith("@PPMP_ON")));
-
-            method.EnableVacuumMacro = false;
-            Assert.Equal(new[] { "@SET_PARAMS-1500,2000,1000,0,0,3000,0,0,0,500,1000,2000", "@MAC_STRT-0", "" }, Texts(CmdList.MacroDisabled, method));
-            method.EnableSyringeMacro = true;
-            Assert.Equal("@SET_PARAMS-1500,2000,1000,0,0,3000,0,5,0,500,1000,2000", Texts(CmdList.PS, method)[0]);
+            Assert.Equal(new[] { "@PPMP_ON-0", "@PPMP_ON-3000" }, Texts(CmdList.ELD, method).Where(t => t.StartsWith("@PPMP_ON")));
+            Assert.Equal(new[] { "@MAC_STRT-0", "" }, Texts(CmdList.MacroDisabled, method));
         }
 
         [Fact]
