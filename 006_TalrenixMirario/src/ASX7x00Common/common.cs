@@ -436,9 +436,10 @@ namespace TALRENIX.Mirario.ASX7x00Common {
         internal static Regex CR_digraph = new Regex("\r");
 
         /// <summary>
-        /// Captures the code of an "Error:nnn text" reply (OEM_ErrCodes form); "Error=nn" is accepted too.
+        /// This is the "Error=" form with one or two digits, not the "Error:nnn" form in
+        /// OEM_ErrCodes.
         /// </summary>
-        internal static Regex errCodeCapture = new Regex(@"Error[:=](?<errorCode>\d{1,3})");
+        internal static Regex errCodeCapture = new Regex(@"Error=(?<errorCode>\d{1,2})");
 
         internal static Regex AxesExtents = new Regex(@"[XYZW]=\d{1,5}");
 
