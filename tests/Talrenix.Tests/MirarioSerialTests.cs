@@ -96,10 +96,10 @@ namespace Talrenix.Tests
         public void ErrorRepliesAreDecodedAndMappedToReturnTypes()
         {
             Reply(Send("GETDEVICEPARAM", "HW_Configuration"), "Error=34\r");
-            Reply(Send("GETPOS"), "Error:002 X-axis out of range\r");
+            Reply(Send("GETPOS"), "Error:002\r");
 
             Assert.Contains(log, l => l.Contains("GETDVCPARAM error") && l.Contains(common.internalError(34)));
-            Assert.Contains(log, l => l.Contains("GETPOS error") && l.Contains("Error:002 X-axis out of range"));
+            Assert.Contains(log, l => l.Contains("GETPOS error") && l.Contains(common.OEM_Error(2)) && l.Contains("X-axis out of range"));
             Assert.Equal(returnTypes.illegal_cmd, common.ToReturnType("Error:005 Illegal command\r"));
             Assert.Equal(returnTypes.no_error, common.ToReturnType(ASX_7000.StdOKResponse));
         }

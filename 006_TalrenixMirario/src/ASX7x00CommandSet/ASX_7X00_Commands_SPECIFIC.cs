@@ -87,13 +87,13 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
       Match match;
       string response = string.Empty;
 
-      // A coded error is turned into internal error text; an uncoded one is logged with its
+      // A coded error is turned into the text of its code's table; an uncoded one is logged with its
       // carriage returns removed.
       if (common.rgxErrorResponse.IsMatch(ResponseAsReceived))
       {
         if ((match = common.errCodeCapture.Match(ResponseAsReceived)).Success)
         {
-          response = common.internalError(int.Parse(match.Groups["errorCode"].Value));
+          response = common.ErrorText(match);
         }
         else
           response = common.CR_digraph.Replace(ResponseAsReceived, string.Empty);

@@ -176,7 +176,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
                 Match errorCodeIdentified;
                 if ((errorCodeIdentified = common.errCodeCapture.Match(ResponseAsReceived)).Success)
                 {
-                    reportedError = common.internalError(Int32.Parse(errorCodeIdentified.Groups["errorCode"].Value));
+                    reportedError = common.ErrorText(errorCodeIdentified);
                 }
                 else
                 {

@@ -40,7 +40,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
             {
                 if ((errCodePresent = ASX7x00Common.common.errCodeCapture.Match(ResponseAsReceived)).Success)
                 {
-                    ErrorMsg = ASX7x00Common.common.internalError(Int32.Parse(errCodePresent.Groups["errorCode"].Value));
+                    ErrorMsg = ASX7x00Common.common.ErrorText(errCodePresent);
                 }
                 else
                 {

@@ -114,10 +114,10 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
             if (common.rgxErrorResponse.IsMatch(ResponseAsReceived)) 
             {
-                // A numeric error code is translated through internalError; if there is none, the
+                // A numeric error code is translated through ErrorText; if there is none, the
                 // raw reply with CR removed is logged.
                 if ((rgxErr_Match = common.errCodeCapture.Match(ResponseAsReceived)).Success)
-                    errString = common.internalError(Int32.Parse(rgxErr_Match.Groups[@"errorCode"].Value));
+                    errString = common.ErrorText(rgxErr_Match);
                 else
                     errString = common.CR_digraph.Replace(ResponseAsReceived, string.Empty);
                 Autosampler.p7x00_DLL.events.sequesterCallToLogger("\nInstrument reports a GETPOS error ...\n\"" + errString + "\"");                                            

@@ -436,10 +436,17 @@ namespace TALRENIX.Mirario.ASX7x00Common {
         internal static Regex CR_digraph = new Regex("\r");
 
         /// <summary>
-        /// This is the "Error=" form with one or two digits, not the "Error:nnn" form in
-        /// OEM_ErrCodes.
+        /// Captures the code of either error form: "Error=" with one or two digits (the internal
+        /// codes) or "Error:nnn" (the codes of OEM_ErrCodes). ErrorText decodes either.
         /// </summary>
-        internal static Regex errCodeCapture = new Regex(@"Error=(?<errorCode>\d{1,2})");
+        internal static Regex errCodeCapture = new Regex(@"Error(=(?<errorCode>\d{1,2})|:(?<oemCode>\d{1,3}))");
+
+        /// <summary>
+        /// Text of a code captured by errCodeCapture, from the table of its form.
+        /// </summary>
+        internal static string ErrorText(Match code) => code.Groups["oemCode"].Success
+            ? OEM_Error(int.Parse(code.Groups["oemCode"].Value))
+            : internalError(int.Parse(code.Groups["errorCode"].Value));
 
         internal static Regex AxesExtents = new Regex(@"[XYZW]=\d{1,5}");
 
