@@ -41,13 +41,17 @@ namespace Talrenix.WPF.Controls
         }
 
         /// <summary>
-        /// Closing the window itself closes the dialog with a null result.
+        /// Closing the window itself closes the dialog with a null result. When the dialog's own
+        /// close closed the window, it is no longer open, and its result stays.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
             _closed = true;
             base.OnClosed(e);
-            _dialog.Close();
+            if (_dialog.IsOpen)
+            {
+                _dialog.Close();
+            }
         }
     }
 }
