@@ -166,12 +166,14 @@ namespace Talrenix.WPF.Framework
         private static bool _Initialized;
         /// <summary>
         /// Subscribes to Startup once only; calling it again does nothing. Application.Current must
-        /// already exist when this is called.
+        /// already exist when this is called. Its caller, the first Controls.Window, is built after
+        /// Startup has been raised, so the layered theme is also applied at once.
         /// </summary>
         internal static void Initialize()
         {
             if (_Initialized) return;
             Application.Current.Startup += Application_Startup;
+            SetTheme();
             _Initialized = true;
         }
 
