@@ -86,8 +86,8 @@ namespace ASX_Programming_Utility.Models
         }
 
         /// <summary>
-        /// Dropping both pipelines makes State return Invalid and Update skip the step bars until a
-        /// new run starts.
+        /// Dropping both pipelines makes State return NotStarted and Update skip the step bars until
+        /// a new run starts.
         /// </summary>
         public void Reset()
         {
