@@ -93,7 +93,7 @@ namespace Talrenix.Tests
         {
             var model = new ProgrammingModel { LogPath = temp };
             var run = model.Program(new DeviceInfo("/dev/nothing"), Package(FirmwareType.Generic), "SN8", false, false, true, false);
-            while (!model.Log.Contains("Open Device"))
+            while (!model.Log.Contains("Open Device") && !run.IsCompleted)
             {
                 await Task.Delay(50);
             }
