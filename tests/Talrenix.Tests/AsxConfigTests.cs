@@ -273,6 +273,12 @@ namespace Talrenix.Tests
             Assert.Equal((8, 9), (asx.Data.AxisSpeedXY, asx.Data.AxisSpeedZW));
         }
 
+        [Fact]
+        public void RefreshListsTheSerialPortsWithoutTheDfuTool()
+        {
+            Assert.Equal(SerialPort.GetPortNames(), ASX.Refresh().Select(d => d.PortName));
+        }
+
         // --- rack presets (7x00 view model) ---
 
         [Fact]

@@ -56,11 +56,13 @@ namespace ASX_Config.Models
 		}
 
 		/// <summary>
-		/// Listed once: the enumeration is lazy and would build new device objects on every pass.
+		/// Lists what Connect opens: the FTDI boards, and the serial ports none of them claims.
+		/// HID and DFU boards are left out (they need the DFU tool, which this program does not ship).
 		/// </summary>
 		public static IEnumerable<IUSBDevice> Refresh()
 		{
-			return USBDeviceManager.Enumerate().ToList();
+			var usbDevices = USBDeviceManager.EnumerateFTDI().ToList();
+			return USBDeviceManager.EnumerateRS232().Where( x => usbDevices.All( y => x.PortName != y.PortName ) ).Union( usbDevices ).ToList();
 		}
 		
 		/// <summary>
