@@ -266,8 +266,8 @@ namespace Talrenix.Mirario
 			ASX_7x00 dvc = p7x00_DLL;
 			bool retVal = true;
 			pComm = p7x00_DLL.pComm;
-			// The line test fails if 60000 ms pass without completion.
-			pSerialLineTest = new SerialLineTest(60000, SLT_Candidate.SLT_FAIL_ON_TIMEOUT, p7x00_DLL.serialLineTestHandler, this);
+			// The line test sends VER every 60000 ms, as on the 7x00.
+			pSerialLineTest = new SerialLineTest(60000, SLT_Candidate.VER, p7x00_DLL.serialLineTestHandler, this);
 
 			// Wait for port to be ready.
 			while (!pComm.CommLink_Established)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using Talrenix.Mirario;
 using TALRENIX.Mirario.ASX7x00.Scaling;
@@ -22,11 +23,16 @@ namespace Talrenix.Tests
         /// </summary>
         public MirarioSerialTests()
         {
-            asx.cmdExecutionTimes = new CmdExpiration(asx);
-            asx.Viaticum = new object[asx.viaticumLength];
-            new Talrenix.Mirario.ASX_7x00(new D2XX("none"), (s, e) => { lock (log) log.Add(s.ToString()); }, (s, a) => { }, null, null, null, null, asx);
-            asx.p7x00_DLL.pComm = asx.pComm = new CommHandler(new D2XX("none"), CommHandler.connectedToDvc.ASX_7x00, asx);
-            asx.Scaling = new PostFirmwareVerNo_1p2p4();
+            Wire(asx);
+        }
+
+        private void Wire(ASX_7000 unit)
+        {
+            unit.cmdExecutionTimes = new CmdExpiration(unit);
+            unit.Viaticum = new object[unit.viaticumLength];
+            new Talrenix.Mirario.ASX_7x00(new D2XX("none"), (s, e) => { lock (log) log.Add(s.ToString()); }, (s, a) => { }, null, null, null, null, unit);
+            unit.p7x00_DLL.pComm = unit.pComm = new CommHandler(new D2XX("none"), CommHandler.connectedToDvc.ASX_7x00, unit);
+            unit.Scaling = new PostFirmwareVerNo_1p2p4();
         }
 
         private InstCommand Send(params string[] tokens)
@@ -68,6 +74,36 @@ namespace Talrenix.Tests
 
             Assert.Equal("GETDEVICEPARAM=7\r", Send(custom.GetCommandStrings()).CommandAsTransmitted);
             Assert.Equal("ERRORDUMP-0\r", Send(dump.GetCommandStrings()).CommandAsTransmitted);
+        }
+
+        [Fact]
+        public void InjectorValveCommandsOfTheCommandSetGoOut()
+        {
+            Assert.Equal("INJ_SET=2-1\r", Send(new CS.INJ_SET(2, 1).GetCommandStrings()).CommandAsTransmitted);
+            Assert.Equal("INJ_GET=2\r", Send(new CS.INJ_GET(2).GetCommandStrings()).CommandAsTransmitted);
+        }
+
+        [Fact]
+        public void VialPlaceAtCoordinatesWithinTheExtentsGoesOut()
+        {
+            Reply(Send("MAX"), "X=1850,Y=1265,Z=160,W=100\r");    // a W axis: the check takes all four extents
+
+            Assert.Equal("VIALPLACE=1000-1000\r", Send("VIALPLACE", "1000", "1000").CommandAsTransmitted);
+        }
+
+        [Fact]
+        public void A5x0StartsItsLineTestWithTheVersionQuery()
+        {
+            var asx5 = new ASX_5x0();
+            Wire(asx5);
+
+            // No link comes up, so the start-up waits for it while the line test's first launch is queued.
+            new Thread(() => asx5.InitializeDevice()) { IsBackground = true }.Start();
+
+            Assert.True(SpinWait.SpinUntil(() => asx5.pComm.BufferedCmdsCount > 0, 5000));
+            Assert.Equal("VER\r", ((InstCommand)asx5.pComm.transmissibles.Peek()).CommandAsTransmitted);
+            // Lets the start-up go on instead of spinning for the rest of the run.
+            typeof(CommHandler).GetField("COM_lnk_Estab", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(asx5.pComm, true);
         }
 
         [Fact]

@@ -418,7 +418,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
   public class SET_VALVE : InstCommand
   {
-    internal const string ALIAS = "SET_VALVE";
+    internal const string ALIAS = "INJ_SET";
     enum parameter { name, valveNo, valvePos, count };
 
     internal static int ParameterCount { get { return (int)parameter.count; } }
@@ -869,7 +869,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         {
           int tokIdx = 1;
           /* So far so good ... */
-          int[] unitCoords = new int[2];
+          int[] unitCoords = new int[(int)AXES.Count];
 
           for (; tokIdx < tokens.Length; ++tokIdx)
           {

@@ -9,7 +9,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     public class GET_VALVE : InstCommand
     {
-        internal const string ALIAS = "GET_VALVE";
+        internal const string ALIAS = "INJ_GET";
         static internal int ParameterCount { get { return 2; } }
 
         private enum parameter { name, valveNo, count }

@@ -3,5 +3,5 @@ namespace TALRENIX.Mirario.lineTestSpace
   /// <summary>
   /// LineTest candidate commands
   /// </summary>
-  public enum SLT_Candidate { VER, VERSS, SLT_FAIL_ON_TIMEOUT }
+  public enum SLT_Candidate { VER, VERSS }
 }
