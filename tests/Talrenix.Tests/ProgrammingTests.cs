@@ -3,13 +3,22 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Win32.SafeHandles;
 using Talrenix.CUP;
 using Talrenix.Mirario;
 using Talrenix.Mirario.Programming;
 using Talrenix.Pipelines;
 using Talrenix.Serial;
+using Talrenix.USB.D2XX;
 using Xunit;
+using Parity = System.IO.Ports.Parity;
+using StopBits = System.IO.Ports.StopBits;
+
+// One test loads a scripted D2XX driver into Talrenix.USB.FTDI, which every FTDI user shares.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Talrenix.Tests
 {
@@ -271,6 +280,115 @@ namespace Talrenix.Tests
                 Assert.Equal(PipeActionState.Error, state);
                 Assert.Contains(log, m => m.Contains("Open Device"));
                 Assert.DoesNotContain(log, m => m.Contains("Connect") || m.Contains("Reboot"));
+            }
+        }
+
+        /// <summary>
+        /// The D2XX driver with one two-port FT2232H whose port B holds an STM32 bootloader: each
+        /// write is answered a little later, and a read waits up to the read timeout, as FT_Read does.
+        /// </summary>
+        private class ScriptedD2XX : ID2XX
+        {
+            public readonly List<byte[]> Written = new List<byte[]>();
+            private readonly Queue<byte> replies = new Queue<byte>();
+            private uint timeout;
+
+            private static readonly Dictionary<ushort, byte[]> Answers = new Dictionary<ushort, byte[]>
+            {
+                [0x00FF] = new byte[] { ACK, 7, 0x31, 0x00, 0x01, 0x02, 0x11, 0x21, 0x31, 0x44, ACK },   // GET
+                [0x926D] = new byte[] { ACK, ACK },                                                     // READ UNPROTECT
+                [0x738C] = new byte[] { ACK, ACK },                                                     // WRITE UNPROTECT
+            };
+
+            public Status Write(IntPtr handle, byte[] buffer, uint length, out uint written)
+            {
+                var data = buffer.Take((int)length).ToArray();
+                lock (replies) Written.Add(data);
+                var answer = length == 2 && Answers.TryGetValue((ushort)(data[0] << 8 | data[1]), out var a) ? a : new[] { ACK };
+                Task.Delay(20).ContinueWith(_ => { lock (replies) foreach (var b in answer) replies.Enqueue(b); });
+                written = length;
+                return Status.OK;
+            }
+
+            public Status Read(IntPtr handle, byte[] buffer, uint length, out uint read)
+            {
+                SpinWait.SpinUntil(() => { lock (replies) return replies.Count >= length; }, (int)timeout);
+                lock (replies) for (read = 0; read < length && replies.Count > 0; read++) buffer[read] = replies.Dequeue();
+                return Status.OK;
+            }
+
+            public Status Purge(IntPtr handle, PurgeMask mask) { lock (replies) replies.Clear(); return Status.OK; }
+            public Status SetTimeouts(IntPtr handle, uint readTimeout, uint writeTimeout) { timeout = readTimeout; return Status.OK; }
+            public Status CreateDeviceInfoList(out uint count) { count = 2; return Status.OK; }
+            public Status GetDeviceInfoDetail(uint index, out uint flags, out DeviceType type, out uint id, out uint location, byte[] serialNumber, byte[] description, out IntPtr handle)
+            {
+                (flags, type, id, location, handle) = (0, DeviceType.FT2232H, 0x04036010, 0x12340 + index, IntPtr.Zero);
+                return Status.OK;
+            }
+            public Status Open(uint deviceNumber, out IntPtr handle) { handle = (IntPtr)(deviceNumber + 1); return Status.OK; }
+            public Status Close(IntPtr handle) => Status.OK;
+            public Status SetBaudRate(IntPtr handle, uint baudrate) => Status.OK;
+            public Status SetDataCharacteristics(IntPtr handle, DataBits dataBits, Talrenix.USB.D2XX.StopBits stopBits, Talrenix.USB.D2XX.Parity parity) => Status.OK;
+            public Status SetFlowControl(IntPtr handle, FlowControl flowControl, byte xon, byte xoff) => Status.OK;
+            public Status GetBitMode(IntPtr handle, out BitMode mode) { mode = BitMode.Reset; return Status.OK; }
+            public Status SetBitMode(IntPtr handle, byte mask, BitMode mode) => Status.OK;
+            public Status GetLatencyTimer(IntPtr handle, out byte latency) { latency = 2; return Status.OK; }
+            public Status SetLatencyTimer(IntPtr handle, byte latency) => Status.OK;
+            public Status SetUSBParameters(IntPtr handle, uint inTransferSize, uint outTransferSize) => Status.OK;
+            public Status SetDeadmanTimeout(IntPtr handle, uint timeout) => Status.OK;
+            public Status SetResetPipeRetryCount(IntPtr handle, uint count) => Status.OK;
+            public Status SetDtr(IntPtr handle) => Status.OK;
+            public Status ClrDtr(IntPtr handle) => Status.OK;
+            public Status SetRts(IntPtr handle) => Status.OK;
+            public Status ClrRts(IntPtr handle) => Status.OK;
+            public Status SetBreakOn(IntPtr handle) => Status.OK;
+            public Status SetBreakOff(IntPtr handle) => Status.OK;
+            public Status GetQueueStatus(IntPtr handle, out uint received) { lock (replies) received = (uint)replies.Count; return Status.OK; }
+            public Status GetStatus(IntPtr handle, out uint received, out uint transmitting, out EventNotification events) { (received, transmitting, events) = (0, 0, 0); return Status.OK; }
+            public Status GetModemStatus(IntPtr handle, out Talrenix.USB.D2XX.ModemStatus status) { status = 0; return Status.OK; }
+            public Status ResetDevice(IntPtr handle) => Status.OK;
+            public Status StopInTask(IntPtr handle) => Status.OK;
+            public Status RestartInTask(IntPtr handle) => Status.OK;
+            public Status EE_UASize(IntPtr handle, out uint size) => throw new NotSupportedException();
+            public Status EE_UAWrite(IntPtr handle, byte[] data, uint length) => throw new NotSupportedException();
+            public Status EE_UARead(IntPtr handle, byte[] data, uint length, out uint read) => throw new NotSupportedException();
+            public Status EE_Program(IntPtr handle, ref ProgramData data) => throw new NotSupportedException();
+            public Status EE_Read(IntPtr handle, ref ProgramData data) => throw new NotSupportedException();
+            public Status EEPROM_Program(IntPtr handle, EEPROM_XSERIES eeprom, uint size, string manufacturer, string manufacturerId, string description, string serialNumber) => throw new NotSupportedException();
+            public Status EEPROM_Read(IntPtr handle, EEPROM_XSERIES eeprom, uint size, byte[] manufacturer, byte[] manufacturerId, byte[] description, byte[] serialNumber) => throw new NotSupportedException();
+            public Status GetLibraryVersion(out uint version) => throw new NotSupportedException();
+            public Status GetDriverVersion(IntPtr handle, out uint version) => throw new NotSupportedException();
+            public Status Rescan() => throw new NotSupportedException();
+            public Status ResetPort(IntPtr handle) => throw new NotSupportedException();
+            public Status CyclePort(IntPtr handle) => throw new NotSupportedException();
+            public Status SetEventNotification(IntPtr handle, EventNotification mask, SafeWaitHandle eventHandle) => throw new NotSupportedException();
+            public bool W32_SetCommMask(IntPtr handle, EventMask mask) => true;
+            public bool W32_WaitCommEvent(IntPtr handle, out EventMask mask, IntPtr overlapped) { Thread.Sleep(1); mask = 0; return false; }
+        }
+
+        [Fact]
+        public async Task Gen2FirmwareWritesTheImageOverThePortItOpens()
+        {
+            var driver = typeof(Talrenix.USB.FTDI).GetField("driver", BindingFlags.NonPublic | BindingFlags.Static);
+            var scripted = new ScriptedD2XX();
+            Assert.False(Talrenix.USB.FTDI.DriverLoaded);
+            driver.SetValue(null, scripted);
+            try
+            {
+                var lines = new FakeFtdi();   // the board's BOOT/RESET lines; it reports BOOT_COMPLETE after the restart
+                lines.Input.Enqueue(0xFF);
+                var board = new FTDIDevice(new Talrenix.USB.FTDI.Info(0x04036010, DeviceType.FT2232H, "SNA", "Board A", 0x12340),
+                                           new Talrenix.USB.FTDI.Info(0x04036010, DeviceType.FT2232H, "SNB", "Board B", 0x12341), lines);
+
+                var (state, log) = await Run(Actions.ProgramGen2Firmware(), board);
+
+                Assert.Equal(PipeActionState.Finished, state);
+                Assert.Equal(new byte[] { 0x7F }, scripted.Written[0]);
+                Assert.Contains(Frame(new byte[] { 255 }.Concat(new byte[256]).ToArray()), scripted.Written);
+            }
+            finally
+            {
+                driver.SetValue(null, null);
             }
         }
 

@@ -140,7 +140,7 @@ namespace Talrenix.Mirario.Programming
 			}, 1);
 
 			var pipeline = new Pipeline<Context>("Firmware", Cleanup);
-			pipeline.Add(OpenDevice());
+			pipeline.Add(OpenDevice(false));
 			pipeline.Add(connect);
 			pipeline.Add(unprotect);
 			pipeline.Add(erase);
@@ -259,15 +259,18 @@ namespace Talrenix.Mirario.Programming
 
 		/// <summary>
 		/// A generation 3 board's serial port is the HID device's own COM port, not an FTDI one, so
-		/// it is opened as a plain serial port.
+		/// it is opened as a plain serial port. Firmware opens an FTDI port unbuffered, so that the
+		/// bootloader's byte reads wait for the reply; the configuration's ReadLine needs the buffer.
 		/// </summary>
-		private static IPipeAction<Context> OpenDevice()
+		private static IPipeAction<Context> OpenDevice(bool buffered = true)
 		{
 			return new PipeAction<Context>("Open Device", (ref Context c, PipeProgress p) =>
 			{
 				c.Device?.Dispose();
 				c.Device = null;
-				c.Device = c.USBDevice is IHIDDevice ? new Device(c.USBDevice, new DefaultSerial(c.USBDevice.PortName)) : Device.Create(c.USBDevice);
+				c.Device = c.USBDevice is IHIDDevice ? new Device(c.USBDevice, new DefaultSerial(c.USBDevice.PortName))
+					: !buffered && c.USBDevice.IsUSB ? new Device(c.USBDevice, new FTDISerial(c.USBDevice.PortName, new Talrenix.USB.FTDI(), false))
+					: Device.Create(c.USBDevice);
 				c.Device.Open();
 			}, RetryPolicy.Retry, 2, 0);
 		}
