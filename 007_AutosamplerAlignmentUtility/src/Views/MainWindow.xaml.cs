@@ -29,7 +29,8 @@ namespace Autosampler_Alignment_Utility.Views
             if (e.PropertyName != nameof(MainViewModel.RitchText))
                 return;
             // Read on the raising thread: the next line may replace the value before the UI runs.
-            var line = ViewModel.RitchText;
+            // The sender is the view model; DataContext can only be read on the UI thread.
+            var line = ((MainViewModel)sender).RitchText;
             Dispatcher.InvokeAsync(() =>
             {
                 if (string.IsNullOrEmpty(line))
