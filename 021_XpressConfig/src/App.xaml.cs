@@ -451,17 +451,32 @@ namespace XpressConfig
         {
             // If we are here, no process arguments were passed in, we will open GUI
             // The direct controls run on the last used port. The manual cycle reads the shipped
-            // template with the default method settings and the syringe settings file; a missing
+            // template with the unit's method settings (the template's ReadConfig replies, or the
+            // defaults when the unit doesn't answer) and the syringe settings file; a missing
             // file leaves an empty section or zero syringe values.
             instrument = new InstrumentCOM();
             instrument.Open(instrument.LastUsedComPort());
+            var template = new TemplateSettingsData(FilePathProvider.ToStandardMacro, out _);
+            foreach (var cmd in new CommandFactory(template.ReadTemplateSettingsData(TemplateSettingsData.CmdListType.ReadConfig), new MethodSettingsData(), null).Commands)
+            {
+                if (!(bool)instrument.Write(cmd.FullCmdName))
+                    break;
+                for (int waited = 0; !instrument.Response.EndsWith("\r") && waited < cmd.WaitForCmdReturn; waited += 125)
+                    Thread.Sleep(125);
+                // A blank or error reply is no answer: the run stops there, as RunCmdList does.
+                cmd.CommunicationAlive(instrument.Response);
+                if (Command.CommunicationFailure)
+                    break;
+                cmd.ReviewCmdResponse(instrument.Response, out _);
+            }
+            Command.CommunicationFailure = false;
             var main = new MainWindow();
             main.DataContext = new DirectControlsViewModel
             {
                 InstrumentCOM = instrument,
                 Logger = new Talrenix.logging.Logging(),
-                TemplateSettingsData = new TemplateSettingsData(FilePathProvider.ToStandardMacro, out _),
-                MethodSettingsData = new MethodSettingsData(),
+                TemplateSettingsData = template,
+                MethodSettingsData = Command.NewDeviceParamsSet ? new MethodSettingsData(Command.DeviceParams, true) : new MethodSettingsData(),
                 SyringeSettingsData = new SyringeSettingsData(FilePathProvider.ToSyringeSettingsData, out _)
             };
             main.Show();

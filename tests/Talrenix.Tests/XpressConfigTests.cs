@@ -34,6 +34,7 @@ namespace Talrenix.Tests
         [Fact]
         public void EverySectionOfTheShippedTemplateBuildsItsCommands()
         {
+            Command.DeviceParams = DEVICE_PARAMS;   // SET_PARAMS writes back the unit's last reply
             var template = ShippedTemplate();
             foreach (CmdList section in Enum.GetValues(typeof(CmdList)))
             {
@@ -56,17 +57,26 @@ namespace Talrenix.Tests
         [Fact]
         public void MacroSectionsCarryTheMethodSettingsInTheirCommandTexts()
         {
-            var method = new MethodSettingsData(DEVICE_PARAMS, true);
+            new GET_PARAMS().ReviewCmdResponse(DEVICE_PARAMS + "\r", out _);
+            var method = new MethodSettingsData(Command.DeviceParams, true);
 
             Assert.Equal(new[]
             {
-                "@MAC_STRT-0", "@VLV2LOAD", "@DPMP_ON", "@DPMP_OFF", "@VLV2INJECT", "@PROBE2RINSE",
+                "@SET_PARAMS-" + DEVICE_PARAMS.Replace(',', '-'), "@MAC_STRT-0", "@VLV2LOAD", "@DPMP_ON", "@DPMP_OFF", "@VLV2INJECT", "@PROBE2RINSE",
                 "@PPMP_ON-3500", "@PPMP_ON-0", "@PPMP_OFF", "@PPMP_ON-3000", ""
             }, Texts(CmdList.ELE, method));
 
+            // As the command line applies its arguments: the settings fields change, the unit's
+            // other fields (here the macro flag, field 3) go back as they were read.
             method.ExtraLoopRinse = false;
-            Assert.Equal(new[] { "@PPMP_ON-0", "@PPMP_ON-3000" }, Texts(CmdList.ELD, method).Where(t => t.StartsWith("@PPMP_ON")));
-            Assert.Equal(new[] { "@MAC_STRT-0", "" }, Texts(CmdList.MacroDisabled, method));
+            method.LoopLoadValue = 2.5M;
+            method.StirDelayValue = 1M;
+            method.RinseEvacuationDelayValue = 0.75M;
+            method.EnableVacuumMacro = false;
+            var eld = Texts(CmdList.ELD, method);
+            Assert.Equal("@SET_PARAMS-2500-2000-1000-1-0-3000-0-1-1000-500-1000-750", eld[0]);
+            Assert.Equal(new[] { "@PPMP_ON-0", "@PPMP_ON-3000" }, eld.Where(t => t.StartsWith("@PPMP_ON")));
+            Assert.Equal(new[] { eld[0], "@MAC_STRT-0", "" }, Texts(CmdList.MacroDisabled, method));
         }
 
         [Fact]

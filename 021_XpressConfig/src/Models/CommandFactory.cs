@@ -48,6 +48,7 @@ namespace XpressConfig.Models
                     "@PROBE_UP" => new PROBE_UP(type),
                     "@PULL_SAMPLE" => new PULL_SAMPLE(methodSettingsData, syringeSettingsData, type),
                     "@PULL_SAMPLE_VELOCITY" => new PULL_VELOCITY(methodSettingsData, syringeSettingsData, type),
+                    "@SET_PARAMS" => new SET_PARAMS(methodSettingsData, type),
                     "@VLV2INJECT" => new VLV2INJECT(type),
                     "@VLV2LOAD" => new VLV2LOAD(type),
                     "@WAIT4SYR" => new WAIT4SYR(type),
