@@ -145,6 +145,7 @@ namespace SplashGenerator
             data += "[assembly: AssemblyCopyright(\"" + assembly.Copyright + "\")]" + Environment.NewLine;
             data += "[assembly: AssemblyFileVersion(\"" + assembly.FileVersion + ".0\")]" + Environment.NewLine;
             data += "[assembly: AssemblyInformationalVersion(\"" + assembly.InformationalVersion + "\")]" + Environment.NewLine;
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, data, Encoding.UTF8);
         }
 

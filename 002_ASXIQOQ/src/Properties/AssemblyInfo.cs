@@ -8,6 +8,5 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyCopyright("Copyright © Zenritro TALRENIX")]
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
-[assembly: AssemblyInformationalVersion("1.0.0")]
 // The tests reach the report text and the unit picking.
 [assembly: InternalsVisibleTo("Talrenix.Tests")]

@@ -9,7 +9,6 @@ using System.Windows;
 [assembly: AssemblyCopyright("Copyright © Zenritro TALRENIX")]
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
-[assembly: AssemblyInformationalVersion("1.0.0")]
 // TransitionControl and TransitionPage take their default styles from Themes/Generic.xaml.
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: InternalsVisibleTo("Talrenix.Tests")]
