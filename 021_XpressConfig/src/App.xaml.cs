@@ -452,7 +452,8 @@ namespace XpressConfig
             // If we are here, no process arguments were passed in, we will open GUI
             // The direct controls run on the last used port. The manual cycle reads the shipped
             // template with the unit's method settings (the template's ReadConfig replies, or the
-            // defaults when the unit doesn't answer) and the syringe settings file; a missing
+            // defaults when the unit doesn't answer). When the unit answers and the syringe
+            // settings file loads, the syringe values come from that file; a missing or unreadable
             // file leaves an empty section or zero syringe values.
             instrument = new InstrumentCOM();
             instrument.Open(instrument.LastUsedComPort());
@@ -470,14 +471,17 @@ namespace XpressConfig
                 cmd.ReviewCmdResponse(instrument.Response, out _);
             }
             Command.CommunicationFailure = false;
+            var syringe = new SyringeSettingsData(FilePathProvider.ToSyringeSettingsData, out string syringeError);
             var main = new MainWindow();
             main.DataContext = new DirectControlsViewModel
             {
                 InstrumentCOM = instrument,
                 Logger = new Talrenix.logging.Logging(),
                 TemplateSettingsData = template,
-                MethodSettingsData = Command.NewDeviceParamsSet ? new MethodSettingsData(Command.DeviceParams, true) : new MethodSettingsData(),
-                SyringeSettingsData = new SyringeSettingsData(FilePathProvider.ToSyringeSettingsData, out _)
+                MethodSettingsData = !Command.NewDeviceParamsSet ? new MethodSettingsData()
+                    : syringeError == string.Empty ? new MethodSettingsData(Command.DeviceParams, syringe.SyringeParams, true)
+                    : new MethodSettingsData(Command.DeviceParams, true),
+                SyringeSettingsData = syringe
             };
             main.Show();
         }
