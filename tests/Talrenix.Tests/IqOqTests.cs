@@ -102,6 +102,12 @@ namespace Talrenix.Tests
             Assert.Equal("Input pin number 4 failed", vm._manualControls.InputResults[4]);
             Assert.Equal("Setting (1) output pin number 1 failed", vm._manualControls.OutputResults[1]);
             Assert.Equal("Re-Setting (0) output pin number 2 failed", vm._manualControls.OutputResults[2]);
+
+            // A clean reading afterwards passes: the earlier failure does not stick.
+            for (int i = 0; i < vm._manualControls.IoInput.Count; i++) vm._manualControls.IoInput[i] = 1;
+            for (int k = 0; k < vm._manualControls.IoOutput.Count; k++) vm._manualControls.IoOutput[k] = 1;
+            vm.UpdateIO();
+            Assert.True(vm.IOStatus);
         }
 
         [Fact]

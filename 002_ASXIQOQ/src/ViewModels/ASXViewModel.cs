@@ -107,6 +107,7 @@ namespace ASX_IQOQ.ViewModels
             {
                 SetProperty(ref _Pump1Success, value);
                 OnPropertyChanged("PumpsStatus");
+                OnPropertyChanged("AllTestsPerformed");
             }
         }
 
@@ -296,6 +297,7 @@ namespace ASX_IQOQ.ViewModels
         }
 
         internal void UpdateIO() {
+            _IOStatus = null;
             List<IOState> input = new List<IOState>();
             int i;
             for (i = 0; i < Input.Count; i++)
