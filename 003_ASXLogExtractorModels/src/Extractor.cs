@@ -83,6 +83,12 @@ namespace ASX_Log_Extractor.Models
 				{
 					foreach (DeviceParamItemData paramItemData in queryResults)
 					{
+						if (paramItemData.DeviceParam == null && paramItemData.Response != null)
+						{
+							data.Add(paramItemData.Response);
+							continue;
+						}
+
 						// Each reply is preceded by its description line, so the log alternates
 						// description and reply.
 						data.Add(!string.IsNullOrWhiteSpace(paramItemData.ParamDesc) ? paramItemData.ParamDesc : NO_DEFINITION);
