@@ -189,9 +189,14 @@ namespace ASX_Programming_Utility.Controls
 
         private static string MakeRelative(string path, string folder)
         {
+            var relative = new Uri(folder).MakeRelativeUri(new Uri(path));
+            // A path on another drive cannot be made relative, so it is kept as it is.
+            if (relative.IsAbsoluteUri)
+            {
+                return path;
+            }
             // Unescaping turns URI escapes such as %20 back into the characters of the path.
-            return Uri.UnescapeDataString(new Uri(folder)
-                                          .MakeRelativeUri(new Uri(path)).ToString()
+            return Uri.UnescapeDataString(relative.ToString()
                                           .Replace('/', System.IO.Path.DirectorySeparatorChar));
         }
     }
