@@ -45,7 +45,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
 				for (int token=tokensOffset; token < tokens.Count(); token++)
 				{	// Confirm the Units of Measure and Magnitudes are valid numerics.
-					// A token that does not match as numeric neither sets nor clears the result.
+					// A token that does not match as numeric fails the whole command.
 					if ((isNumeric = common.multipleNumerics.Match(tokens[token])).Success)
 					{	
 						if ( common.inRange(int.Parse(isNumeric.Value), 0, extents[axis++] / destinationScalar))
@@ -57,6 +57,10 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 							// passed.
 							break;
 						}
+					}
+					else
+					{	valid = false;
+						break;
 					}
 				}
 			}
