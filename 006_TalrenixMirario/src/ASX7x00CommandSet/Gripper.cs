@@ -17,12 +17,12 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         internal enum parameter { name, gripperPosition, count }
 
         /// <summary>
-        /// The pattern is not anchored, so any token that contains "open" or "close" passes.
+        /// The pattern is anchored, so only a token that is exactly "open" or "close" passes.
         /// Enum.Parse then needs an exact enum name.
         /// </summary>
         static Regex acceptableMnemonicForm =
-            new Regex("(" + gripperState.open.ToString() + "|" +
-                gripperState.close.ToString() + ")");
+            new Regex("^(" + gripperState.open.ToString() + "|" +
+                gripperState.close.ToString() + ")$");
 
         string assumeThePosition_Perp;
 
