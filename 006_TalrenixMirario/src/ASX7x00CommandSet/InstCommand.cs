@@ -177,10 +177,9 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
              string          strAdjustUserInput = userEntry;
             TALRENIX.Mirario.RS232Comm.CommHandler comm_port = UI_Layer.p7x00_DLL.grantDirectAccessToCommHandler;
              InstCommand     instanceCommand= null;
-             // The separator class holds ',' and a '-' to '=' range, so those two characters and
-             // everything between them in ASCII (including digits, '.' and ':') become spaces
+             // The separator class holds ',', '-', '=' and line breaks, which become spaces
              // before tokenizing.
-             Regex           regexSeperator       = new Regex(@"[,-=\r\n]");
+             Regex           regexSeperator       = new Regex(@"[,\-=\r\n]");
              // The "TestInProgress" marker lets a command be built and handled with no serial link
              // established, so line tests can run offline.
              bool            testInProgress      = strAdjustUserInput.Contains("TestInProgress");
