@@ -29,7 +29,9 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         {
             // An unknown function leaves translationProduct null, so the command would go out with
             // an empty code.
-            argumentTranslation.TryGetValue(tokens[(int)parameter.function].ToUpper(), out translationProduct);
+            if (!argumentTranslation.TryGetValue(tokens[(int)parameter.function].ToUpper(), out translationProduct) &&
+                argumentTranslation.ContainsValue(tokens[(int)parameter.function].ToUpper()))
+                translationProduct = tokens[(int)parameter.function].ToUpper();
             argument[(int)parameter.function] = tokens[(int)parameter.function];
             argument[(int)parameter.injector_0TO3] = tokens[(int)parameter.injector_0TO3];
             argument[(int)parameter.x] = tokens[(int)parameter.x];
