@@ -1061,9 +1061,8 @@ namespace Talrenix.Mirario
         }
 
       /// <summary>
-      /// Rebuilds the delegate from x.Target and x.Method.Name, so it binds only to the method of
-      /// the last entry in the invocation list. It expects an instance method, since the target is
-      /// passed as the bound object. Anything that is not a TransmitNotificationFunction, null
+      /// Returns x itself as a TransmitNotificationFunction, so every entry of its invocation list
+      /// is kept, static methods included. Anything that is not a TransmitNotificationFunction, null
       /// included, yields null, and the command is then queued with no transmit alert.
       /// </summary>
       internal TransmitNotificationFunction ToASX_7K_TransmitAlertHandler (Delegate x)
@@ -1071,8 +1070,7 @@ namespace Talrenix.Mirario
           TransmitNotificationFunction alert = null;
           if (x is TransmitNotificationFunction)
             {
-              alert = (TransmitNotificationFunction) Delegate.CreateDelegate (typeof (TransmitNotificationFunction),
-                                                                               x.Target, x.Method.Name);
+              alert = (TransmitNotificationFunction) x;
             }
           return alert;
         }
