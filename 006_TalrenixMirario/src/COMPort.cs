@@ -191,8 +191,8 @@ namespace Talrenix.Mirario
                 {//try all available ports that were found, stopping at the first one that opens
                     foreach (string pname in portNames)
                     {
-                        // attemptToOpenConnection sets PortName back to this.address, so the name
-                        // set here is replaced before Open.
+                        // attemptToOpenConnection keeps the name set here, because this.address
+                        // is not a port candidate on this path.
                         pComm.serialPort.PortName = pname;
                         if ((comPortSelected = attemptToOpenConnection(pComm)).Length > 0)
                             break;
@@ -217,7 +217,8 @@ namespace Talrenix.Mirario
             {
                 if (pComm.serialPort != null)
                 {
-                    pComm.serialPort.PortName = this.address;
+                    if (this.address != null && CommHandler.CommPortCandidate.IsMatch(this.address) == true)
+                        pComm.serialPort.PortName = this.address;
 
                     pComm.serialPort.DataBits = this.databits;
                     pComm.serialPort.Parity   = this.parity;
@@ -232,7 +233,7 @@ namespace Talrenix.Mirario
                         // Stale bytes from before the open are dropped, so the first reply read
                         // belongs to the first command sent.
                         pComm.serialPort.DiscardOutBuffer();    pComm.serialPort.DiscardInBuffer();
-                        portOpened = this.address;
+                        portOpened = pComm.serialPort.PortName;
                     }
                     catch (Exception e)
                     {
