@@ -76,13 +76,14 @@ internal class lockableList
 
   internal ConnectionParams[] ToArray ()
   {
-    // The array is sized before the lock is taken, so an Add from another thread in between
-    // overruns it.
-    ConnectionParams[] x
-      = new ConnectionParams[availables.Count];
+    // The array is sized under the same lock as the copy.
+    ConnectionParams[] x;
     int idx = 0;
     lock (listLock)
+    {
+      x = new ConnectionParams[availables.Count];
       availables.ForEach (element => x[idx++] = element);
+    }
     return x;
   }
 
