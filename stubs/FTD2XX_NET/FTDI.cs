@@ -119,8 +119,7 @@ namespace FTD2XX_NET
             return FT_SetBaudRate(handle, BaudRate);
         }
 
-        /// <summary>006 passes data bits, parity, stop bits in that order; the driver takes stop bits before parity.</summary>
-        public FT_STATUS SetDataCharacteristics(byte DataBits, byte Parity, byte StopBits)
+        public FT_STATUS SetDataCharacteristics(byte DataBits, byte StopBits, byte Parity)
         {
             return FT_SetDataCharacteristics(handle, DataBits, StopBits, Parity);
         }

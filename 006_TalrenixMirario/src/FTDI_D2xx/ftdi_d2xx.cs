@@ -170,7 +170,7 @@ namespace TALRENIX.Mirario.FTDI_D2xx
                         // failure skips the rest and the port is closed, so a half-configured port
                         // is never left open.
                         if (ftdiChip.SetBaudRate(uint.Parse(configArgs[0])) == FTDI.FT_STATUS.FT_OK &&
-                            ftdiChip.SetDataCharacteristics(byte.Parse(configArgs[1]), ((string)configArgs[2]).ToFTDI_Parity(), byte.Parse(configArgs[3]).ToFTDI_StopBits()) == FTDI.FT_STATUS.FT_OK &&
+                            ftdiChip.SetDataCharacteristics(byte.Parse(configArgs[1]), byte.Parse(configArgs[3]).ToFTDI_StopBits(), ((string)configArgs[2]).ToFTDI_Parity()) == FTDI.FT_STATUS.FT_OK &&
                             ftdiChip.SetFlowControl(0, 0x11, 0x13) == FTDI.FT_STATUS.FT_OK &&
                             ftdiChip.SetTimeouts(ftdi_d2xx.FTDI_fiveSecondDelay, 0) == FTDI.FT_STATUS.FT_OK
                             ){
@@ -460,9 +460,9 @@ namespace TALRENIX.Mirario.FTDI_D2xx
                 #region 'dataReceived' implementation -- a blind function pointer
                 if (receivedString_Handler != null)
                 {	// If there is a receiver of strings (which ought to always be the case)
-                    // The handler runs asynchronously on a thread-pool thread, so the next read
-                    // can start at once; handlers may therefore run out of order or concurrently.
-                    receivedString_Handler.BeginInvoke(string.Copy(dataBuffer), null, null);
+                    // The handler runs on this receive thread before the next read starts, so
+                    // strings are delivered one at a time and in the order they arrived.
+                    receivedString_Handler(string.Copy(dataBuffer));
                 }
                 #endregion 'dataReceived' implementation -- a blind function pointer
             }
