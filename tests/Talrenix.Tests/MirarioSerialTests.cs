@@ -196,6 +196,14 @@ namespace Talrenix.Tests
         }
 
         [Fact]
+        public void AuxInputReplySetsThatPortsState()
+        {
+            Reply(Send("IN", "3"), "1OK:\r");
+
+            Assert.Equal(1, asx.IO_PortStates[3]);
+        }
+
+        [Fact]
         public void FirmwareVersionsCompareSegmentBySegment()
         {
             Assert.True(SegmentedVerNo.IsFirmwareVerNo_1p2p5_orMoreRecent("1.2.5"));

@@ -117,7 +117,7 @@ namespace TALRENIX.Mirario.InstrumentSpecific
                 bool rtnVal= false;
 
                 // Only 0 or 1 is accepted as a new port state.
-                if (PortNo.inRange(AUX_IO_IN.portRange_LoLimit,AUX_IO_IN.portRange_LoLimit) && newState.inRange(0,1)) {
+                if (PortNo.inRange(AUX_IO_IN.portRange_LoLimit,AUX_IO_IN.portRange_HiLimit) && newState.inRange(0,1)) {
                     portStates[PortNo] = newState;
                     rtnVal = true;
                 }
