@@ -127,6 +127,7 @@ namespace TALRENIX.Mirario.Logging
 
                         maxLength = signalLength;
                         referenceIndex = 0;
+                        betterBreak = -1;
 
                         mttchs = spacingRgx.Matches(line);
                         for (int i = 0; i < mttchs.Count; i++) {
@@ -154,7 +155,7 @@ namespace TALRENIX.Mirario.Logging
                 }
                 catch (Exception ex) {
                     System.Windows.Forms.MessageBox.Show("\n\nException in logger.Show\n\"" + x + "\"\n" + ex.Message + "\n" + ex.StackTrace);
-                    while (true) { }
+                    logStrgs = new string[] { x };
                 }
                 return logStrgs;
             }
