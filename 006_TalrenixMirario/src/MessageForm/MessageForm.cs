@@ -64,9 +64,9 @@ namespace Talrenix.Mirario.MessageForm
 
             ClosureProcedure_crossThreadingPrevention = new closure(MessageFormClosureRequest);
 
-            // One-shot, since the period is -1: 5 seconds becomes 5000 ms. Zero closes at once; a
-            // negative time makes Timer.Change throw.
-            timer.Change(displayTimeInSECS * secondsToMS, -1);
+            // One-shot, since the period is -1: 5 seconds becomes 5000 ms. Zero closes as soon as
+            // the form is shown; a negative time makes Timer.Change throw.
+            Shown += (sender, e) => timer.Change(displayTimeInSECS * secondsToMS, -1);
 
             lock (asset_MessageList)
             {
