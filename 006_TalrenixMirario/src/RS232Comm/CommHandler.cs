@@ -600,7 +600,7 @@ namespace TALRENIX.Mirario.RS232Comm
                     if (Autosampler.p7x00_DLL.events.logger != null)
                     {
                         string trailer = string.Empty;
-                        if (lineReadIn.StartsWith(ErrorResponseInitialChars))
+                        if (lineReadIn.StartsWith(ErrorResponseInitialChars) && this.pCommand != null)
                             trailer = Talrenix.Mirario.ASX_7000.loggerMessages[22] +
                              Regex.Replace(this.pCommand.CommandAsTransmitted, @"\r", "") + "\")";
 
@@ -699,6 +699,7 @@ namespace TALRENIX.Mirario.RS232Comm
                                 // Drops the failed head together with its chained commands, then
                                 // starts the next transmission.
                                 case "RemoveChained":
+                                    pCommand = null;
                                     remove_FAILED_CommandChain();
                                     initiateTransmission();
                                     break;
@@ -712,7 +713,7 @@ namespace TALRENIX.Mirario.RS232Comm
 
                         // For "awaitResponse", the command stays current and queued, and its
                         // timing continues under CommCompliantClass.
-                        if (!this.analyticalResponseString.Equals("Response: awaitResponse"))   //  Response timing is handled within CommCompliantClass. Response
+                        if (!this.analyticalResponseString.Equals("Response: awaitResponse") && !this.analyticalResponseString.Equals("RemoveChained"))   //  Response timing is handled within CommCompliantClass. Response
                         {                                                                        //  will be reinvoked (awaitResponse) #RespTimeOut#
                             if (this.transmissibles.Peek().SequenceNumber != pCommand.SequenceNumber)
                             {
@@ -934,15 +935,16 @@ namespace TALRENIX.Mirario.RS232Comm
                     new object[] { Talrenix.Mirario.ASX_7000.messagesOutbound[11], RS232_Fault + currentCommandType,
                                                                                                 seconds_30_IN_SECS});
             #region InvokeTransmissionAlertHandler
-            if (pCommand.TransmissionAlert != null)
-                Autosampler.p7x00_DLL.events.sequesterTransmissionAlertHandler(new object[] { pCommand.TransmissionAlert,
-                                                                                              pCommand.CommandAsTransmitted,
+            if (lclPrt_CMD_BLK != null && lclPrt_CMD_BLK.TransmissionAlert != null)
+                Autosampler.p7x00_DLL.events.sequesterTransmissionAlertHandler(new object[] { lclPrt_CMD_BLK.TransmissionAlert,
+                                                                                              lclPrt_CMD_BLK.CommandAsTransmitted,
                                                                                               false});
             #endregion InvokeTransmissionAlertHandler
 
             // On timeout, the command is marked analysed, cleared as current, and its chain is
             // discarded. The link is then reported as severed.
-            pCommand.instCmd.AnalysisCompleted = true;
+            if (lclPrt_CMD_BLK != null)
+                lclPrt_CMD_BLK.instCmd.AnalysisCompleted = true;
             pCommand = null;
             transmissibles.removeHOL_AND_ChainedCommands();
 
@@ -1207,9 +1209,10 @@ namespace TALRENIX.Mirario.RS232Comm
             }
             catch (Exception _err)
             {
+                CommCompliantClass lclCmd = this.pCommand;
                 Autosampler.p7x00_DLL.events.sequesterCallToLogger(Talrenix.Mirario.ASX_7000.loggerMessages[33] +
                                                 Talrenix.Mirario.ASX_7000.loggerMessages[34] +
-                                                (this.pCommand.CmdName) +
+                                                (lclCmd != null ? lclCmd.CmdName : "unknown") +
                                                 Talrenix.Mirario.ASX_7000.loggerMessages[35] + _err.Message + "\n");
             }
         }
