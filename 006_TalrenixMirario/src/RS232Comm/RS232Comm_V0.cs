@@ -365,13 +365,13 @@ namespace TALRENIX.Mirario.RS232Comm
                     // e.g. echo at 4, terminator at 10 with length 1 gives 7.
                     endOfResponseLength = responses[0].Groups[0].Index - idx + responses[0].Groups[0].Length;
                     capturedResponse = pComm.textSegmentsFromSource.Substring(idx, endOfResponseLength);
-                    // Removes from position 0, not from idx, by the captured length; any text
-                    // ahead of the echo shifts into what stays behind.
-                    pComm.textSegmentsFromSource = pComm.textSegmentsFromSource.Remove(0, capturedResponse.Length);
+                    // Removes the captured reply, and the '?' and CR characters after it, from idx;
+                    // any text ahead of the echo stays in the buffer.
+                    pComm.textSegmentsFromSource = pComm.textSegmentsFromSource.Remove(idx, capturedResponse.Length);
                     Match terminator;
-                    if ((terminator = crsRemovalPattern.Match(pComm.textSegmentsFromSource)).Success)
+                    if ((terminator = crsRemovalPattern.Match(pComm.textSegmentsFromSource.Substring(idx))).Success)
                     {
-                        pComm.textSegmentsFromSource = pComm.textSegmentsFromSource.Substring(terminator.Groups[0].Length);
+                        pComm.textSegmentsFromSource = pComm.textSegmentsFromSource.Remove(idx, terminator.Groups[0].Length);
                     }
                     textSegments.Push(capturedResponse);
                 }
