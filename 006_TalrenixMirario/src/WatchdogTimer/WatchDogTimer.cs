@@ -91,8 +91,12 @@ namespace TALRENIX.Mirario.WatchdogTimer
 
         private void WDT_expiration(object unused)
         {
-            WatchDog.Dispose();
-            WatchDog = null;
+            Timer dog = Interlocked.Exchange(ref WatchDog, null);
+            if (dog == null)
+            {
+                return;
+            }
+            dog.Dispose();
             try
             {
                 if (WatchDogTimerHandler != null)
@@ -134,8 +138,11 @@ namespace TALRENIX.Mirario.WatchdogTimer
             // timer alone.
             if (IsActive)
             {
-                WatchDog.Dispose();
-                WatchDog = null;
+                Timer dog = Interlocked.Exchange(ref WatchDog, null);
+                if (dog != null)
+                {
+                    dog.Dispose();
+                }
             }
             // no else -- user's handler WILL reset WDT as needed
         }
