@@ -168,10 +168,10 @@ namespace passThruSpace {
     internal bool Piped { get; set; }
 
     /// <summary>
-    /// The leading empty alternative matches any string, so Piped is true whenever a pass-through
-    /// token list is seen.
+    /// Matches a literal pipe symbol, so Piped is true when the last pass-through token contains
+    /// one.
     /// </summary>
-    private Regex pipeSymbol = new Regex ( "|\r" );
+    private Regex pipeSymbol = new Regex ( "\\|" );
 
     internal PassThruInstance (string[] tokens) {
       PassThru = Piped = false;
@@ -240,9 +240,9 @@ namespace notational {
         }
         else
         {
-          // Integer path truncates on cast; "7 um" at -3 gives 7 x 10^-3, cast to 0, so "0 e-3".
+          // Integer path rescales as double; "7 um" at -3 gives 7 x 10^-3, so "0.007 e-3".
           var notationalValue = int.Parse (magnitude);
-          machineScaledQuantity = (notationalValue.RenderRescaledEntry (machineScalingFactor)).ToString();
+          machineScaledQuantity = (((double)notationalValue).RenderRescaledEntry (machineScalingFactor)).ToString();
         }
         machineScaledQuantity += " e" + desiredScaling.ToString();
       }
