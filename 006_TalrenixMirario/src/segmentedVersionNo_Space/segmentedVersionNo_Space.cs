@@ -101,13 +101,13 @@ namespace TALRENIX.Mirario.segmentedVersionNo_Space
         public String VersionNumber_AsString { get; protected set; }
 
         protected String revisionChars { get; set; }
-        public String RevisionChars { get { return String.Copy(revisionChars); } }
+        public String RevisionChars { get { return String.Copy(revisionChars ?? String.Empty); } }
 
         public String SourceString { get { return String.Copy(sourceStg); } }
 
         public override string ToString()
         {
-            return String.Copy(VersionNumber_AsString);
+            return String.Copy(VersionNumber_AsString ?? String.Empty);
         }
 
         public bool Dotted { get; protected set; }
@@ -173,18 +173,20 @@ namespace TALRENIX.Mirario.segmentedVersionNo_Space
 
 
         /// <summary>
-        /// Compares packed numbers only, ignoring revision letters; throws when one side is dotted
-        /// and the other is not.
+        /// Compares packed numbers, dotted ones scaled to the same segment count, ignoring revision
+        /// letters; throws when one side is dotted and the other is not.
         /// </summary>
         public static int Compare(VersionNo a, VersionNo b)
         {
             if (a.Dotted != b.Dotted)
                 throw new System.Exception(mixedFormat);
 
-            if (a.packedVerNo < b.packedVerNo)
+            uint[] versionNumbers = a.Dotted ? equalizeScaling((SegmentedVerNo)a, (SegmentedVerNo)b) : new uint[] { a.packedVerNo, b.packedVerNo };
+
+            if (versionNumbers[LHS] < versionNumbers[RHS])
                 return -1;
 
-            if (a.packedVerNo > b.packedVerNo)
+            if (versionNumbers[LHS] > versionNumbers[RHS])
                 return 1;
 
             return 0;
