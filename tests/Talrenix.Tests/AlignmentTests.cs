@@ -101,6 +101,11 @@ namespace Talrenix.Tests
             Assert.False(invalid.ExtractAlignmentData(WriteFile(broken, 1), out var invalidMsg));
             Assert.Equal(Resources.Msg_InvalideAlignmentFile, invalidMsg);
 
+            Assert.False(new AlignmentData().ExtractAlignmentData(_dir + "missing.S23", out var missingMsg));
+            Assert.Equal(Resources.Msg_InvalideAlignmentFile, missingMsg);
+            Assert.False(new AlignmentData().ExtractAlignmentData(WriteFile(Zone("Row", Layouts["Row"][0], Layouts["Row"][1]), 1, ""), out var zOrderMsg));
+            Assert.NotEmpty(zOrderMsg);
+
             File.WriteAllText(_dir + "bad.S23", "<AlignmentFile><Zones>");
             Assert.False(new AlignmentData().ExtractAlignmentData(_dir + "bad.S23", out var xmlMsg));
             Assert.NotEmpty(xmlMsg);

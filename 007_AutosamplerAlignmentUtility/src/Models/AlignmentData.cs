@@ -133,8 +133,12 @@ namespace Autosampler_Alignment_Utility.Models
         public bool ExtractAlignmentData(string filePath, out string erMsg)
         {
             erMsg = string.Empty;
-            // A missing file is not reported here; the method falls through with whatever _xdoc
-            // was loaded before, which is null on the first call.
+            // A missing file is reported as an invalid alignment file.
+            if (!File.Exists(filePath))
+            {
+                erMsg = Properties.Resources.Msg_InvalideAlignmentFile;
+                return false;
+            }
             if (File.Exists(filePath))
             {
                 try
@@ -147,8 +151,7 @@ namespace Autosampler_Alignment_Utility.Models
                     return false;
                 }
             }
-            // A load failure returns above, so this is only reached with a loaded document or with
-            // the previous or null one.
+            // A missing file or a load failure returns above, so this is only reached with a loaded document.
             return ReadAlignmentData(_xdoc, out erMsg);
         }
         #endregion PublicMethods
@@ -193,15 +196,15 @@ namespace Autosampler_Alignment_Utility.Models
                     MaxXTravel = data.maxXTravel;
                     MaxYTravel = data.maxYTravel;
                     // Any value other than "true" in any case counts as false.
-                    DoZHeightAlignment = data.doZHeightAlignment.ToLower().Equals("true");
+                    DoZHeightAlignment = string.Equals(data.doZHeightAlignment, "true", StringComparison.OrdinalIgnoreCase);
                     OriginX = data.originX;
                     OriginY = data.originY;
                     // ZOrder must be a comma-separated list of integers with no empty entries,
-                    // e.g. "3,1,2" gives [3, 1, 2]; "3,,2" makes int.Parse throw a
-                    // FormatException, which the XmlException handler below does not catch.
-                    ZOrder = data.zOrder.Split(',').Select(int.Parse).ToList();
+                    // e.g. "3,1,2" gives [3, 1, 2]; "3,,2" or a missing ZOrder makes int.Parse throw a
+                    // FormatException, which is reported as an error below.
+                    ZOrder = (data.zOrder ?? string.Empty).Split(',').Select(int.Parse).ToList();
                     ZoneCnt = data.zoneCnt;
-                    ExplicitZoneSet = data.explicitZoneSet.ToLower().Equals("true");
+                    ExplicitZoneSet = string.Equals(data.explicitZoneSet, "true", StringComparison.OrdinalIgnoreCase);
                     ASX_Model = data.asxModel;
                 }
 
@@ -299,6 +302,11 @@ namespace Autosampler_Alignment_Utility.Models
                 erMsg = ex.Message;
                 return false;
             }
+            catch (FormatException ex)
+            {
+                erMsg = ex.Message;
+                return false;
+            }
 
             // Replaced on every read, so values from an earlier file do not linger in these lists.
             AlignmentVariables = new List<AlignmentVariables>();
@@ -325,9 +333,9 @@ namespace Autosampler_Alignment_Utility.Models
             // even on success.
             if ((ZoneParameters.Count < 1))
             {
-                // ZoneCnt is null when the Zones element or its Count attribute is absent; this
-                // line then throws instead of reporting the file as invalid.
-                if (ZoneCnt.Equals("0"))
+                // ZoneCnt is null when the Zones element or its Count attribute is absent; the
+                // file is then reported as invalid.
+                if ("0".Equals(ZoneCnt))
                 {
                     // The Original file contained no sample zones only Origin point is valid.
                     erMsg = Properties.Resources.Msg_Origin_Only;
