@@ -170,6 +170,10 @@ namespace Talrenix.Tests
             Assert.True(await zone.ProvideNextTestPoint());
             Assert.Equal((RectangleName.TestPoint, 0), (zone.ActiveRectangle, zone.ZoneIdx));
             Assert.Equal((60.0, 50.0), (double.Parse(zone.X), double.Parse(zone.Y)));
+            // Jogging at a test point leaves the last landmark's adjusted position alone.
+            var lastMark = zone.LandMarks[2].UserAdjustedX;
+            zone.X = "61";
+            Assert.Equal(lastMark, zone.LandMarks[2].UserAdjustedX);
             Assert.False(await zone.ProvideNextTestPoint());
         }
 

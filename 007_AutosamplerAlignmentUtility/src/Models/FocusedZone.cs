@@ -346,9 +346,9 @@ namespace Autosampler_Alignment_Utility.Models
                     TestPointIdx++;
                 }
                     );
-                // Edits made after this still go to the land mark at LandMarkIdx - 1. Test points
+                // Edits made after this are not stored on any land mark. Test points
                 // get no user-adjusted values from these setters.
-                AllowUpdatesToUserAdjustedCoords = true;
+                AllowUpdatesToUserAdjustedCoords = false;
                 return true;
             }
             else
