@@ -65,8 +65,8 @@ namespace Talrenix.logging
             loggerName = Math.Abs(logFile.GetHashCode()).ToString();
             //logger name must be unique
             logger = LogManager.GetLogger(loggerName);
-            //Create a logging configuration that can be associated with a file, 
-            Configuration = new LoggingConfiguration();
+            //Use the shared logging configuration, or create one, so it can be associated with a file, 
+            Configuration = LogManager.Configuration ?? new LoggingConfiguration();
             logFileTarget = new FileTarget(loggerName);
             Configuration.AddTarget(logFileTarget);
             //set up connection to logfile and provide format
@@ -84,11 +84,11 @@ namespace Talrenix.logging
         /// </summary>
         ~Logging()
         {
-            // This runs on the finalizer thread at an unspecified time, and it reapplies only the
-            // configuration this instance built.
+            // This runs on the finalizer thread at an unspecified time, and it refreshes loggers only
+            // when the configuration it edited is still the active one.
             Configuration.LoggingRules.Remove(infoRule);
             Configuration.RemoveTarget(loggerName);
-            LogManager.Configuration = Configuration;
+            if (ReferenceEquals(LogManager.Configuration, Configuration)) LogManager.ReconfigExistingLoggers();
             logger = null;
         }
 
