@@ -986,7 +986,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                      });
          }
 
-         return true;
+         return erasedOrgOffset && origenModeEnabled;
       }
 
 
@@ -1198,7 +1198,8 @@ namespace Autosampler_Alignment_Utility.ViewModels
                   break;
                }
 
-               await MoveRelativeZ(incZby50, true);
+               if (!await MoveRelativeZ(incZby50, true))
+                  break;
 
                var vialCheckRsp = await Portal.Autosampler.CustomCommandAsync("VIALCHECK", 1000);
                vialDetected = vialCheckRsp.Contains("1");
@@ -2107,7 +2108,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
          // Compare the file's autosampler model against the connected autosampler model.
          // This will prevent the user from trying to open the incorrect alignment file.
          if (!string.IsNullOrWhiteSpace(alignmentData.ASX_Model) &&
-             !Regex.IsMatch(alignmentData.ASX_Model, AUTOSAMPLER_MODEL))
+             !Regex.IsMatch(alignmentData.ASX_Model, AUTOSAMPLER_MODEL ?? string.Empty))
          {
             AttentionIconVisibility = Visibility.Visible;
             await AddToRitchText("Invalide file selection!");
