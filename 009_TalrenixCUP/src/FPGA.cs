@@ -111,9 +111,9 @@ namespace Talrenix.CUP
                         break;
                     case MCSRecord.Data:
                         UInt32 dataAddress = startSegmentAddress + address;
-                        // The buffer grows by only 65536 bytes each time, so a jump of more than
-                        // one bank ahead still overruns it.
-                        if (dataAddress + data.Length > buffer.Length)
+                        // The buffer grows by 65536 bytes at a time until the record fits, even
+                        // after a jump of more than one bank ahead.
+                        while (dataAddress + data.Length > buffer.Length)
                         {
                             Array.Resize(ref buffer, buffer.Length + UInt16.MaxValue + 1);
                         }

@@ -202,6 +202,12 @@ namespace Talrenix.Tests
             Assert.Equal(0x10002, fpga.Data.Length);
             Assert.Equal(new byte[] { 0xAA, 0xBB }, fpga.Data.Skip(0x10000));
 
+            // Two banks ahead of the buffer's end: it grows until the record fits.
+            Write("d.mcs", ":020000040002F8\n:02000000AABB99\n:00000001FF\n");
+            var far = new FPGA { Version = "d" };
+            far.Load(dir);
+            Assert.Equal(0x20002, far.Data.Length);
+
             Write("b.mcs", ":0400000001020304F3\n:00000001FF\n");
             var e = Assert.Throws<InvalidDataException>(() => new FPGA { Version = "b" }.Load(dir));
             Assert.Equal("Line 1: Invalid checksum", e.Message);
