@@ -129,8 +129,12 @@ namespace Talrenix.Pipelines
             catch (PipelineException e)
             {
                 State = PipeActionState.Error;
-                progress.Report("\n" + Name + " Failed");
-                OnError(ref context, e);
+                try
+                {
+                    progress.Report("\n" + Name + " Failed");
+                    OnError(ref context, e);
+                }
+                catch { }
             }
             catch (Exception e) when (e is ThreadAbortException || e is OperationCanceledException)
             {
@@ -144,13 +148,21 @@ namespace Talrenix.Pipelines
                 }
                 catch { }//Progress was canceled too
 
-                OnError(ref context, e);
+                try
+                {
+                    OnError(ref context, e);
+                }
+                catch { }
             }
             catch (Exception ex)
             {
                 State = PipeActionState.Error;
-                progress.Report("\n" + Name + " Exception: " + ex.Message);
-                OnError(ref context, ex);
+                try
+                {
+                    progress.Report("\n" + Name + " Exception: " + ex.Message);
+                    OnError(ref context, ex);
+                }
+                catch { }
             }
         }
         public void Cancel()
