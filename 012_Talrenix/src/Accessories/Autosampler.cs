@@ -8,6 +8,7 @@ using Talrenix.Accessories.Interfaces;
 using Talrenix.Portal.Communication;
 using Talrenix.Portal.Properties;
 using System.IO.Ports;
+using System.Globalization;
 
 namespace Talrenix.Accessories
 {
@@ -282,7 +283,7 @@ namespace Talrenix.Accessories
             float depth;
             // The reply is parsed as a float and truncated toward zero, so "23.8\r" gives 23; an
             // empty or non-numeric reply gives -1.
-            return (float.TryParse(respone.Replace("\r", string.Empty), out depth) ? (int)depth : -1);
+            return (float.TryParse(respone.Replace("\r", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out depth) ? (int)depth : -1);
         }
 
         public async Task<bool> DetectAxisHit(int axis, float minDist, float maxDist)
