@@ -48,6 +48,17 @@ namespace Talrenix.Tests
         }
 
         [Fact]
+        public async Task BalanceAveragingOnALostLinkGivesUpWithTheFailureValue()
+        {
+            var portal = new Portal.Portal(Portal.Portal.AutosamplerModel.Any);
+            await portal.Open("/dev/no-such-autosampler-port");
+
+            var average = Task.Run(() => portal.Balance.Hypbrid_QueryAndGetAverage());
+            Assert.Same(average, await Task.WhenAny(average, Task.Delay(10000)));
+            Assert.Equal(9999, await average);
+        }
+
+        [Fact]
         public async Task SyringeConvertsVolumesToStepsAndFlowToVelocity()
         {
             var portal = new Portal.Portal(Portal.Portal.AutosamplerModel.Any);

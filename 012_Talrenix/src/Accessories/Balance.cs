@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Talrenix.Accessories.Commands;
 using Talrenix.Accessories.EventArgs;
@@ -50,7 +51,7 @@ namespace Talrenix.Accessories
             double weight;
             // Any reply that is not a plain number, including an empty or timed-out one, returns
             // -1.
-            if (double.TryParse(response, out weight))
+            if (double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
             {
                 return weight;
             }
@@ -75,7 +76,7 @@ namespace Talrenix.Accessories
                 double weight;
                 // Only a reply marked ST counts as stable; US or EC replies make the loop query
                 // again.
-                if (response.Length == 3 && response[0] == "ST" && double.TryParse(response[1], out weight))
+                if (response.Length == 3 && response[0] == "ST" && double.TryParse(response[1], NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
                 {
                     return weight;
                 }
@@ -94,11 +95,15 @@ namespace Talrenix.Accessories
             //once for testing and second for real. 
             await WriteAndDriveAutosamplerStatusToListeners_stg(cmd, 3000, "Immediate weight query timed out.", null, MessageType.Log);
 
-            // Exactly eleven parsed readings are collected. Each bad reply undoes its count, so
-            // the loop does not end while the device keeps sending unparsable replies, for example
-            // when the port is closed.
+            // Exactly eleven parsed readings are collected. Each bad reply undoes its count; after
+            // 201 queries without eleven readings it returns 9999 as the failure value.
+            int attempts = 0;
             for (int i = 0; i <= 10; i++)
             {
+                if (++attempts > 201)
+                {
+                    return 9999;
+                }
                 string str1 = await WriteAndDriveAutosamplerStatusToListeners_stg(cmd, 3000, "Immediate weight query timed out.", null, MessageType.Log);
                 string[] response = str1.Split(delemitter, System.StringSplitOptions.RemoveEmptyEntries);
 
@@ -106,7 +111,7 @@ namespace Talrenix.Accessories
                 if (response.Length == 3)
                 {
                     // Stability is not checked, so US readings are averaged along with ST ones.
-                    if (double.TryParse(response[1], out weight))
+                    if (double.TryParse(response[1], NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
                     {
                         collecton.Add(weight);
                         continue;
@@ -140,7 +145,7 @@ namespace Talrenix.Accessories
             string[] response = startStg.Split(delemitter, System.StringSplitOptions.RemoveEmptyEntries);
             double weight; 
             // Takes the value with no stability check; any other shape of reply returns 9999.
-            if(response.Length == 3 && double.TryParse(response[1], out weight))
+            if(response.Length == 3 && double.TryParse(response[1], NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
             {
                 return weight;
             }
@@ -154,7 +159,7 @@ namespace Talrenix.Accessories
             string startStg = await WriteAndDriveAutosamplerStatusToListeners_stg(cmd, 3000, "Continuous weight query timed out.", null, MessageType.Log);
             string[] response = startStg.Split(delemitter, System.StringSplitOptions.RemoveEmptyEntries);
             double weight;
-            if (response.Length == 3 && double.TryParse(response[1], out weight))
+            if (response.Length == 3 && double.TryParse(response[1], NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
             {
                 return weight;
             }
@@ -244,7 +249,7 @@ namespace Talrenix.Accessories
 
         /// <summary>
         /// Works like the autosampler helper: it skips sending and reporting when the port is
-        /// closed or busy, and an empty reply counts as success.
+        /// closed or busy, and the reply then stays empty, which counts as an error.
         /// </summary>
         private async Task<bool> WriteAndDriveAutosamplerStatusToListeners_bool(string sndCommand, int timeout, string timeOut_Cst_msg, string cmdAlias = null)
         {
