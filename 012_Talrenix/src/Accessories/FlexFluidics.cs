@@ -3,6 +3,7 @@ using Talrenix.Accessories.EventArgs;
 using Talrenix.Accessories.Interfaces;
 using Talrenix.Portal.Communication;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 
 namespace Talrenix.Accessories
@@ -44,7 +45,7 @@ namespace Talrenix.Accessories
         public async Task<double> GetPosition()
         {
             var timeOut_Cst_msg = "Get Flex Fluidics position timed out.";
-            if (double.TryParse(await WriteAndDriveAutosamplerStatusToListeners_stg("SYR_GET_POS", 1000, timeOut_Cst_msg), out double flexPos))
+            if (double.TryParse(await WriteAndDriveAutosamplerStatusToListeners_stg("SYR_GET_POS", 1000, timeOut_Cst_msg), NumberStyles.Float, CultureInfo.InvariantCulture, out double flexPos))
             {
                 return flexPos;
             }
@@ -60,7 +61,7 @@ namespace Talrenix.Accessories
         public async Task<double> GetSpeed()
         {
             var timeOut_Cst_msg = "Get Flex Fluidics speed timed out.";
-            if (double.TryParse(await WriteAndDriveAutosamplerStatusToListeners_stg("SYR_GET_SPD", 1000, timeOut_Cst_msg), out double flexSpeed))
+            if (double.TryParse(await WriteAndDriveAutosamplerStatusToListeners_stg("SYR_GET_SPD", 1000, timeOut_Cst_msg), NumberStyles.Float, CultureInfo.InvariantCulture, out double flexSpeed))
             {
                 return flexSpeed;
             }
@@ -117,13 +118,13 @@ namespace Talrenix.Accessories
         }
 
         /// <summary>
-        /// The volume is formatted with the current culture's double-to-string conversion, unlike
+        /// The volume is formatted with the invariant culture's double-to-string conversion, unlike
         /// the string-based overloads.
         /// </summary>
         public async Task<bool> Respire_REL_NoWait(double vol_uL)
         {
             var timeOut_Cst_msg = "Flex Fluidics syringe respire timed out.";
-            var command = "SYR_ASYNC_REL-" + vol_uL; ;
+            var command = "SYR_ASYNC_REL-" + vol_uL.ToString(CultureInfo.InvariantCulture); ;
             return await WriteAndDriveAutosamplerStatusToListeners_bool(command, 1000, timeOut_Cst_msg);
         }
 
