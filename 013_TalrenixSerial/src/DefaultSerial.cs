@@ -1,3 +1,4 @@
+using System;
 using System.IO.Ports;
 
 namespace Talrenix.Serial
@@ -172,13 +173,14 @@ namespace Talrenix.Serial
         public override string ReadLine() => port.ReadLine();
 
         /// <summary>
-        /// port.Read may return fewer bytes than count. The unread tail of the buffer stays zero,
-        /// and the count actually read is not returned.
+        /// port.Read may return fewer bytes than count. The returned array is trimmed to hold
+        /// only the bytes actually read.
         /// </summary>
         public override byte[] Read(int count)
         {
             byte[] buffer = new byte[count];
-            port.Read(buffer, 0, buffer.Length);
+            int read = port.Read(buffer, 0, buffer.Length);
+            Array.Resize(ref buffer, read);
             return buffer;
         }
 

@@ -68,7 +68,7 @@ namespace Talrenix.Serial
         string ReadLine();
 
         /// <summary>
-        /// May return a full-length array even when fewer bytes arrived.
+        /// May return fewer bytes than count when fewer arrived.
         /// </summary>
         byte[] Read(int count);
 
