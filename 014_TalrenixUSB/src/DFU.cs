@@ -20,16 +20,17 @@ namespace Talrenix.USB
         private static readonly Regex rxdev = new Regex("\\[([a-fA-F0-9]{4}:[a-fA-F0-9]{4})\\]");
 
         /// <summary>
-        /// Field groups stop at commas, so a name or serial containing a comma makes that line fail
-        /// to match.
+        /// Unquoted field groups stop at commas; the quoted name and serial groups stop at the
+        /// closing quote.
         /// </summary>
-        private static readonly Regex DFUInfoRegex = new Regex(@"\[(?<VID>.*):(?<PID>.*)\] ver=(?<VER>[^,]*), devnum=(?<DEVNUM>[^,]*), cfg=(?<CFG>[^,]*), intf=(?<INTF>[^,]*), path=""(?<PATH>[^,]*)"", alt=(?<ALT>[^,]*), name=""(?<NAME>[^,]*)"", serial=""(?<SERIAL>[^,]*)""", RegexOptions.Compiled);
+        private static readonly Regex DFUInfoRegex = new Regex(@"\[(?<VID>.*):(?<PID>.*)\] ver=(?<VER>[^,]*), devnum=(?<DEVNUM>[^,]*), cfg=(?<CFG>[^,]*), intf=(?<INTF>[^,]*), path=""(?<PATH>[^,]*)"", alt=(?<ALT>[^,]*), name=""(?<NAME>[^""]*)"", serial=""(?<SERIAL>[^""]*)""", RegexOptions.Compiled);
 
         public static (int code, string output) Run(params string[] args)
         {
-            // Output is read only after exit, so a tool that fills the redirected stdout or stderr
-            // pipe could block until the 10 s timeout.
+            // Stdout and stderr are drained while waiting, so a full pipe cannot block the tool.
             Process process = Process.Start(GetProcessStartInfo(args));
+            var outputTask = process.StandardOutput.ReadToEndAsync();
+            var errorTask = process.StandardError.ReadToEndAsync();
 
             if (!process.WaitForExit(10000))
             {
@@ -38,7 +39,7 @@ namespace Talrenix.USB
                 process.Close();
                 throw new Exception("DFU timed out");
             }
-            var output = process.StandardOutput.ReadToEnd();
+            var output = outputTask.Result;
             return (process.ExitCode, output);
         }
 
@@ -85,6 +86,8 @@ namespace Talrenix.USB
             ProcessStartInfo startInfo = GetProcessStartInfo(args);
 
             var process = Process.Start(startInfo);
+            var outputTask = process.StandardOutput.ReadToEndAsync();
+            var errorTask = process.StandardError.ReadToEndAsync();
 
             var task = Task.Run(async () =>
             {
@@ -93,7 +96,7 @@ namespace Talrenix.USB
                 {
                     if (process.HasExited)
                     {
-                        var output = process.StandardOutput.ReadToEnd();
+                        var output = await outputTask;
 
                         return (process.ExitCode, output); //exit normally
                     }
