@@ -18,7 +18,7 @@ namespace Talrenix.USB.Windows
         /// Groups 1 and 2 are the hex VID and PID; group 3 is the segment between the next '#'
         /// characters, which is reported as the device id.
         /// </summary>
-        private static readonly Regex devicePathRegex = new Regex("#VID_(.{4})&PID_(.{4}).*#(.*?)#");
+        private static readonly Regex devicePathRegex = new Regex("#VID_(.{4})&PID_(.{4}).*#(.*?)#", RegexOptions.IgnoreCase);
 
         private IntPtr notificationHandle;
 
