@@ -219,8 +219,8 @@ namespace Talrenix.WPF.Controls
           if (isKeyboardDevice)
           {
             // A keyboard press has no pointer position, so the reaction is centred on the control
-            // and uses the padded diagonal from OnSizeChanged as its diameter.
-            this.ReactionSize = this.ParentDiagonal;
+            // and uses the focus size from OnSizeChanged as its diameter.
+            this.ReactionSize = this.FocusSize;
             this.ReactionX = this.CenterX - this.ReactionSize / 2.0;
             this.ReactionY = this.CenterY - this.ReactionSize / 2.0;
           }
