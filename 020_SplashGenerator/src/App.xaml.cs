@@ -121,6 +121,7 @@ namespace SplashGenerator
             {
                 if (acceptFailure) return assembly;
                 Error(path + " not found");
+                return assembly;
             }
 
             // Retrieve data
