@@ -253,7 +253,7 @@ namespace XpressConfig
                             {
                                 // On failure RunCmdList has already called Stop where it detected
                                 // the error, so the code just returns. A false ContextSet result
-                                // gives no explicit exit code.
+                                // exits with InvalidArgument.
                                 return;
                             }
                         }
@@ -423,7 +423,12 @@ namespace XpressConfig
 
                 // Arguments are assigned to fields directly, so range checking happens only
                 // through ContextSet.
-                return _methodSettingsData.ContextSet;
+                if (!_methodSettingsData.ContextSet)
+                {
+                    Stop((int)exitCodes.InvalidArgument);
+                    return false;
+                }
+                return true;
             }
             return true;
         }
