@@ -40,7 +40,10 @@ namespace XpressConfig
         {
             get
             {
-                return stringBuilder.ToString();
+                lock (stringBuilder)
+                {
+                    return stringBuilder.ToString();
+                }
             }
         }
 
@@ -108,15 +111,21 @@ namespace XpressConfig
             if (Xdoc != null)
             {
                 // All Xpress entries are removed before the new one is added. This assumes the
-                // root element is Ports; otherwise Element returns null and the call throws.
-                Xdoc.Descendants(TOOL_TYPE)
-                    .Select(item => item)
-                    .Remove();
+                // root element is Ports; otherwise Element returns null and the update is skipped.
+                try
+                {
+                    Xdoc.Descendants(TOOL_TYPE)
+                        .Select(item => item)
+                        .Remove();
 
-                Xdoc.Element(PORTS).Add(
-                    new XElement(TOOL_TYPE, comPort));
+                    Xdoc.Element(PORTS).Add(
+                        new XElement(TOOL_TYPE, comPort));
 
-                Xdoc.Save(FilePathProvider.ToRecentlyUsedComs);
+                    Xdoc.Save(FilePathProvider.ToRecentlyUsedComs);
+                }
+                catch
+                {
+                }
             }
         }
 
@@ -215,7 +224,10 @@ namespace XpressConfig
         { 
             // The buffer is cleared before each send, so Response holds only the reply to the
             // latest command.
-            stringBuilder.Clear();
+            lock (stringBuilder)
+            {
+                stringBuilder.Clear();
+            }
 
             if (serialPort.IsOpen)
             {
@@ -249,9 +261,13 @@ namespace XpressConfig
         /// <param name="args"></param>
         private void ResponseHandler(object sender, SerialDataReceivedEventArgs args)
         {
-            // This runs on a serial port worker thread while the caller polls Response, and
-            // StringBuilder has no locking.
-            stringBuilder.Append(serialPort.ReadExisting());
+            // This runs on a serial port worker thread while the caller polls Response, so
+            // access to the StringBuilder is locked.
+            var data = serialPort.ReadExisting();
+            lock (stringBuilder)
+            {
+                stringBuilder.Append(data);
+            }
         }
 
     }// public class Instrument
