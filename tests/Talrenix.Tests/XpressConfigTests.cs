@@ -108,6 +108,9 @@ namespace Talrenix.Tests
                 var demo = Texts(CmdList.DemoPS, method, syringe);
                 Assert.Equal(@"@\/2V600R", demo[0]);
                 Assert.Contains(@"@\/2V600IA1500R", demo);
+                // At 60 ml/min the pull lasts half a second, counted as one.
+                method.SyringeSpeed = 60M;
+                Assert.Contains(@"@\/2V3000IA1500R", Texts(CmdList.DemoPS, method, syringe));
             }
             finally
             {

@@ -31,8 +31,8 @@ namespace XpressConfig.Models.CommandLibrary
 
             decimal speed = _methodSettingsData.SyringeSpeed;
             // Speed is divided by 60, so with speed 6 and volume 0.5 the pull takes 5 seconds; a
-            // result under one second truncates to 0 and the next division throws.
-            int speedSeconds = (int)(totalVol / (speed / 60));
+            // result under one second truncates and is held at 1 for the next division.
+            int speedSeconds = System.Math.Max(1, (int)(totalVol / (speed / 60)));
             // Integer division truncates before doubling: 1500 steps over 5 seconds gives 600.
             int pullVelocity = (stepVol / speedSeconds) * 2;
 
@@ -77,9 +77,9 @@ namespace XpressConfig.Models.CommandLibrary
             // This equation gives the velocity that matches
             // the speed available in the software.
             int stepVol = (int)((plungerRes * (totalVol * 1000)) / syringeSize);
-            // The same truncation as the sample pull applies; a pull shorter than one second makes
-            // the next line divide by zero.
-            int speedSeconds = (int)(totalVol / (speed / 60));
+            // The same truncation as the sample pull applies; a pull shorter than one second counts
+            // as one second for the next line.
+            int speedSeconds = System.Math.Max(1, (int)(totalVol / (speed / 60)));
             int pullVelocity = (stepVol / speedSeconds) * 2;
             // Only the velocity is set here; with no move, R applies the new speed alone.
             FullCmdName = "@\\/" + address + "V" + pullVelocity + "R";
