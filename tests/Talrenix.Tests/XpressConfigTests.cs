@@ -1,7 +1,9 @@
 extern alias Xpress;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xpress::XpressConfig;
 using Xpress::XpressConfig.Models;
 using Xpress::XpressConfig.Models.CommandLibrary;
@@ -111,6 +113,18 @@ namespace Talrenix.Tests
                 // At 60 ml/min the pull lasts half a second, counted as one.
                 method.SyringeSpeed = 60M;
                 Assert.Contains(@"@\/2V3000IA1500R", Texts(CmdList.DemoPS, method, syringe));
+
+                // The file's invariant decimals read back the same under a comma-decimal culture.
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Assert.Equal(1.36M, new SyringeSettingsData(source, out _).SyringeParams.LoopVolume);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
             }
             finally
             {

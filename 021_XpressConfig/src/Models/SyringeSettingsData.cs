@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -120,13 +121,13 @@ namespace XpressConfig.Models
                 // A missing or non-numeric address defaults to 1. The numeric fields below default
                 // to 0 instead, so a value of 0 means absent or unparsable.
                 syringeParams.Address = int.TryParse(item.address, out int _num_address) ? _num_address : 1;
-                syringeParams.SyringeSize_mcl = decimal.TryParse(item.syringeSize, out decimal _num_syringeSize) ? _num_syringeSize : 0.0M;
-                syringeParams.PlungerResolution = decimal.TryParse(item.plungerRes, out decimal _num_plungerRes) ? _num_plungerRes : 0.0M;
+                syringeParams.SyringeSize_mcl = decimal.TryParse(item.syringeSize, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal _num_syringeSize) ? _num_syringeSize : 0.0M;
+                syringeParams.PlungerResolution = decimal.TryParse(item.plungerRes, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal _num_plungerRes) ? _num_plungerRes : 0.0M;
                 syringeParams.Solution = item.solution;
-                syringeParams.LoopVolume = decimal.TryParse(item.loopVolumes, out decimal _num_loopVol) ? _num_loopVol : 0.0M;
-                syringeParams.TotalPullVolume = decimal.TryParse(item.totalPullVolume, out decimal _num_pullVol) ? _num_pullVol : 0.0M;
-                syringeParams.SyringeSpeed = decimal.TryParse(item.syringeSpeed, out decimal _num_speed) ? _num_speed : 0.0M;
-                syringeParams.RinseVolume = decimal.TryParse(item.rinseVolume, out decimal _num_rinseVolume) ? _num_rinseVolume : 0.0M;
+                syringeParams.LoopVolume = decimal.TryParse(item.loopVolumes, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal _num_loopVol) ? _num_loopVol : 0.0M;
+                syringeParams.TotalPullVolume = decimal.TryParse(item.totalPullVolume, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal _num_pullVol) ? _num_pullVol : 0.0M;
+                syringeParams.SyringeSpeed = decimal.TryParse(item.syringeSpeed, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal _num_speed) ? _num_speed : 0.0M;
+                syringeParams.RinseVolume = decimal.TryParse(item.rinseVolume, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal _num_rinseVolume) ? _num_rinseVolume : 0.0M;
             }
         }
     }
