@@ -95,10 +95,9 @@ namespace Talrenix.logging
 
             // Create logger, configuration and file target for NLog
             logger = LogManager.GetLogger(loggerName);
-            // Assigning LogManager.Configuration replaces the whole process-wide NLog
-            // configuration. Each new Logging instance therefore drops the rules and targets set
-            // up by the one before it.
-            Configuration = new LoggingConfiguration();
+            // The process-wide NLog configuration is reused when one exists, so each new Logging
+            // instance adds its rule and target alongside those set up before it.
+            Configuration = LogManager.Configuration ?? new LoggingConfiguration();
             logFileTarget = new FileTarget(loggerName);
 
             // Assign target to configuration, and set file / layout format
@@ -116,18 +115,23 @@ namespace Talrenix.logging
             Configuration.LoggingRules.Add(infoRule);
             // Only events from Info through Fatal are written, so Debug and Trace messages are
             // dropped.
-            LogManager.Configuration = Configuration;
+            if (LogManager.Configuration != Configuration)
+                LogManager.Configuration = Configuration;
+            else
+                LogManager.ReconfigExistingLoggers();
         }
 
         // ========================================================================
         ~Logging()
         {
-            // This runs on the finalizer thread at an unpredictable time. It edits the shared
-            // configuration object and reapplies it, so it can also affect whichever instance
-            // configured NLog most recently.
+            // This runs on the finalizer thread at an unpredictable time. It removes this
+            // instance's rule and target and refreshes loggers only if that configuration is active.
+            if (Configuration == null)
+                return;
             Configuration.LoggingRules.Remove(infoRule);
             Configuration.RemoveTarget(loggerName);
-            LogManager.Configuration = Configuration;
+            if (LogManager.Configuration == Configuration)
+                LogManager.ReconfigExistingLoggers();
 
             logger = null;
         }// ~Logging()
