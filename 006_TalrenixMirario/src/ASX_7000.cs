@@ -153,10 +153,10 @@ namespace Talrenix.Mirario
       /// </summary>
       public virtual Regex dvcSpecific_VER_Regex {
         get {
-          String be_this = "TALRENIX Technologies (MVX|ASX)-7\\d{3}(HR)? (.*\\s)?V \\d+\\.\\d+\\.\\d+ (\\w )?" +
+          String versionBannerPattern = "TALRENIX Technologies (MVX|ASX)-7\\d{3}(HR)? (.*\\s)?V \\d+\\.\\d+\\.\\d+ (\\w )?" +
                            "(\\d{1,2}[-/\\s](\\d{1,2}|[A-Za-z]{3})[-/\\s]\\d{2,4}|[A-Z]{3}\\s+\\d{1,2}\\s+\\d{2,4})" +
                            ", Build \\d+,(\\d{1,2}[-/\\s](\\d{1,2}|[A-Za-z]{3})[-/\\s]\\d{2,4}|[A-Z]{3}\\s+\\d{1,2}\\s+\\d{2,4})";
-          return new Regex (String.Format (@"({0}|{1})\r", ERROR_PATTERN, be_this),
+          return new Regex (String.Format (@"({0}|{1})\r", ERROR_PATTERN, versionBannerPattern),
                             RegexOptions.IgnoreCase);
         }
       }
@@ -662,7 +662,7 @@ namespace Talrenix.Mirario
           return description;
         }
 
-      private String selfie ()
+      private String platformSummary ()
         {
           return "\nPlatform descriptor ...\nDevice:  " + deviceModel +
                  "\nTALRENIX SerNo:  "             + TALRENIX_SerialNo +
@@ -963,7 +963,7 @@ namespace Talrenix.Mirario
       /// Interrupt raises ThreadInterruptedException in that thread at its current or next blocking
       /// call.
       /// </summary>
-      internal void AWAKE_SweetPrince (Object sender, EventArgs e)
+      internal void InterruptWaitingThread (Object sender, EventArgs e)
         {
           Thread thread = (Thread) sender;
           if (thread != null)
@@ -1051,7 +1051,7 @@ namespace Talrenix.Mirario
             {
               p7x00_DLL = new ASX_7x00 (venue, null, null, null, null, null, null, venue.UserIntfc = this);
             }
-          p7x00_DLL.events.sequesterCallToLogger (selfie ());
+          p7x00_DLL.events.sequesterCallToLogger (platformSummary ());
           p7x00_DLL.events.sequesterCallToLogger ("\n\nHandlers in effect at ASX_7K Construction ...\n" +
                                                   p7x00_DLL.events.handlersCurrentlyInEffect () + "\n");
           venue.UserIntfc = this;

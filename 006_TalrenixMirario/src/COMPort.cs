@@ -21,7 +21,7 @@ namespace Talrenix.Mirario
 
         internal static commParamPacket commParametersPacket = null;
         static private Dictionary<string, Parity> parityDictionary = new Dictionary<string, Parity>();
-        static private Dictionary<string, StopBits> mystere = new Dictionary<string, StopBits>();
+        static private Dictionary<string, StopBits> stopBitsDictionary = new Dictionary<string, StopBits>();
         /// <summary>
         /// The static constructor fills the validation patterns and lookup tables before any
         /// instance or static method can run, so every constructor and parsePropertiesString can
@@ -33,7 +33,7 @@ namespace Talrenix.Mirario
             acceptableDatabits = @"(5|6|7|8)";
             acceptableParity = @"[NOMES]";
             // The "." is unescaped, so "1.5" also matches "1x5". Stop-bit tokens are only accepted
-            // if they are also keys of mystere.
+            // if they are also keys of stopBitsDictionary.
             acceptableStopBits = @"(1|2|1.5)";
 
             // Keys are upper-case because parsePropertiesString upper-cases the parity token
@@ -44,9 +44,9 @@ namespace Talrenix.Mirario
             parityDictionary.Add("O", Parity.Odd);
             parityDictionary.Add("S", Parity.Space);
 
-            mystere.Add("1", StopBits.One);
-            mystere.Add("1.5", StopBits.OnePointFive);
-            mystere.Add("2", StopBits.Two);
+            stopBitsDictionary.Add("1", StopBits.One);
+            stopBitsDictionary.Add("1.5", StopBits.OnePointFive);
+            stopBitsDictionary.Add("2", StopBits.Two);
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace Talrenix.Mirario
                     Parity pearity;
                     StopBits stpbits;
 
-                    if ( parityDictionary.TryGetValue(tokens[2].ToUpper(), out pearity) && mystere.TryGetValue(tokens[3].ToUpper(), out stpbits) )
+                    if ( parityDictionary.TryGetValue(tokens[2].ToUpper(), out pearity) && stopBitsDictionary.TryGetValue(tokens[3].ToUpper(), out stpbits) )
                         ctrlPacket = new commParamPacket(bawd, dtabits, pearity, stpbits);
                 }
             }

@@ -25,8 +25,8 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet {
         // Scale user entry values according to settings.
         internal ABS_Meta(ASX_7000 UI_ptr, string[] tokens) : base(tokens[(Int32)parameter.name], UI_ptr) {
             List<string> Cmd_pars = new List<string>();
-            int casted;
-            int caster = 0;
+            int scaledValue;
+            int axisIdx = 0;
             double[] rounders = UI_ptr.p7x00_DLL.Scaling.metaRounding;
             int[] factors = UI_ptr.dvcSpecificMetaMotionScaling;
             dvcType = UI_ptr;
@@ -34,9 +34,9 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet {
             for (int i = (Int32)parameter.x; i < tokens.Length; i++) {
                 // The (int) cast truncates, so the rounder is added before scaling, e.g. (1.234 +
                 // 0.0005) * 1000 = 1234.5, which becomes 1234.
-                casted = (int)((Double.Parse(tokens[i]) + rounders[caster]) * factors[caster]);
-                Cmd_pars.Add(casted.ToString());
-                caster++;
+                scaledValue = (int)((Double.Parse(tokens[i]) + rounders[axisIdx]) * factors[axisIdx]);
+                Cmd_pars.Add(scaledValue.ToString());
+                axisIdx++;
             }
             xyz_Args = Cmd_pars.ToArray();
             terminatingRegex = new Regex("Error:\r|OK:\r");
@@ -47,25 +47,25 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet {
         // Confirm tokens describe a word sequence for which a command object may be created without error
         internal static bool validCommandElements(string[] tokens, ASX_7000 UI_ptr) {
             bool validCmd = false;
-            string[] casted_tokens;
-            int caster = 0;
-            int casted;
+            string[] scaledTokens;
+            int axisIdx = 0;
+            int scaledValue;
             double[] rounders = UI_ptr.p7x00_DLL.Scaling.metaRounding;
             int[] factors = UI_ptr.p7x00_DLL.Scaling.mmTO_verNoCompliantHRABS;
 
             if(tokens.Length == ABS_Meta.ParameterCount) {
                 // Five slots keep the axis values at their parameter indexes, and the name slot
                 // stays empty.
-                casted_tokens = new String[] { string.Empty, string.Empty, string.Empty, string.Empty, string.Empty };
+                scaledTokens = new String[] { string.Empty, string.Empty, string.Empty, string.Empty, string.Empty };
                 for (int i = (Int32)parameter.x; i < tokens.Length; i++) {
-                    casted = (int)((Double.Parse(tokens[i]) + rounders[caster]) * factors[caster]);
-                    casted_tokens[i] = casted.ToString();
-                    caster++;
+                    scaledValue = (int)((Double.Parse(tokens[i]) + rounders[axisIdx]) * factors[axisIdx]);
+                    scaledTokens[i] = scaledValue.ToString();
+                    axisIdx++;
                 }
                 // A nonzero W is accepted only with a W axis installed; the check compares text,
                 // so "0.0" counts as nonzero.
                 if (tokens[(Int32)parameter.w].Equals(zero) || UI_ptr.W_axis_installed) {
-                    validCmd = UI_ptr.p7x00_DLL.Scaling.comparesFavorablyTo_HRABS_Extents(casted_tokens, UI_ptr);
+                    validCmd = UI_ptr.p7x00_DLL.Scaling.comparesFavorablyTo_HRABS_Extents(scaledTokens, UI_ptr);
                 }
             }
             return validCmd;

@@ -620,7 +620,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         int[] extents = UsrIntfc.p7x00_DLL.instSpecific.extents_IN_MicroMeters;
         // UPZ and HRUPZ move toward smaller Z, so their distance is negated before the range
         // check.
-        bool HiRezCommand = tokens[0].Equals("UPZ") || tokens[0].Equals("HRUPZ");
+        bool isUpwardMove = tokens[0].Equals("UPZ") || tokens[0].Equals("HRUPZ");
 
         // Tokens starting with "HR" use the finer scalar; the others use the coarser one. The
         // result is micrometres in both cases.
@@ -628,7 +628,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         if ((tokenMatch = common.one_to_ten_digits.Match(tokens[(int)parameter.distance])).Success)
         {
-          int z_delta = (HiRezCommand ? -int.Parse(tokenMatch.Value) : int.Parse(tokenMatch.Value));
+          int z_delta = (isUpwardMove ? -int.Parse(tokenMatch.Value) : int.Parse(tokenMatch.Value));
           // The projected Z, current position plus scaled delta, must stay within 0..Z extent.
           // Example: at 5000 µm, a delta of -3 with a scalar of 1000 gives 2000, which is
           // accepted.

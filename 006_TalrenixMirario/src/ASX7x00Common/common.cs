@@ -688,9 +688,9 @@ namespace TALRENIX.Mirario.ASX7x00Common {
         internal static string ExtractComPortName(this string x) {
             // Needs the colon straight after at most 3 digits, e.g. "COM12: ready" gives "COM12".
             // CommPortCandidate allows 4 digits.
-            var theAnswerToOurPrayers = new Regex(@"^(?<portname>COM\d{1,3}):");
+            var comPortPrefix = new Regex(@"^(?<portname>COM\d{1,3}):");
             Match query;
-            if ((query = theAnswerToOurPrayers.Match(x)).Success == false)
+            if ((query = comPortPrefix.Match(x)).Success == false)
             {
                 return string.Empty;
             }

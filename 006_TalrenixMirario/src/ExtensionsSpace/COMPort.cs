@@ -89,12 +89,12 @@ internal class lockableList
 
   public override string ToString ()
   {
-    string cordelia = string.Empty;
-    string kickAssHeader = "\nAvailableSerialPorts ...\n";
+    string listing = string.Empty;
+    string header = "\nAvailableSerialPorts ...\n";
     // Reads the list without the lock and repeats the header before every entry.
-    foreach (COMPort kickAssContent in availables)
-      cordelia += kickAssHeader + kickAssContent.address + ": " + kickAssContent.FirmwareVersion + "\n";
-    return cordelia;
+    foreach (COMPort port in availables)
+      listing += header + port.address + ": " + port.FirmwareVersion + "\n";
+    return listing;
   }
 
   /// <summary>

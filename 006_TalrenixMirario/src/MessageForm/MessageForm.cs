@@ -108,7 +108,7 @@ namespace Talrenix.Mirario.MessageForm
             MessageForm mf;
             Size guesstimatedSize;
             
-            RichTextBox singleStďgControlBox = new RichTextBox();
+            RichTextBox measuringTextBox = new RichTextBox();
             int longestLength = 0;
 
             // Splits on each \n and \r separately, so "\r\n" leaves an empty entry that still
@@ -128,14 +128,14 @@ namespace Talrenix.Mirario.MessageForm
             if (!string.IsNullOrEmpty(NullEmptyOrCaption) && NullEmptyOrCaption.Length + accountForButtons.Length > longestLength)
                 longestStg = NullEmptyOrCaption + accountForButtons;
 
-            singleStďgControlBox.Text = longestStg;
+            measuringTextBox.Text = longestStg;
 
-            var g = singleStďgControlBox.CreateGraphics();
+            var g = measuringTextBox.CreateGraphics();
 
-            guesstimatedSize = MessageForm.sizeGuesstimate(g, singleStďgControlBox, 12);
+            guesstimatedSize = MessageForm.sizeGuesstimate(g, measuringTextBox, 12);
             
             g.Dispose();
-            singleStďgControlBox = null;
+            measuringTextBox = null;
             mf = new MessageForm(guesstimatedSize, Stgs, NullEmptyOrCaption ,displayTimeInSECS, UI_ptr__OR__NULL);
 
             // must be threaded in order to prevent parent form from being affected or "hanging"

@@ -673,7 +673,7 @@ namespace TALRENIX.Mirario.RS232Comm
                             // response-expecting command.
                             CommandCompletionEvent(((TALRENIX.Mirario.ASX7x00CommandSet.InstCommand)(object)this.pCommand).threadAwaitingCmdCompletion,
                                    new System.EventArgs());
-                            CommandCompletionEvent -= Autosampler.AWAKE_SweetPrince;
+                            CommandCompletionEvent -= Autosampler.InterruptWaitingThread;
                         }
 
                         if (!String.IsNullOrEmpty(this.analyticalResponseString))
@@ -1051,7 +1051,7 @@ namespace TALRENIX.Mirario.RS232Comm
                             {
                                 pCommand.timerPkt = new WatchDogTimer(timerExpiration_delegate, null, pCommand.CmdExecutionTime);
 
-                                CommandCompletionEvent += new CommandCompletionHandler(Autosampler.AWAKE_SweetPrince);
+                                CommandCompletionEvent += new CommandCompletionHandler(Autosampler.InterruptWaitingThread);
                             }
                             else
                             {

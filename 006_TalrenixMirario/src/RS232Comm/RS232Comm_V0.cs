@@ -563,7 +563,7 @@ namespace TALRENIX.Mirario.RS232Comm
 
             CommCompliantClass nextCmd;     // there is no "next command" for chainedCommand == null
 
-            bool cohort_Removed = false;
+            bool chainSequenceMismatch = false;
 
             lock (transmissiblesLox[transmissiblesLock])
             {
@@ -581,7 +581,7 @@ namespace TALRENIX.Mirario.RS232Comm
                         }
 
                         // see that the head of list command is the same command, by value, as "nextCmd"
-                        if (cohort_Removed = nextCmd.SequenceNumber != buff[headOfList].SequenceNumber)
+                        if (chainSequenceMismatch = nextCmd.SequenceNumber != buff[headOfList].SequenceNumber)
                         {
                             break;
                         }
@@ -589,7 +589,7 @@ namespace TALRENIX.Mirario.RS232Comm
 
                     // we are done because the chained command doesn't match the head of chain.
 
-                    if (cohort_Removed && this.UI_ptr.p7x00_DLL.events.logger != null)
+                    if (chainSequenceMismatch && this.UI_ptr.p7x00_DLL.events.logger != null)
                     {
                         this.UI_ptr.p7x00_DLL.events.sequesterCallToLogger(ASX_7000.loggerMessages[38]);
                     }
@@ -605,11 +605,11 @@ namespace TALRENIX.Mirario.RS232Comm
             if (x is InstCommand)
             {
                 x.timerPkt = null;
-                InstCommand nugget = x as InstCommand;
-                nugget.chainedTo = null;
-                nugget.timerPkt = null;
-                nugget.Autosampler = null;
-                nugget.CmdName = null;
+                InstCommand instCommand = x as InstCommand;
+                instCommand.chainedTo = null;
+                instCommand.timerPkt = null;
+                instCommand.Autosampler = null;
+                instCommand.CmdName = null;
             }
         }
     }   // end-of-class commBuffer

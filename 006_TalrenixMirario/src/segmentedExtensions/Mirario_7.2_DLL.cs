@@ -40,22 +40,22 @@ namespace extensionSpace {
   public static class extensions {
 
     /// <summary>
-    /// Swaps bounds into order; despite the names, hBound ends as the smaller. Example:
+    /// Swaps bounds into order, so lower ends as the smaller. Example:
     /// 3.inRange(10, 0) is true.
     /// </summary>
     public static bool inRange (this int x, int lo, int hi)
     {
-      var hBound = lo;
-      var lBound = hi;
+      var lower = lo;
+      var upper = hi;
 
-      if (hBound > lBound)
+      if (lower > upper)
       {
-        var tmp = lBound;
-        lBound = hBound;
-        hBound = tmp;
+        var tmp = upper;
+        upper = lower;
+        lower = tmp;
       }
 
-      return (x >= hBound && x <= lBound);
+      return (x >= lower && x <= upper);
     }
   }
 }
@@ -438,7 +438,7 @@ internal class ASX_7x00
       pComm.transmissibles.threadAwaitingEmptyCmdBuffer =  Thread.CurrentThread;
 
       pComm.transmissibles.CommandBufferEmptyEvent
-        += new commBuffer.CommandBufferEmpty (Autosampler.AWAKE_SweetPrince);
+        += new commBuffer.CommandBufferEmpty (Autosampler.InterruptWaitingThread);
 
       try
       {
@@ -451,7 +451,7 @@ internal class ASX_7x00
       // Unsubscribe and clear the thread before returning so a late event cannot interrupt an
       // unrelated sleep.
       pComm.transmissibles.CommandBufferEmptyEvent
-        -= new commBuffer.CommandBufferEmpty (Autosampler.AWAKE_SweetPrince);
+        -= new commBuffer.CommandBufferEmpty (Autosampler.InterruptWaitingThread);
 
       pComm.transmissibles.threadAwaitingEmptyCmdBuffer = null;
 
