@@ -500,7 +500,7 @@ namespace Talrenix.Mirario
                 {
                   // AnalysisCompleted skips the wait when the reply was already analysed. The wait
                   // itself is fixed at 30000 ms, whatever TEMPORARY_cmdExpirationDelay says.
-                  if (!pSignalCmd.AnalysisCompleted && !pSignalCmd.WaitForCommandCompletion (30000))
+                  if (!pSignalCmd.AnalysisCompleted && !pSignalCmd.WaitForCommandCompletion (common.seconds_30_in_MS))
                     {
                       result = returnTypes.timeout;
                     }
@@ -539,7 +539,7 @@ namespace Talrenix.Mirario
                       // else it will error out and return a pCommand which reflects the error
               if ((pSignalCmd = InstCommand.processUserDesignatedCommand (this, CommandStrings, TX_AlertToBeUsed, null, true)) != null)
                 {
-                  if (!pSignalCmd.AnalysisCompleted && !pSignalCmd.WaitForCommandCompletion (30000))
+                  if (!pSignalCmd.AnalysisCompleted && !pSignalCmd.WaitForCommandCompletion (common.seconds_30_in_MS))
                     {
                       result = returnTypes.timeout;
                     }
@@ -683,7 +683,7 @@ namespace Talrenix.Mirario
       internal virtual Boolean InitializeDevice()
         {
         pComm=p7x00_DLL.pComm;  
-        pSerialLineTest  = new SerialLineTest( 60000, SLT_Candidate.VER,
+        pSerialLineTest  = new SerialLineTest( SerialLineTest.defaultOneMinuteDelay, SLT_Candidate.VER,
                                               p7x00_DLL.serialLineTestHandler,
                                               this);
         String[] iniQuery = {"VER", "TestInProgress"};
@@ -695,12 +695,12 @@ namespace Talrenix.Mirario
         ASX_7x00 _p7x00_DLL = p7x00_DLL;
         
 
-        if (awaitCommLink_Established (5000, Thread.CurrentThread))
+        if (awaitCommLink_Established (common.seconds_5_in_MS, Thread.CurrentThread))
           {
                      //Step 1  
             if ((pCmd = InstCommand.processUserDesignatedCommand (this, iniQuery, null, null, true)) != null)   // AUTO query of vital signs
               { 
-                if (pCmd.WaitForCommandCompletion (5000))
+                if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                   {
                   }
                 else
@@ -713,7 +713,7 @@ namespace Talrenix.Mirario
                      //Step 2
             if ((pCmd = InstCommand.processUserDesignatedCommand (this, iniSpecialQuery, null, null, true)) != null)
             {
-              if (pCmd.WaitForCommandCompletion (5000))
+              if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
               {
               }
               else
@@ -740,7 +740,7 @@ namespace Talrenix.Mirario
                      //Step 3:  need axis extent limits prior to "MOVABS" attempt
             if ((pCmd = InstCommand.processUserDesignatedCommand (this, dvcExtentsCmd, null, null, true)) != null)
               { 
-                if (pCmd.WaitForCommandCompletion (5000))
+                if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                   {
                   }
                 else
@@ -753,7 +753,7 @@ namespace Talrenix.Mirario
 
             if ((pCmd = InstCommand.processUserDesignatedCommand (this, reportCurrentPosition, null, null, true)) != null)
               { 
-                if (pCmd.WaitForCommandCompletion (5000))
+                if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                   {
                   }
                 else
@@ -767,7 +767,7 @@ namespace Talrenix.Mirario
                    // Step 5
             if ((pCmd = InstCommand.processUserDesignatedCommand (this, acquire_HW_Config, null, null, true)) != null)
               { 
-                if (pCmd.WaitForCommandCompletion (5000))
+                if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                   {
                   }
                 else
@@ -780,7 +780,7 @@ namespace Talrenix.Mirario
              //Step 6
             if ((pCmd = InstCommand.processUserDesignatedCommand (this, injectorCnt, null, null, true)) != null)
               { 
-                if (pCmd.WaitForCommandCompletion (5000))
+                if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                   {
                   }
                 else
@@ -798,7 +798,7 @@ namespace Talrenix.Mirario
               // pCmd is still the injectorCount command here. If that command was rejected, the
               // assignment in the condition above stored null and the injector loop is skipped. If
               // it timed out above, this waits up to another 5000 ms.
-              if ((pCmd != null) && pCmd.WaitForCommandCompletion (5000))   // "injectorCount" reply in ?
+              if ((pCmd != null) && pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))   // "injectorCount" reply in ?
                 {
                   TALRENIX.Mirario.InstrumentSpecific.InstrumentSpecific specifics = _p7x00_DLL.instSpecific;
 
@@ -818,7 +818,7 @@ namespace Talrenix.Mirario
                           // The slot takes the injectorPortPosition that this reply left in
                           // instSpecific. A timed-out injector leaves its slot unset, logs, and
                           // does not clear overallSuccess.
-                          if (pCmd.WaitForCommandCompletion (5000))
+                          if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                             specifics.arrayOfInjectorPositions [injIdx] = specifics.injectorPortPosition; 
                           else
                             if (_p7x00_DLL.events.logger != null)
@@ -829,7 +829,7 @@ namespace Talrenix.Mirario
                   
                   if ((pCmd = InstCommand.processUserDesignatedCommand (this, acquireInstrumentPlatform, null, null, true)) != null)   
                     { 
-                      if (pCmd.WaitForCommandCompletion (5000))
+                      if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                         {
                         }
                       else
@@ -842,7 +842,7 @@ namespace Talrenix.Mirario
 
                   if ((pCmd = InstCommand.processUserDesignatedCommand (this, acquireInstrumentModel, null, null, true)) != null)  
                     { 
-                      if (pCmd.WaitForCommandCompletion (5000))
+                      if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                         {
                         }
                       else
@@ -854,7 +854,7 @@ namespace Talrenix.Mirario
                     }
                   if ((pCmd = InstCommand.processUserDesignatedCommand (this, acquireTALRENIX_SerNo, null, null, true)) != null)  
                     { 
-                      if (pCmd.WaitForCommandCompletion (5000))
+                      if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                         {
                         }
                       else
@@ -867,7 +867,7 @@ namespace Talrenix.Mirario
 
                     
                   if ((pCmd = InstCommand.processUserDesignatedCommand (this, acquireUSER_SerNo, null, null, true)) != null)   { 
-                      if (pCmd.WaitForCommandCompletion (5000))
+                      if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                         {
                         }
                       else
@@ -887,7 +887,7 @@ namespace Talrenix.Mirario
                    // Step 4
             if ((pCmd = InstCommand.processUserDesignatedCommand (this, GetSpeedsCmd, null, null, true)) != null)
               { 
-                if (pCmd.WaitForCommandCompletion (5000))
+                if (pCmd.WaitForCommandCompletion (common.seconds_5_in_MS))
                   {
                   }
                 else

@@ -211,9 +211,9 @@ namespace Talrenix.Mirario
         internal override string attemptToOpenConnection(CommHandler pComm)
         {            
             string portOpened = string.Empty;
-            // Held across configuration and Open so no other user of CommLocks[1] can touch the
+            // Held across configuration and Open so no other user of the serial port lock can touch the
             // port while it is half set up.
-            lock (pComm.CommLocks[1])
+            lock (pComm.CommLocks[(int)CommHandler.lox.MS_serialPortClass])
             {
                 if (pComm.serialPort != null)
                 {

@@ -93,7 +93,7 @@ internal class Delegation
   /// </summary>
   internal void default_MessagingEventHandler (object sender, object[] args)
   {
-    int lvl_MessageForm  = 15;
+    int displayTimeInSECS = TALRENIX.Mirario.ASX7x00Common.common.MsgForm_SELF_DESTRUCT_in_15_Secs;
 
     ASX_7000 instigator = (ASX_7000)sender;
     string sourcedFrom = String.Format ("{0}: ", instigator.CommVenue);
@@ -109,7 +109,7 @@ internal class Delegation
         if (args[0].GetType().FullName.Equals("System.String"))
           MessageForm.MessageForm.Show ( sourcedFrom = (string)args[0],
                                 infoTitle,
-                                lvl_MessageForm,
+                                displayTimeInSECS,
                                 instigator);
         break;
 
@@ -117,7 +117,7 @@ internal class Delegation
         if (args[0].GetType().FullName.Equals("System.String") &&  args[1].GetType().FullName.Equals("System.String"))
           MessageForm.MessageForm.Show ( sourcedFrom = (string)args[0],
                                 (string)args[1],
-                                lvl_MessageForm,
+                                displayTimeInSECS,
                                 instigator);
         break;
 
@@ -259,7 +259,7 @@ internal class Delegation
   {
     Thread PositionReportThread
       = new Thread (new ParameterizedThreadStart (launchPositionReportThread));
-    PositionReportThread.Start ((object)instPositionAsStrings);
+    PositionReportThread.Start (instPositionAsStrings);
   }
 
   private void launchPositionReportThread (object instPositionAsStrings)

@@ -35,7 +35,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
 			// Two tokens means a single-axis name such as "ABSX", whose suffix picks the axis;
 			// "ABSXY" with three tokens checks X then Y.
-			if ( (descriptorPoss_AS5 = tokens.Count() == (int)ParameterCount) || ((tokens[0].Equals("ABSXY") && tokens.Count() == ParameterCount + 1)))
+			if ( (descriptorPoss_AS5 = tokens.Count() == ParameterCount) || ((tokens[0].Equals("ABSXY") && tokens.Count() == ParameterCount + 1)))
 			{	Match isNumeric;
 				int[] extents = UserIntfc.p7x00_DLL.instSpecific.extents_IN_MicroMeters;
 				int axis = (descriptorPoss_AS5 ? (int)(AXES)Enum.Parse(typeof(AXES), tokens[0].Substring(3)) : 0);		// Only match X_Y

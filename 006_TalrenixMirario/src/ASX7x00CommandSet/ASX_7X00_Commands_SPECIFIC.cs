@@ -56,14 +56,14 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
       // Only three tokens with the serial-number function code pass. The serial number is checked
       // after each '-' becomes "/_", so every dash counts twice against the 16-character limit;
       // "AB-12" becomes "AB/_12", six characters.
-      if (tokens.Length == 3 && tokens[(int)parameter.function].Equals(SerNoAsString))
+      if (tokens.Length == ParameterCount && tokens[(int)parameter.function].Equals(SerNoAsString))
       {
-        string SerialNoResponse;
-        if ((SerialNoResponse = tokens[(int)parameter.serNoString].Replace("-", "/_")).Length <= 16)
+        string escapedSerNo;
+        if ((escapedSerNo = tokens[(int)parameter.serNoString].Replace("-", "/_")).Length <= 16)
         {
           // The escaped form is written back into the caller's token array, so the constructor
           // later copies the already-escaped serial number.
-          tokens[(int)parameter.serNoString] = SerialNoResponse;
+          tokens[(int)parameter.serNoString] = escapedSerNo;
           validCommandElements_tokens = true;
         }
       }
@@ -73,13 +73,12 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     internal override void SubmitForTransmission()
     {
-      CommCompliantClass queuedCommand = this;
 
       // Wire form is "DEVICESTRPARAM=<function>-<serial>\r"; '-' separates fields, which is why
       // dashes inside the serial are escaped.
       CommandAsTransmitted = argument[(int)parameter.name] + "=" + argument[(int)parameter.function]
                              + "-" + argument[(int)parameter.serNoString] + "\r";
-      queueForTransmission(queuedCommand);
+      queueForTransmission(this);
     }
 
     protected override string AnalyzeInstrumentResponse()
@@ -131,12 +130,11 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     internal override void SubmitForTransmission()
     {
-      CommCompliantClass queuedCommand = this;
 
       CommandAsTransmitted = CmdName + "=" +
                               injectorPort + "-" +
                               argument[0] + "-" + argument[1] + "-" + argument[2] + "\r";
-      queueForTransmission(queuedCommand);
+      queueForTransmission(this);
     }
 
     internal static bool validCommandElements(ASX_7000 autosampler, string[] tokens)
@@ -389,11 +387,10 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     internal override void SubmitForTransmission()
     {
-      CommCompliantClass queuedCommand = this;
 
       CommandAsTransmitted = CmdName + argument + "\r";
 
-      queueForTransmission(queuedCommand);
+      queueForTransmission(this);
     }
 
     protected override string AnalyzeInstrumentResponse()
@@ -453,12 +450,11 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
     internal override void SubmitForTransmission()
     {
-      CommCompliantClass queuedCommand = this;
 
       CommandAsTransmitted = CmdName + "="
                               + valveNo + "-"
                               + valvePos + "\r";
-      queueForTransmission(queuedCommand);
+      queueForTransmission(this);
     }
 
     protected override string AnalyzeInstrumentResponse()

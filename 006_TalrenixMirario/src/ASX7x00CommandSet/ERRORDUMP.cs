@@ -24,7 +24,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         internal enum Options { retain, erase }
 
         internal ERRORDUMP(ASX_7000 UI_ptr, string[] tokens)
-            : base(tokens[(int)0], UI_ptr) //First call base constructor
+            : base(tokens[0], UI_ptr) //First call base constructor
         {
             // A digit argument passes through as is; a word is turned into its enum index. If
             // neither matches, the field stays null.
@@ -66,10 +66,9 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal override void SubmitForTransmission()
         {
-            CommCompliantClass cmdClassInst = this;
             // The dump uses a dash before its argument, not "=", e.g. "ERRORDUMP-1\r" with erase.
             CommandAsTransmitted = CmdName + "-" + retain_0_erase_1 + "\r";
-            queueForTransmission(cmdClassInst);
+            queueForTransmission(this);
         }
 
         protected override string AnalyzeInstrumentResponse()

@@ -46,10 +46,9 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal override void SubmitForTransmission()
         {
-            CommCompliantClass cmdClassInst = this;
             // The digit is sent as given, e.g. "FCSOL=1\r" to switch the solenoid on.
             CommandAsTransmitted = CmdName + "=" + argument + "\r";
-            queueForTransmission(cmdClassInst);
+            queueForTransmission(this);
         }
     }
 }

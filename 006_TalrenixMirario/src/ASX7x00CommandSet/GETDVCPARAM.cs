@@ -100,13 +100,12 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal override void SubmitForTransmission()
         {
-            CommCompliantClass cmdClassInst = this;
 
             // The name is followed by '=' and the arguments are joined with dashes, e.g.
             // "GETDEVICEPARAM=8-2\r".
             CommandAsTransmitted = CmdName + "=" + string.Join("-", argument.Skip(1)) + "\r";
 
-            queueForTransmission(cmdClassInst);
+            queueForTransmission(this);
         }
 
         #region Static argument validation functions

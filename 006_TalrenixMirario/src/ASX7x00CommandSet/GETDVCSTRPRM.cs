@@ -70,14 +70,13 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal override void SubmitForTransmission()
         {
-            CommCompliantClass cmdClassInst = this;
 
             // When no translation is present, nothing is queued, so there is no response to
             // analyze.
             if (!String.IsNullOrEmpty(translationProduct))
             {
                 CommandAsTransmitted = CmdName + "=" + translationProduct + "\r";
-                queueForTransmission(cmdClassInst);
+                queueForTransmission(this);
             }
         }
 
@@ -87,17 +86,17 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
             {
                 Autosampler.p7x00_DLL.events.sequesterCallToLogger("\nInstrument reports a GETDVCSTRPRM error ...\n");
             }
-            else if (CommandAsTransmitted.Contains(dvcStrPrmArgsAsInts[(int)parameter.name]))
+            else if (CommandAsTransmitted.Contains(dvcStrPrmArgsAsInts[(int)parameterIndex.Platform]))
             {
                 Autosampler.p7x00_DLL.instSpecific.PlatformDescriptor =
                 common.remove_CRs(ResponseAsReceived);
             }
-            else if (CommandAsTransmitted.Contains(dvcStrPrmArgsAsInts[(int)parameter.arg1]))
+            else if (CommandAsTransmitted.Contains(dvcStrPrmArgsAsInts[(int)parameterIndex.dvcType]))
             {
                 Autosampler.p7x00_DLL.instSpecific.DeviceModel =
                 common.remove_CRs(ResponseAsReceived);
             }
-            else if (CommandAsTransmitted.Contains(dvcStrPrmArgsAsInts[(int)parameter.count]))
+            else if (CommandAsTransmitted.Contains(dvcStrPrmArgsAsInts[(int)parameterIndex.TALRENIX_SerNo]))
             {
                 Autosampler.p7x00_DLL.instSpecific.TALRENIX_SerNo =
                 common.remove_CRs(ResponseAsReceived);

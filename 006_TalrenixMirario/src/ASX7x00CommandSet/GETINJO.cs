@@ -27,9 +27,8 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal override void SubmitForTransmission()
         {
-            CommCompliantClass cmdClassInst = this;
             CommandAsTransmitted = CmdName + "=" + injectorPort + "\r";
-            queueForTransmission(cmdClassInst);
+            queueForTransmission(this);
         }
 
         internal static bool validCommandElements(ASX_7000 autosampler, string[] tokens)

@@ -45,7 +45,6 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal override void SubmitForTransmission()
         {
-            CommCompliantClass cmdClassInst = this;
             this.CommandAsTransmitted = CmdName + "=" + argument + "\r";
 
             // The timer starts right before queuing, so the logged time covers the wait in the
@@ -53,14 +52,13 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
             timer = new System.Diagnostics.Stopwatch();
             timer.Start();
 
-            queueForTransmission(cmdClassInst);
+            queueForTransmission(this);
         }
 
         protected override string AnalyzeInstrumentResponse()
         {
             timer.Stop();
-            string stopWatch = CmdName + ": elapsed MS => " + timer.ElapsedMilliseconds.ToString();
-            Autosampler.p7x00_DLL.events.sequesterCallToLogger(stopWatch);
+            Autosampler.p7x00_DLL.events.sequesterCallToLogger(CmdName + ": elapsed MS => " + timer.ElapsedMilliseconds.ToString());
             // The reply is replaced with "1\r" before the shared handling, so the instrument's
             // actual content is not used.
             ResponseAsReceived = "1\r";

@@ -37,7 +37,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         protected void attemptToIssueMessage(string x)
         {
-            Autosampler.p7x00_DLL.events.sequesterMessageDisplayRequest(new Object[] { x, "message from command set", 15 });
+            Autosampler.p7x00_DLL.events.sequesterMessageDisplayRequest(new Object[] { x, "message from command set", TALRENIX.Mirario.ASX7x00Common.common.MsgForm_SELF_DESTRUCT_in_15_Secs });
         }
 
         internal bool AnalysisCompleted
@@ -101,7 +101,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
                 if (Autosampler.p7x00_DLL.events.messageDisplayRequest != null)
                 {
-                    Autosampler.p7x00_DLL.events.sequesterMessageDisplayRequest(new Object[] { logEntry, "E R R O R  msg", 15 });
+                    Autosampler.p7x00_DLL.events.sequesterMessageDisplayRequest(new Object[] { logEntry, "E R R O R  msg", TALRENIX.Mirario.ASX7x00Common.common.MsgForm_SELF_DESTRUCT_in_15_Secs });
                 }
             }
 
@@ -853,7 +853,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
                                         e.Message + '\n' +
                                         e.StackTrace;
                         UI_Layer.p7x00_DLL.events.sequesterCallToLogger(messageToLog);
-                        UI_Layer.p7x00_DLL.events.sequesterMessageDisplayRequest(new object[] { "Command Tokens FAILED - consult Log.", "Command Failed to Construct", 15 });
+                        UI_Layer.p7x00_DLL.events.sequesterMessageDisplayRequest(new object[] { "Command Tokens FAILED - consult Log.", "Command Failed to Construct", TALRENIX.Mirario.ASX7x00Common.common.MsgForm_SELF_DESTRUCT_in_15_Secs });
 
                     }
                     // Clearing here ensures a command that threw after construction is never
@@ -893,11 +893,10 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal virtual void SubmitForTransmission()
         {
-            InstCommand thisCmd = this;     // handle to calling object
             // The base form sends the bare name ended by a carriage return; subclasses with
             // parameters override this.
             CommandAsTransmitted = this.CmdName + "\r";
-            Autosampler.p7x00_DLL.pComm.insertNewCmd(thisCmd);
+            Autosampler.p7x00_DLL.pComm.insertNewCmd(this);
         }
 
         protected virtual string instanceAppropriate_SerialPortResponse()
@@ -972,7 +971,6 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         internal override void SubmitForTransmission()
         {
            int    tokenIdx        = 1;
-           CommCompliantClass thisCmd= this;
 
             // The name token at index 0 is skipped; for tokens {CUSTOMCMD, A, B} the text sent is
             // "A-B\r".
@@ -983,7 +981,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
             CommandAsTransmitted += argument[tokenIdx] + '\r';
 
-            queueForTransmission(thisCmd);
+            queueForTransmission(this);
 
         }
     }
@@ -1008,7 +1006,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         private Talrenix.Mirario.ASX_7000 dvcSpecific;
         static DOWN()
         {
-            Z_idx = 2;
+            Z_idx = (int)Talrenix.Mirario.ASX_7000.AXES.Z;
             FORMAL_NAME = "SET DOWN";
             ALIAS = "DOWN";
             HR_NAME = "HRDOWN";

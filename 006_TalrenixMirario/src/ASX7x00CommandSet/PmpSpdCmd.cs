@@ -39,12 +39,10 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal override void SubmitForTransmission()
         {
-            transmissionQueueDelegate queueTransmission;
             // 40 gives "PMPSPD=40\r".
             CommandAsTransmitted = CmdName + "="; // "PMPSPD="
             CommandAsTransmitted += argument + "\r";
-            queueTransmission = queueForTransmission;
-            queueTransmission(this);
+            queueForTransmission(this);
 
         }
     }

@@ -146,7 +146,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
                     Autosampler.p7x00_DLL.events.sequesterCallToLogger(sMsg);
 
                     userIntfc.events.sequesterMessageDisplayRequest(
-                        new object[] { Talrenix.Mirario.ASX_7000.messagesOutbound[16], "Application Error", 15 });
+                        new object[] { Talrenix.Mirario.ASX_7000.messagesOutbound[16], "Application Error", common.MsgForm_SELF_DESTRUCT_in_15_Secs });
 
                     break;
                 }

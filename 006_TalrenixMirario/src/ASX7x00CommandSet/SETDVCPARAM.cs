@@ -96,7 +96,6 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
 
         internal override void SubmitForTransmission()
         {
-            transmissionQueueDelegate queueTransmission;
             // For example, function 8, injector 1, x 10, y 20, z 30 gives
             // "DEVICEPARAM=8-1-10-20-30\r".
             CommandAsTransmitted = @"DEVICEPARAM=" + this.translationProduct +
@@ -104,8 +103,7 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
                                         @"-" + this.argument[(int)parameter.x] +
                                         @"-" + this.argument[(int)parameter.y] +
                                         @"-" + this.argument[(int)parameter.z] + "\r";
-            queueTransmission = queueForTransmission;
-            queueTransmission(this);
+            queueForTransmission(this);
         }
 
 

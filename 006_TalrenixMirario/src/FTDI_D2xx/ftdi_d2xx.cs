@@ -170,7 +170,7 @@ namespace TALRENIX.Mirario.FTDI_D2xx
                         // failure skips the rest and the port is closed, so a half-configured port
                         // is never left open.
                         if (ftdiChip.SetBaudRate(uint.Parse(configArgs[0])) == FTDI.FT_STATUS.FT_OK &&
-                            ftdiChip.SetDataCharacteristics(byte.Parse(configArgs[1]), byte.Parse(configArgs[3]).ToFTDI_StopBits(), ((string)configArgs[2]).ToFTDI_Parity()) == FTDI.FT_STATUS.FT_OK &&
+                            ftdiChip.SetDataCharacteristics(byte.Parse(configArgs[1]), byte.Parse(configArgs[3]).ToFTDI_StopBits(), configArgs[2].ToFTDI_Parity()) == FTDI.FT_STATUS.FT_OK &&
                             ftdiChip.SetFlowControl(0, 0x11, 0x13) == FTDI.FT_STATUS.FT_OK &&
                             ftdiChip.SetTimeouts(ftdi_d2xx.FTDI_fiveSecondDelay, 0) == FTDI.FT_STATUS.FT_OK
                             ){
@@ -340,7 +340,7 @@ namespace TALRENIX.Mirario.FTDI_D2xx
                     // The packet layout handed to the host's timer is { 0, response time,
                     // expiration callback, null }; the host is expected to call
                     // timerExpiration_delegate if no reply arrives in time.
-                    object[] parameter_assignment = new object[] { (int)0, responseTime_InTimerResolution, this.timerExpiration_delegate, (System.Object)null };
+                    object[] parameter_assignment = new object[] { 0, responseTime_InTimerResolution, this.timerExpiration_delegate, null };
                     this.TimerSupport(this, new TimerSupportArgs(parameter_assignment));
                     // Element 1, the response time, is what is kept as the current packet.
                     currentTimerPacket = parameter_assignment[1];

@@ -671,7 +671,7 @@ namespace TALRENIX.Mirario.RS232Comm
                             // Wakes the thread waiting for completion. The handler is then removed
                             // once, matching the one subscription made per transmission of a
                             // response-expecting command.
-                            CommandCompletionEvent(((TALRENIX.Mirario.ASX7x00CommandSet.InstCommand)(object)this.pCommand).threadAwaitingCmdCompletion,
+                            CommandCompletionEvent(((TALRENIX.Mirario.ASX7x00CommandSet.InstCommand)this.pCommand).threadAwaitingCmdCompletion,
                                    new System.EventArgs());
                             CommandCompletionEvent -= Autosampler.InterruptWaitingThread;
                         }
@@ -719,10 +719,10 @@ namespace TALRENIX.Mirario.RS232Comm
                             {
                                 if (Autosampler.p7x00_DLL.events.messageDisplayRequest != null)
                                     Autosampler.p7x00_DLL.events.sequesterMessageDisplayRequest(
-                                        new object[] { Talrenix.Mirario.ASX_7000.messagesOutbound[seconds_10_IN_SECS], "PANIC condition" });
+                                        new object[] { Talrenix.Mirario.ASX_7000.messagesOutbound[(int)Talrenix.Mirario.messageIDX.SequenceNoMISMATCH], "PANIC condition" });
                                 
                                     if (Autosampler.p7x00_DLL.events.logger != null)
-                                    Autosampler.p7x00_DLL.events.sequesterCallToLogger(Talrenix.Mirario.ASX_7000.messagesOutbound[seconds_10_IN_SECS]);
+                                    Autosampler.p7x00_DLL.events.sequesterCallToLogger(Talrenix.Mirario.ASX_7000.messagesOutbound[(int)Talrenix.Mirario.messageIDX.SequenceNoMISMATCH]);
                             }
 
                             lineReadIn = string.Empty;
@@ -1002,7 +1002,7 @@ namespace TALRENIX.Mirario.RS232Comm
         {
             short u = (short)x;
             return (u == 127) ||
-                   ((u < 32) && (u != 9) && (u != CommHandler.seconds_10_IN_SECS) && (u != 13));
+                   ((u < 32) && (u != 9) && (u != 10) && (u != 13));
         }
 
 

@@ -357,7 +357,7 @@ namespace TALRENIX.Mirario.RS232Comm
                     idx = 0;
                 }
                 
-                MatchCollection responses = (pCommand.terminatingRegex as Regex).Matches(pComm.textSegmentsFromSource, idx);
+                MatchCollection responses = pCommand.terminatingRegex.Matches(pComm.textSegmentsFromSource, idx);
                 if (responses.Count > 0)
                 {
                     

@@ -175,14 +175,14 @@ namespace passThruSpace {
 
     internal PassThruInstance (string[] tokens) {
       PassThru = Piped = false;
-      var usersGarbage_PassThruChar = 1;
+      var passThruPrefixLength = 1;
 
       if (tokens.Length > 0)
       {
         // A leading backslash marks pass-through and is stripped from the first token in place.
         if (PassThru = tokens[0].StartsWith ( "\\" ))
         {
-          tokens[0] = tokens[0].Substring ( usersGarbage_PassThruChar );
+          tokens[0] = tokens[0].Substring ( passThruPrefixLength );
           Piped = pipeSymbol.IsMatch ( tokens[tokens.Length - 1] );
         }
       }
