@@ -364,7 +364,7 @@ namespace Talrenix.Mirario
 				if (disposing)
 				{
 					OnClose();
-					(serial as IDisposable)?.Dispose();
+					serial?.Dispose();
 					USBDevice?.Dispose();
 				}
 

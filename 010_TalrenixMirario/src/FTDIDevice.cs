@@ -14,7 +14,7 @@ namespace Talrenix.Mirario
 
         private const byte RESET_BIT = (byte)0x10;
         private const byte BOOT_BIT = (byte)0x04;
-        private const byte BOOT_COMPLETE_BIT = (byte)0x20;
+        private const byte BOOT_COMPLETE_BIT = 0x20;
         private byte BitMask;
 
         public string SerialNumber { get; internal set; } = string.Empty;
@@ -95,7 +95,7 @@ namespace Talrenix.Mirario
             // Drops buffered input so the read returns data arriving after the purge rather than
             // older bytes.
             ftdi.Purge(PurgeMask.RX);
-            return ((byte)ftdi.Read() & BOOT_COMPLETE_BIT) == BOOT_COMPLETE_BIT;
+            return (ftdi.Read() & BOOT_COMPLETE_BIT) == BOOT_COMPLETE_BIT;
         }
 
         protected virtual void Dispose(bool disposing)

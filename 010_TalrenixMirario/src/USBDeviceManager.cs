@@ -21,7 +21,7 @@ namespace Talrenix.Mirario
 
 		public static IEnumerable<USBID> FTDI_USBIDs = new List<USBID>()
 		{
-			new USBID(0x0403, 0x6010), // FT2232H
+			new USBID(FTDI.DEFAULT_VID, FTDI.PID_2232), // FT2232H
 		};
 
 		public static IEnumerable<USBID> DFU_USBIDs = new List<USBID>()
@@ -76,11 +76,11 @@ namespace Talrenix.Mirario
 		/// </summary>
 		public static IEnumerable<IUSBDevice> EnumerateUSB(DeviceContext deviceContext = null)
 		{
-			var usbDevices = EnumerateFTDI(deviceContext);
+			var ftdiDevices = EnumerateFTDI(deviceContext);
 			var hidDevices = EnumerateHID(deviceContext);
 			var dfuDevices = EnumerateDFU(deviceContext);
 
-			return usbDevices.Union(hidDevices).Union(dfuDevices);
+			return ftdiDevices.Union(hidDevices).Union(dfuDevices);
 		}
 
 		/// <summary>
@@ -163,8 +163,7 @@ namespace Talrenix.Mirario
 				var devicesOrdered = parentDevice.OrderBy(x => x.MI);
 
 				// Interfaces are passed ordered by MI, so interface 0 always comes first.
-				var desc = new FTDIDevice(devicesOrdered.ElementAt(0), devicesOrdered.ElementAt(1));
-				mirarios.Add(desc);
+				mirarios.Add(new FTDIDevice(devicesOrdered.ElementAt(0), devicesOrdered.ElementAt(1)));
 			}
 
 			return mirarios;

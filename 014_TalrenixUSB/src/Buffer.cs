@@ -230,7 +230,7 @@ namespace Talrenix.USB
             int position = (Tail + start) % Capacity;
             while (current <= count)
             {
-                if (data[position] == (byte)b)
+                if (data[position] == b)
                 {
                     return current;
                 }

@@ -17,7 +17,7 @@ namespace Talrenix.USB
         /// Captures the "vid:pid" pair in brackets; List results are upper-cased and de-duplicated
         /// because a device appears once per alt setting.
         /// </summary>
-        private static readonly Regex rxdev = new Regex("\\[([a-fA-F0-9]{4}:[a-fA-F0-9]{4})\\]");
+        private static readonly Regex DeviceIdRegex = new Regex("\\[([a-fA-F0-9]{4}:[a-fA-F0-9]{4})\\]");
 
         /// <summary>
         /// Unquoted field groups stop at commas; the quoted name and serial groups stop at the
@@ -49,7 +49,7 @@ namespace Talrenix.USB
             var (code, output) = Run("-l");
             if (code == 0)
             {
-                foreach (Match match in rxdev.Matches(output))
+                foreach (Match match in DeviceIdRegex.Matches(output))
                 {
                     var device = match.Groups[1].Value.ToUpperInvariant();
                     if (!devices.Contains(device))
@@ -129,7 +129,7 @@ namespace Talrenix.USB
             (int code, string output) = await RunAsync("-l");
             if (code == 0)
             {
-                foreach (Match match in rxdev.Matches(output))
+                foreach (Match match in DeviceIdRegex.Matches(output))
                 {
                     var device = match.Groups[1].Value.ToUpperInvariant();
                     if (!list.Contains(device))
@@ -148,10 +148,10 @@ namespace Talrenix.USB
             {
                 foreach (Match match in DFUInfoRegex.Matches(output))
                 {
-                    var device = match.Groups["NAME"].Value;
+                    var altSettingName = match.Groups["NAME"].Value;
                     // The alt setting is chosen by its quoted name; null is returned when the tool
                     // fails or no line matches.
-                    if (device == altName)
+                    if (altSettingName == altName)
                     {
                         return match.ToDictionary(DFUInfoRegex);
                     }

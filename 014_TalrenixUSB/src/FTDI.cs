@@ -73,7 +73,7 @@ namespace Talrenix.USB {
       public string Port { get; internal set; } = string.Empty;
 
       public Info() {
-        MI = 0xFF;
+        MI = NO_MI;
         DeviceID = string.Empty;
         InstanceID = string.Empty;
         DeviceType = DeviceType.Unknown;
@@ -93,7 +93,7 @@ namespace Talrenix.USB {
         if (location < FTDI.DEFAULT_TRANSFER_SIZE) {
           DeviceID = location.ToString("X04");
           InstanceID = DeviceID;
-          MI = 0xFF;
+          MI = NO_MI;
         }
         else {
           DeviceID = (location >> 4).ToString("X04");
@@ -115,7 +115,7 @@ namespace Talrenix.USB {
         // Without an interface number the device ID is the instance ID itself. Otherwise it comes
         // from the parent path.
         if (!inst.MI.HasValue) {
-          MI = 0xFF;
+          MI = NO_MI;
           DeviceID = InstanceID;
         }
         else {
@@ -859,16 +859,16 @@ namespace Talrenix.USB {
       // Each text buffer is one byte longer than its string limit (39, 15, and 2 for the
       // manufacturer ID), leaving room for the terminator. The manufacturer ID is read but not
       // returned.
-      var buffer1 = new byte[40];
-      var buffer2 = new byte[3];
-      var buffer3 = new byte[40];
-      var buffer4 = new byte[16];
+      var manufacturerBuffer = new byte[40];
+      var manufacturerIdBuffer = new byte[3];
+      var descriptionBuffer = new byte[40];
+      var serialNumberBuffer = new byte[16];
       eeprom = new EEPROM_XSERIES();       // We want to display stuff even if it fails
-      var status = StatusCheck(driver.EEPROM_Read(handle, eeprom, (uint)Marshal.SizeOf<EEPROM_XSERIES>(eeprom), buffer1, buffer2, buffer3, buffer4));
+      var status = StatusCheck(driver.EEPROM_Read(handle, eeprom, (uint)Marshal.SizeOf<EEPROM_XSERIES>(eeprom), manufacturerBuffer, manufacturerIdBuffer, descriptionBuffer, serialNumberBuffer));
       if(status) {
-        manufacturer = GetString(buffer1);
-        description = GetString(buffer3);
-        serialNumber = GetString(buffer4);
+        manufacturer = GetString(manufacturerBuffer);
+        description = GetString(descriptionBuffer);
+        serialNumber = GetString(serialNumberBuffer);
         return status;
       }
       manufacturer = string.Empty;
@@ -1096,25 +1096,25 @@ namespace Talrenix.USB {
         var info = new SP_DEVINFO_DATA() { cbSize = Marshal.SizeOf(typeof(SP_DEVINFO_DATA)) };
 
         // 256 bytes of UTF-16 hold up to 127 characters plus the terminator.
-        var buffer1 = Marshal.AllocHGlobal(256);
-        var buffer2 = Marshal.AllocHGlobal(256);
+        var instanceIdBuffer = Marshal.AllocHGlobal(256);
+        var parentIdBuffer = Marshal.AllocHGlobal(256);
         try {
           for(int i = 0; SetupApi.SetupDiEnumDeviceInfo(devInfoSet, i++, ref info);) {
 
             // retrieve the friendly instance & controller names
             var instanceId = string.Empty;
-            if(SetupApi.CM_Get_Device_ID(info.DevInst, buffer1, 256, 0) == 0) instanceId = Marshal.PtrToStringUni(buffer1);
+            if(SetupApi.CM_Get_Device_ID(info.DevInst, instanceIdBuffer, 256, 0) == 0) instanceId = Marshal.PtrToStringUni(instanceIdBuffer);
             var deviceId = string.Empty;
-            if(SetupApi.CM_Get_Parent(out var parent, info.DevInst, 0) == 0 && SetupApi.CM_Get_Device_ID(parent, buffer2, 256, 0) == 0) deviceId = Marshal.PtrToStringUni(buffer2);
+            if(SetupApi.CM_Get_Parent(out var parent, info.DevInst, 0) == 0 && SetupApi.CM_Get_Device_ID(parent, parentIdBuffer, 256, 0) == 0) deviceId = Marshal.PtrToStringUni(parentIdBuffer);
 
             // The open path has the form \\?\USB#VID_0403&PID_6001[&MI_nn]#<InstanceID>#{guid}.
             var devInfo = new Info(instanceId, deviceId);
 
             // retrieve the details of the device
-            var hRead = Kernel32.CreateFile(WindowsPath(devInfo), FileAccess.GenericRead | FileAccess.GenericWrite, FileShare.None, IntPtr.Zero, FileMode.OpenExisting, 0, IntPtr.Zero);
+            var deviceHandle = Kernel32.CreateFile(WindowsPath(devInfo), FileAccess.GenericRead | FileAccess.GenericWrite, FileShare.None, IntPtr.Zero, FileMode.OpenExisting, 0, IntPtr.Zero);
             // A device that cannot be opened is still listed, with Unknown type and no port, which
             // Enumerate treats as not yet ready.
-            if(hRead != INVALID_HANDLE) {
+            if(deviceHandle != INVALID_HANDLE) {
               var infoNode = new FT_DEVICE_LIST_INFO_NODE();
               var infoSize = Marshal.SizeOf<FT_DEVICE_LIST_INFO_NODE>();        // 172 Bytes
               var infoBuffer = Marshal.AllocHGlobal(infoSize);
@@ -1125,8 +1125,8 @@ namespace Talrenix.USB {
               try {
                 // Both calls must succeed and return exactly the expected sizes, or the entry
                 // keeps its defaults.
-                if(Kernel32.DeviceIoControl(hRead, IOCTL_GETDEVICEINFO, infoBuffer, infoSize, infoBuffer, infoSize, out int returned, IntPtr.Zero) && returned == infoSize &&
-                   Kernel32.DeviceIoControl(hRead, IOCTL_GETCOMPORT, IntPtr.Zero, 0, comBuffer, comSize, out returned, IntPtr.Zero) && returned == comSize) {
+                if(Kernel32.DeviceIoControl(deviceHandle, IOCTL_GETDEVICEINFO, infoBuffer, infoSize, infoBuffer, infoSize, out int returned, IntPtr.Zero) && returned == infoSize &&
+                   Kernel32.DeviceIoControl(deviceHandle, IOCTL_GETCOMPORT, IntPtr.Zero, 0, comBuffer, comSize, out returned, IntPtr.Zero) && returned == comSize) {
                   infoNode = Marshal.PtrToStructure<FT_DEVICE_LIST_INFO_NODE>(infoBuffer);
                   devInfo.DeviceType = infoNode.RawDeviceType.ToDeviceType();
                   devInfo.SerialNumber = infoNode.SerialNumber;
@@ -1140,7 +1140,7 @@ namespace Talrenix.USB {
               finally {
                 Marshal.FreeHGlobal(infoBuffer);
                 Marshal.FreeHGlobal(comBuffer);
-                Kernel32.CloseHandle(hRead);
+                Kernel32.CloseHandle(deviceHandle);
               }
             }
 
@@ -1149,8 +1149,8 @@ namespace Talrenix.USB {
         }
         finally {
           SetupApi.SetupDiDestroyDeviceInfoList(devInfoSet);
-          Marshal.FreeHGlobal(buffer1);
-          Marshal.FreeHGlobal(buffer2);
+          Marshal.FreeHGlobal(instanceIdBuffer);
+          Marshal.FreeHGlobal(parentIdBuffer);
         }
       }
 

@@ -17,7 +17,7 @@ namespace Talrenix.USB
         private readonly bool buffered;
 
         private readonly Buffer rxBuffer;
-        private readonly byte[] dataReceived;
+        private readonly byte[] readChunk;
 
         private bool disposed;
 
@@ -175,11 +175,11 @@ namespace Talrenix.USB
         public override event SerialDataReceivedEventHandler DataReceived;
         public override event SerialPinChangedEventHandler PinChanged;
 
-        public override char EOL { get; set; } = '\r';
+        public override char EOL { get; set; } = DEFAULT_EOL;
 
         /// <summary>
         /// Latency, line settings and timeout are set on the driver before any callbacks are
-        /// attached. dataReceived is a 384-byte chunk used to drain the driver; rxBuffer holds up
+        /// attached. readChunk is a 384-byte chunk used to drain the driver; rxBuffer holds up
         /// to 4096 bytes for readers.
         /// </summary>
         public FTDISerial(string portName, IFTDI ftdi, bool buffered = true)
@@ -189,13 +189,13 @@ namespace Talrenix.USB
             this.buffered = buffered;
 
             this.ftdi.Latency = 2;
-            SetCommParams(9600, 8, System.IO.Ports.StopBits.One, System.IO.Ports.Parity.None);
-            Timeout = 1000;
+            SetCommParams(DEFAULT_BAUDRATE, DEFAULT_DATABITS, DEFAULT_STOPBITS, DEFAULT_PARITY);
+            Timeout = DEFAULT_TIMEOUT;
 
             if (buffered)
             {
-                this.dataReceived = new byte[384];
-                this.rxBuffer = new Buffer(4096);
+                this.readChunk = new byte[384];
+                this.rxBuffer = new Buffer(Buffer.DEFAULT_CAPACITY);
                 this.ftdi.DataReceived += OnDataReceived;
                 this.ftdi.ModemStatusChanged += OnModemStatusChanged;
             }
@@ -362,8 +362,7 @@ namespace Talrenix.USB
             {
                 return rxBuffer.Pop(count, Timeout);
             }
-            var bytes = this.ftdi.Read((uint)count);
-            return bytes;
+            return this.ftdi.Read((uint)count);
         }
 
         /// <summary>
@@ -390,8 +389,7 @@ namespace Talrenix.USB
                 return rxBuffer.Pop();
             }
 
-            var d = this.ftdi.Read(1);
-            return d[0];
+            return this.ftdi.Read(1)[0];
         }
 
         public override void Write(string data)
@@ -442,17 +440,17 @@ namespace Talrenix.USB
 
             while (left > 0)
             {
-                uint bytesToRead = (uint)Math.Min(this.dataReceived.Length, left);
-                this.ftdi.Read(this.dataReceived, bytesToRead);
+                uint bytesToRead = (uint)Math.Min(this.readChunk.Length, left);
+                this.ftdi.Read(this.readChunk, bytesToRead);
 
-                rxBuffer.Push(this.dataReceived, (int)bytesToRead);
+                rxBuffer.Push(this.readChunk, (int)bytesToRead);
 
                 // An Eof event fires for each EOL byte in the chunk, so one chunk holding two line
                 // ends raises two, then one Chars event follows for the whole chunk.
                 for (var i = 0; i < bytesToRead; i++)
                 {
                     // Compares only the low byte of the EOL char.
-                    if (dataReceived[i] == (byte)this.EOL)
+                    if (readChunk[i] == (byte)this.EOL)
                     {
                         DataReceived?.Invoke(this, CreateDataReceivedEventArgs(SerialData.Eof));
                     }

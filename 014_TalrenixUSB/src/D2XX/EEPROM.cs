@@ -24,8 +24,8 @@ namespace Talrenix.USB.D2XX
 		protected EEPROM()
 		{
 			// Device defaults
-			this.VID = 0x0403;
-			this.PID = 0x6001;
+			this.VID = FTDI.DEFAULT_VID;
+			this.PID = FTDI.DEFAULT_PID;
 			this.Manufacturer = "FTDI";
 			this.Description = "USB-Serial Converter";
 			this.SerialNumber = "FT000000";
@@ -63,7 +63,7 @@ namespace Talrenix.USB.D2XX
 		{
 			// Device defaults
 			this.USBVersionEnable = true;
-			this.USBVersion = 0x0200;
+			this.USBVersion = FTDI.USB2;
 		}
 
 		public EEPROM_232B(ProgramData data) : base(data)

@@ -40,8 +40,8 @@ namespace Talrenix.USB.D2XX
         protected EEPROM_HEADER()
         {
             DeviceType = DeviceType.Unknown;
-            VID = 0x403;
-            PID = 0x6001;
+            VID = FTDI.DEFAULT_VID;
+            PID = FTDI.DEFAULT_PID;
             SerNumEnable = true;
             // Defaults to 500, the USB 2.0 limit for a bus-powered device when the unit is mA.
             MaxPower = 500;
@@ -157,7 +157,7 @@ namespace Talrenix.USB.D2XX
         public EEPROM_XSERIES()
         {
             DeviceType = DeviceType.XSeries;
-            PID = 0x6015; 
+            PID = FTDI.PID_XSERIES;
             DriverType = DriverType.VCP;
         }
     }

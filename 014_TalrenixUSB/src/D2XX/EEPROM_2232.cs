@@ -24,9 +24,9 @@ namespace Talrenix.USB.D2XX
 
         public EEPROM_2232()
         {
-            PID = 0x6010;
+            PID = FTDI.PID_2232;
             USBVersionEnable = true;
-            USBVersion = 0x200;
+            USBVersion = FTDI.USB2;
             ADriverType = DriverType.VCP;
             BDriverType = DriverType.VCP;
         }

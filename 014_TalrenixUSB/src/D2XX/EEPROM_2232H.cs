@@ -37,7 +37,7 @@ namespace Talrenix.USB.D2XX
         /// </summary>
         public EEPROM_2232H()
         {
-            PID = 0x6010;
+            PID = FTDI.PID_2232;
             ADriverType = DriverType.VCP;
             BDriverType = DriverType.VCP;
         }

@@ -59,7 +59,7 @@ namespace Talrenix.USB.D2XX
         /// </summary>
         public EEPROM_232H()
         {
-            PID = 0x6014;
+            PID = FTDI.PID_232H;
             DriverType = Talrenix.USB.D2XX.DriverType.VCP;
         }
 

@@ -34,7 +34,7 @@ namespace Talrenix.USB.D2XX
         {
             // Both the default constructor and the ProgramData constructor set all four driver
             // types, so no channel is left at the enum's zero value.
-            PID = 0x6011;
+            PID = FTDI.PID_4232H;
             ADriverType = DriverType.VCP;
             BDriverType = DriverType.VCP;
             CDriverType = DriverType.VCP;

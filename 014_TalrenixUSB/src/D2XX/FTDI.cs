@@ -562,7 +562,7 @@ namespace Talrenix.USB.D2XX
             get { return Marshal.PtrToStringAnsi(ManufacturerPtr); }
             // The length of 39 plus the terminator fills the 40-byte block allocated for
             // ManufacturerPtr.
-            set { CopyString(ManufacturerPtr, value, 39); }
+            set { CopyString(ManufacturerPtr, value, FTDI.MANUFACTURER_LENGTH); }
         }
 
         public string ManufacturerID
@@ -570,7 +570,7 @@ namespace Talrenix.USB.D2XX
             get { return Marshal.PtrToStringAnsi(ManufacturerIDPtr); }
             // The length of 2 plus the terminator fills the whole 3-byte block allocated for
             // ManufacturerIDPtr.
-            set { CopyString(ManufacturerIDPtr, value, 2); }
+            set { CopyString(ManufacturerIDPtr, value, FTDI.MANUFACTURER_ID_LENGTH); }
         }
 
         public string Description
@@ -578,7 +578,7 @@ namespace Talrenix.USB.D2XX
             get { return Marshal.PtrToStringAnsi(DescriptionPtr); }
             // The length of 39 plus the terminator fills the 40-byte block allocated for
             // DescriptionPtr.
-            set { CopyString(DescriptionPtr, value, 39); }
+            set { CopyString(DescriptionPtr, value, FTDI.DESCRIPTION_LENGTH); }
         }
 
         public string SerialNumber
@@ -589,7 +589,7 @@ namespace Talrenix.USB.D2XX
             // The manufacturer ID buffer is also filled from the serial number. With a length of
             // 2, it receives the first two characters of the serial number. Any value set on
             // ManufacturerID before SerialNumber is replaced.
-            set { CopyString(SerialNumberPtr, value, 15); ManufacturerID = value; }
+            set { CopyString(SerialNumberPtr, value, FTDI.SERIAL_LENGTH); ManufacturerID = value; }
         }
     }
     #endregion
