@@ -262,7 +262,7 @@ namespace Talrenix.Mirario
 		internal override bool InitializeDevice()
 		{
 			string[] startupCmd1 = new string[] { "VER", "TestInProgress" };
-			InstCommand pVerCmd;
+			InstCommand pStartupCmd;
 			ASX_7x00 dvc = p7x00_DLL;
 			bool retVal = true;
 			pComm = p7x00_DLL.pComm;
@@ -276,13 +276,13 @@ namespace Talrenix.Mirario
 			}///
 
 			// Issue VER command.
-			pVerCmd = InstCommand.processUserDesignatedCommand(this, startupCmd1, null, null, true);
+			pStartupCmd = InstCommand.processUserDesignatedCommand(this, startupCmd1, null, null, true);
 			// Each startup command gets 5000 ms; a timeout is logged and makes the result false
 			// but does not stop the later steps.
-			if (pVerCmd != null && !pVerCmd.WaitForCommandCompletion(5000))
+			if (pStartupCmd != null && !pStartupCmd.WaitForCommandCompletion(5000))
 			{
 				retVal = false;
-				if (events.logger != null) { dvc.events.sequesterCallToLogger(pVerCmd.CmdName + " failed to complete in allotted time"); }
+				if (events.logger != null) { dvc.events.sequesterCallToLogger(pStartupCmd.CmdName + " failed to complete in allotted time"); }
 			}///
 
 			// Scaling is set before MAX is sent, so the extents reply is converted with this
@@ -290,11 +290,11 @@ namespace Talrenix.Mirario
 			Scaling = new PostFirmwareVerNo_1p2p4();
 
 			// IF THIS IS AN ASX-560-compliant device, extract X, Y and Z extents for run-time-determined instrument
-			pVerCmd = InstCommand.processUserDesignatedCommand(this, dvcExtentsCmd, null, null, true);
-			if (pVerCmd != null && !pVerCmd.WaitForCommandCompletion(5000))
+			pStartupCmd = InstCommand.processUserDesignatedCommand(this, dvcExtentsCmd, null, null, true);
+			if (pStartupCmd != null && !pStartupCmd.WaitForCommandCompletion(5000))
 			{
 				retVal = false;
-				if (events.logger != null) { dvc.events.sequesterCallToLogger(pVerCmd.CmdName + " failed to complete in allotted time"); }
+				if (events.logger != null) { dvc.events.sequesterCallToLogger(pStartupCmd.CmdName + " failed to complete in allotted time"); }
 			}///
 
 			return retVal;

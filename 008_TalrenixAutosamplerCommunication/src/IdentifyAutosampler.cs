@@ -35,11 +35,11 @@ namespace Talrenix.Autosampler.Communication
             {
                 // Detection runs again on every read; an unrecognised reply throws
                 // NotSupportedException, and a missing model group throws ArgumentException.
-                Group tmp = GetAppropriateDetector().Match(VERSS_String).Groups["model"];
+                Group modelGroup = GetAppropriateDetector().Match(VERSS_String).Groups["model"];
 
-                if (tmp.Success)
+                if (modelGroup.Success)
                 {
-                    return tmp.Value.Trim();
+                    return modelGroup.Value.Trim();
                 }
 
                 throw new ArgumentException("Could not find a model.");
@@ -51,11 +51,11 @@ namespace Talrenix.Autosampler.Communication
             get
             {
                 // Same rules as Model, applied to the version group.
-                Group tmp = GetAppropriateDetector().Match(VERSS_String).Groups["version"];
+                Group versionGroup = GetAppropriateDetector().Match(VERSS_String).Groups["version"];
 
-                if (tmp.Success)
+                if (versionGroup.Success)
                 {
-                    return tmp.Value.Trim();
+                    return versionGroup.Value.Trim();
                 }
 
                 throw new ArgumentException("Could not find a version.");

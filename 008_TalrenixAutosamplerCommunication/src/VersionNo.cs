@@ -163,7 +163,7 @@ namespace Talrenix.Autosampler.Communication
         {
             String trimmedVersion = x.Trim();
             String[] fragments; // e.g. interpreted as "2, 0, 14" etc., a short array
-            uint assured = 0;
+            uint packed = 0;
             uint scalar = baseScalar_e24;
 
             if (properlyFormedDotted.IsMatch(trimmedVersion))
@@ -176,19 +176,19 @@ namespace Talrenix.Autosampler.Communication
 
                     // A segment of 256 or more would spill into the next byte, so such input is
                     // rejected and Dotted stays false.
-                    if (Array.TrueForAll(fragments, xxl => int.Parse(xxl) < basePower_256))
+                    if (Array.TrueForAll(fragments, segment => int.Parse(segment) < basePower_256))
                     {
                         this.Dotted = true;
                         foreach (var fragment in fragments)
                         {
-                            assured += uint.Parse(fragment) * scalar;
+                            packed += uint.Parse(fragment) * scalar;
                             scalar /= basePower_256;
                         }
                     }
                 }
             }
 
-            return assured;
+            return packed;
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace Talrenix.CUP
         private static byte[] Parse(string raw)
         {
             byte[] buffer = new byte[UInt16.MaxValue + 1];
-            UInt32 startSegmentAddress = 0;
+            UInt32 upperLinearAddress = 0;
             UInt32 endDataAddress = 0;
 
             int lineIndex = 0;
@@ -107,10 +107,10 @@ namespace Talrenix.CUP
                     case MCSRecord.LinearAddress:
                         // The upper 16 bits of the address come from the first two data bytes, for
                         // example 00 01 gives 0x00010000.
-                        startSegmentAddress = ((UInt32)data[0] << 24) | ((UInt32)data[1] << 16);
+                        upperLinearAddress = ((UInt32)data[0] << 24) | ((UInt32)data[1] << 16);
                         break;
                     case MCSRecord.Data:
-                        UInt32 dataAddress = startSegmentAddress + address;
+                        UInt32 dataAddress = upperLinearAddress + address;
                         // The buffer grows by 65536 bytes at a time until the record fits, even
                         // after a jump of more than one bank ahead.
                         while (dataAddress + data.Length > buffer.Length)

@@ -3,15 +3,15 @@ using System.Collections.Generic;
 namespace Talrenix.Mirario.CommandSet
 {
     /// <summary>
-    /// The value is sent as a string; the name says mm but the HR commands take 0.01 mm.
+    /// The value is sent as a string, in 0.01 mm as the HR commands take it.
     /// </summary>
     public class HRUPZ : Generic_ASX_7000_Command
     {
-        public HRUPZ(int Descend_Units_mm)
+        public HRUPZ(int Ascend_Units_p01mm)
         {
             commandString = "HRUPZ";
             parameters = new List<object>();
-            parameters.Add(Descend_Units_mm.ToString());
+            parameters.Add(Ascend_Units_p01mm.ToString());
         }
     }
 }

@@ -3,16 +3,15 @@ using System.Collections.Generic;
 namespace Talrenix.Mirario.CommandSet
 {
     /// <summary>
-    /// The millimetre value is sent as a string; the parameter name says Descend but this is the
-    /// UPZ command.
+    /// The millimetre value is sent as a string.
     /// </summary>
     public class UPZ : Generic_ASX_7000_Command
     {
-        public UPZ(int Descend_Units_mm)
+        public UPZ(int Ascend_Units_mm)
         {
             commandString = "UPZ";
             parameters = new List<object>();
-            parameters.Add(Descend_Units_mm.ToString());
+            parameters.Add(Ascend_Units_mm.ToString());
         }
     }
 }
