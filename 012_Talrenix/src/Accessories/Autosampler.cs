@@ -319,8 +319,7 @@ namespace Talrenix.Accessories
         public async Task<bool> SetSampleAvoidanceState(bool onOff)
         {
             string timeout_message = "Setting Sample Avoidance State timed out";
-            string o = onOff ? "1" : "0";
-            string cmd = "SETSA-" + o;
+            string cmd = "SETSA-" + (onOff ? "1" : "0");
             return await WriteAndDriveAutosamplerStatusToListeners_bool(cmd, 1 * 1000, timeout_message);
         }
 
@@ -345,8 +344,7 @@ namespace Talrenix.Accessories
                 //SMARTSTIRON/OFF = 0
                 if (parameters.Length > 5 && int.TryParse(parameters[onOffStateIndex], out onOffState))
                 {
-                    bool onState = onOffState.Equals(offState) ? false : true;
-                    return onState == true ? true : false;
+                    return !onOffState.Equals(offState);
                 }
             }
             return false;
@@ -394,12 +392,9 @@ namespace Talrenix.Accessories
 
         public async Task<string> SendNoArgCmdAsync(AsxCmd cmd, int timeout)
         {
-            string nullString = string.Empty;
             string timeout_message = "Command timed out.";
 
-            string response = await WriteAndDriveAutosamplerStatusToListeners_stg(ASXCmdDict[cmd], timeout, timeout_message, null, MessageType.Log);
-
-            return response;
+            return await WriteAndDriveAutosamplerStatusToListeners_stg(ASXCmdDict[cmd], timeout, timeout_message, null, MessageType.Log);
         }
 
         public async Task<string> CustomCommandAsync(string command, int timeout, string alias = null)
@@ -418,8 +413,8 @@ namespace Talrenix.Accessories
         {
             string timeout_message = "Set XYX speeds timed out.";
             // With the default persistent value of 0, speeds 50 and 20 give "SETSPD=50-20-0".
-            string c = "SETSPD=" + XYSpeed + "-" + ZSpeed + "-" + persistent;
-            await WriteAndDriveAutosamplerStatusToListeners_bool(c, 5000, timeout_message);
+            string cmd = "SETSPD=" + XYSpeed + "-" + ZSpeed + "-" + persistent;
+            await WriteAndDriveAutosamplerStatusToListeners_bool(cmd, 5000, timeout_message);
         }
 
         public async Task<bool> ChangeLEDColor(int red_0_255, int green_0_255, int blue_0_255)

@@ -20,7 +20,7 @@ namespace Talrenix.Portal
         /// Covers every enum member, so the null fallback in the constructor is reached only if a
         /// member is added without an entry here.
         /// </summary>
-        private Dictionary<AutosamplerModel, string> ASXStingModelMatch =
+        private Dictionary<AutosamplerModel, string> PlatformByModel =
             new Dictionary<AutosamplerModel, string>() {
                 {AutosamplerModel.Aquila, HardwareComs.PLATFORM_AQUILA },
                 {AutosamplerModel.Talrenix, HardwareComs.PLATFORM_TALRENIX },
@@ -44,7 +44,7 @@ namespace Talrenix.Portal
 
         private Vortexer _vortexer;
 
-        private AutosamplerModel SetAutosampelerModel { get; set; }
+        private AutosamplerModel SelectedAutosamplerModel { get; set; }
 
         public HardwareComs HardwareComs { get { return _hardwareComs; } }
 
@@ -79,9 +79,9 @@ namespace Talrenix.Portal
         /// </summary>
         public Portal(AutosamplerModel autosamplerModel)
         {
-            SetAutosampelerModel = autosamplerModel;
-            string model = ASXStingModelMatch.ContainsKey(autosamplerModel) ? 
-                                     ASXStingModelMatch[autosamplerModel] :
+            SelectedAutosamplerModel = autosamplerModel;
+            string model = PlatformByModel.ContainsKey(autosamplerModel) ? 
+                                     PlatformByModel[autosamplerModel] :
                                      null;
             _hardwareComs = new HardwareComs(model);
         }

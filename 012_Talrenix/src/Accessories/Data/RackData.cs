@@ -47,7 +47,7 @@ namespace Talrenix.Accessories.Data
             {
                 // A code not in the table throws KeyNotFoundException, leaving earlier slots
                 // already updated.
-                string rackName = dictionary[rackList[i]];
+                string rackName = rackNamesByCode[rackList[i]];
                 switch (i)
                 {
                     case 0:
@@ -79,7 +79,7 @@ namespace Talrenix.Accessories.Data
         /// run this data through dictionary to get the corresponding rack name.
         /// Results will be used to build the rack for setting info.
         /// </summary>
-        private static Dictionary<string, string> dictionary = new Dictionary<string, string>()
+        private static Dictionary<string, string> rackNamesByCode = new Dictionary<string, string>()
         {
            {"0000", EMPTY},
            {"0001", "Talrenix 21" },

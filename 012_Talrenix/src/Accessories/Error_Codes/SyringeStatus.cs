@@ -121,7 +121,7 @@ namespace Talrenix.Accessories.Error_Codes
             var answerBlock_charArr = answerBlock.ToCharArray();
             // Blocks of fewer than three chars give a space, which is neither busy, ready nor an
             // error.
-            return answerBlock_charArr.Length > 2 ? answerBlock_charArr[statusChar_idx] : ' ';
+            return answerBlock_charArr.Length > statusChar_idx ? answerBlock_charArr[statusChar_idx] : ' ';
         }
     }
 }

@@ -62,7 +62,7 @@ namespace Talrenix.Portal.Communication
         public List<string> SeekValidPortNames()
         {
             // False suppresses connection messages during probing.
-            bool open_port = false;
+            bool reportConnection = false;
             var portNames = new List<string>();
 
             SerialPort.GetPortNames();
@@ -72,7 +72,7 @@ namespace Talrenix.Portal.Communication
             {
                 // Open refuses while a port is already open, so probing finds nothing while
                 // connected.
-                if ((CommPortCandidate.IsMatch(activePort)) && (Open(activePort, open_port)))
+                if ((CommPortCandidate.IsMatch(activePort)) && (Open(activePort, reportConnection)))
                 {
                     switch (AutosamplerIdentity)
                     {
@@ -101,7 +101,7 @@ namespace Talrenix.Portal.Communication
                             }
                     }
                     // Each probed port is closed again whether or not it matched.
-                    Close(open_port);
+                    Close(reportConnection);
                 }
             }
 
@@ -131,12 +131,12 @@ namespace Talrenix.Portal.Communication
 
             if (serialPort.IsOpen)
             {
-                bool has_hex = true;
+                bool retryKeyRequest = true;
                 int hex_check_count = 0;
 
                 // Up to three key requests are made (counts 0, 1, 2). After the third, the last
                 // reply is used even if it is not pure hex.
-                while (has_hex)
+                while (retryKeyRequest)
                 {
                     // get string 1
                     Write(KEY_REQUEST, 50, out KeyRsp);                  // ask for a key
@@ -149,9 +149,9 @@ namespace Talrenix.Portal.Communication
                         return false;
                     }
 
-                    has_hex = !OnlyHexInString(KeyRsp);
+                    retryKeyRequest = !OnlyHexInString(KeyRsp);
                     if(hex_check_count == 2)
-                        has_hex = false;
+                        retryKeyRequest = false;
                     hex_check_count++;
                 }
 
@@ -343,7 +343,7 @@ namespace Talrenix.Portal.Communication
             response = string.Empty;
             stringBuilder.Clear();
             int loopAttempts = 0;
-            bool isComplete = true;
+            bool waitingForReply = true;
             Result Result = Write(command, timeOut_ms);
 
             if (!Result.IsError)
@@ -352,7 +352,7 @@ namespace Talrenix.Portal.Communication
                 {
                     // Polls every 25 ms. A reply counts as complete when it ends with CR and still
                     // ends with CR 25 ms later, so trailing data is not cut off.
-                    while (isComplete)
+                    while (waitingForReply)
                     {
                         if (stringBuilder.ToString().EndsWith(CR))
                         {
@@ -361,7 +361,7 @@ namespace Talrenix.Portal.Communication
 
                             if (stringBuilder.ToString().EndsWith(CR))
                             {
-                                isComplete = false;
+                                waitingForReply = false;
                             }
                         }
 
@@ -370,7 +370,7 @@ namespace Talrenix.Portal.Communication
                         // is returned.
                         if (loopAttempts >= timeOut_ms)
                         {
-                            isComplete = false;
+                            waitingForReply = false;
                         }
 
                         loopAttempts += 25;
