@@ -211,7 +211,7 @@ namespace Autosampler_Alignment_Utility.Models
                 // A zone yields one entry for each combination of its Landmarks, RallyPoints and
                 // TestPoints elements, so a zone missing any of the three is dropped, and a zone
                 // with two Landmarks elements appears twice.
-                var z = from tray in xdoc.Descendants(ZONES)
+                var zoneEntries = from tray in xdoc.Descendants(ZONES)
                     from zones in tray.Descendants(ZONE)
                     from points in zones.Descendants(POINTS)
                     from landMarks in points.Descendants(LANDMARKS)
@@ -237,7 +237,7 @@ namespace Autosampler_Alignment_Utility.Models
                 // Index counts produced entries, not Zone elements, so a dropped zone shifts the
                 // indexes of the zones after it.
                 var count = 0;
-                foreach (var data in z)
+                foreach (var data in zoneEntries)
                 {
                     // The point elements are kept as elements, not parsed here.
                     zoneLink.Add(new ZoneInfo
@@ -279,7 +279,7 @@ namespace Autosampler_Alignment_Utility.Models
                     }));
                 }
 
-                var z1 = from zHeight in xdoc.Descendants(Z_POINT)
+                var zPoints = from zHeight in xdoc.Descendants(Z_POINT)
                     select new
                     {
                         zpointX = zHeight.Element(X).ElementValueNull(),
@@ -289,7 +289,7 @@ namespace Autosampler_Alignment_Utility.Models
                     };
                     // Only the last ZPoint in the document is kept; with none, the ZPoint values
                     // keep what they held before.
-                    foreach (var data in z1)
+                    foreach (var data in zPoints)
                     {
                         ZPoint_X = data.zpointX;
                         ZPoint_Y = data.zpointY;

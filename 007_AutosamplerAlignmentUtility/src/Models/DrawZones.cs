@@ -54,9 +54,9 @@ namespace Autosampler_Alignment_Utility.Models
 
         private void CreateZoneRectangles(AlignmentData aData, bool doOriginOnly)
         {
-            // The zone keys start at 0 from the first entry in ZoneParameters, so x begins one
+            // The zone keys start at 0 from the first entry in ZoneParameters, so zoneKey begins one
             // below that.
-            int x = -1;
+            int zoneKey = -1;
             _zoneLabelCollection = null;
             _zoneCollection = new ObservableCollection<ZoneRectangle>();
             _zoneLabelCollection = new ObservableCollection<ZoneLabels>();
@@ -69,7 +69,7 @@ namespace Autosampler_Alignment_Utility.Models
                 _zoneWriteStatus.Add(
                     new ZoneWriteStatus()
                     {
-                        Index = x,
+                        Index = zoneKey,
                         Description = "Performing Home/Origin alignment only.",
                         Written = false
                     });
@@ -100,11 +100,11 @@ namespace Autosampler_Alignment_Utility.Models
             {
                 // Zone keys follow the order of ZoneParameters, and they are the keys every later
                 // lookup uses.
-                x++; //The count of zones in the alignment XML for model the ZoneKey masters
+                zoneKey++; //The count of zones in the alignment XML for model the ZoneKey masters
                 _zoneWriteStatus.Add(
                     new ZoneWriteStatus()
                     {
-                        Index = x,
+                        Index = zoneKey,
                         Description = zInfo.Description,
                         Written = false
                     });
@@ -116,7 +116,7 @@ namespace Autosampler_Alignment_Utility.Models
                 //Create Rectangle to represent Zone Boundary
                 rectangle = new ZoneRectangle()
                 {
-                    ZoneKey = x,
+                    ZoneKey = zoneKey,
                     RectangleIndex = rIdx++,
                     RName = RectangleName.Zone,
                     Height = h,
@@ -149,19 +149,18 @@ namespace Autosampler_Alignment_Utility.Models
                                 posX = Convert.ToInt32(xPos + offsetX);
                     }
 
-                    xPos = 0.0;
                     int posY = 0;
-                    if (double.TryParse(lm.Y, out xPos))
+                    if (double.TryParse(lm.Y, out var yPos))
                     {
-                        posY = Convert.ToInt32(xPos);
+                        posY = Convert.ToInt32(yPos);
                         if (zInfo.DisplayOffsetY != null)
                             if (double.TryParse(zInfo.DisplayOffsetY, out var offsetY))
-                                posY = Convert.ToInt32(xPos + offsetY);
+                                posY = Convert.ToInt32(yPos + offsetY);
                     }
 
                     rectangle = new ZoneRectangle()
                     {
-                        ZoneKey = x,
+                        ZoneKey = zoneKey,
                         RectangleIndex = lmIdx++,
                         RName = RectangleName.LandMark,
                         Height = h1,
@@ -192,20 +191,19 @@ namespace Autosampler_Alignment_Utility.Models
                                 tPosX = Convert.ToInt32(xPos + offsetX);
                     }
 
-                    xPos = 0.0;
                     int tPosY = 0;
-                    if (double.TryParse(tp.Y, out xPos))
+                    if (double.TryParse(tp.Y, out var yPos))
                     {
-                        tPosY = Convert.ToInt32(xPos);
+                        tPosY = Convert.ToInt32(yPos);
 
                         if (zInfo.DisplayOffsetY != null)
                             if (double.TryParse(zInfo.DisplayOffsetY, out var offsetY))
-                                tPosY = Convert.ToInt32(xPos + offsetY);
+                                tPosY = Convert.ToInt32(yPos + offsetY);
                     }
 
                     rectangle = new ZoneRectangle()
                     {
-                        ZoneKey = x,
+                        ZoneKey = zoneKey,
                         RectangleIndex = tpIdx++,
                         RName = RectangleName.TestPoint,
                         Height = h2,
@@ -225,7 +223,7 @@ namespace Autosampler_Alignment_Utility.Models
 
                 // Only the last zone's label stays in _zoneLabels. Every label is also added to
                 // the collection.
-                _zoneLabels = new ZoneLabels(zInfo, x, StartingIndex);
+                _zoneLabels = new ZoneLabels(zInfo, zoneKey, StartingIndex);
                 _zoneLabelCollection.Add(_zoneLabels);
 
                 // Each label's selection change is routed here so that only one zone stays active.

@@ -795,9 +795,9 @@ namespace Autosampler_Alignment_Utility.ViewModels
 
             foreach (var param in cleanParams)
             {
-               foreach (var dummy in param)
+               foreach (var ch in param)
                {
-                  if (dummy < '0' || dummy > '9')
+                  if (ch < '0' || ch > '9')
                      return false;
                }
             }
@@ -1180,14 +1180,14 @@ namespace Autosampler_Alignment_Utility.ViewModels
             
             var incZby50 = "50";
             var incZby70 = "70";
-            var incZby150 = "2000";
+            var incZby2000 = "2000";
 
             var vialDetected = false;
 
             await Portal.Autosampler.CustomCommandAsync("GRP-0", DEVICE_CONNECT_TIMEOUT);
             BroadCastMessage(BroadCastEventArgs.BroadCastTopics.DisableGrid, $"Setting Z Height, disabling grid", false);
 
-            await MoveRelativeZ(incZby150, true);
+            await MoveRelativeZ(incZby2000, true);
 
             while (!vialDetected)
             {
@@ -1805,7 +1805,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                await UpdateProbeLocatonDisplay(focusedZone.X, focusedZone.Y, focusedZone.Z);
                // Rectangle value 0 is never recoloured by a jog. Only the other rectangle kinds
                // change to InLocation.
-               if ((int)focusedZone.ActiveRectangle != 0)
+               if (focusedZone.ActiveRectangle != RectangleName.Zone)
                   drawZones.UpdateZonePointColor(ActiveZoneIdx, focusedZone.ZoneIdx, focusedZone.ActiveRectangle, FocusedZone.Status.InLocation);
             }
 
@@ -1820,7 +1820,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                {
                   focusedZone.Y = (Convert.ToDouble(cp[1], CultureInfo.InvariantCulture.NumberFormat) / 100.0).ToString();
                   await UpdateProbeLocatonDisplay(focusedZone.X, focusedZone.Y, focusedZone.Z);
-                  if ((int)focusedZone.ActiveRectangle != 0)
+                  if (focusedZone.ActiveRectangle != RectangleName.Zone)
                      drawZones.UpdateZonePointColor(ActiveZoneIdx, focusedZone.ZoneIdx, focusedZone.ActiveRectangle, FocusedZone.Status.InLocation);
                }
 
@@ -1845,7 +1845,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                {
                   await AddToRitchText($"The probe's current Y coordinate is {focusedZone.Y} mm, moving to {stepY} mm will exceed the maximun distance {maxY.ToString()} mm");
                }
-               else if ((int)focusedZone.ActiveRectangle != 0)
+               else if (focusedZone.ActiveRectangle != RectangleName.Zone)
                   drawZones.UpdateZonePointColor(ActiveZoneIdx, focusedZone.ZoneIdx, focusedZone.ActiveRectangle, FocusedZone.Status.Error);
             }
          }
@@ -1886,7 +1886,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
             {
                focusedZone.X = (Convert.ToDouble(cp[0], CultureInfo.InvariantCulture.NumberFormat) / 100.0).ToString();
                await UpdateProbeLocatonDisplay(focusedZone.X, focusedZone.Y, focusedZone.Z);
-               if ((int)focusedZone.ActiveRectangle != 0)
+               if (focusedZone.ActiveRectangle != RectangleName.Zone)
                   drawZones.UpdateZonePointColor(ActiveZoneIdx, focusedZone.ZoneIdx, focusedZone.ActiveRectangle, FocusedZone.Status.InLocation);
             }
 
@@ -1901,7 +1901,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                {
                   focusedZone.X = (Convert.ToDouble(cp[0], CultureInfo.InvariantCulture.NumberFormat) / 100.0).ToString();
                   await UpdateProbeLocatonDisplay(focusedZone.X, focusedZone.Y, focusedZone.Z);
-                  if ((int)focusedZone.ActiveRectangle != 0)
+                  if (focusedZone.ActiveRectangle != RectangleName.Zone)
                      drawZones.UpdateZonePointColor(ActiveZoneIdx, focusedZone.ZoneIdx, focusedZone.ActiveRectangle, FocusedZone.Status.InLocation);
                }
 
@@ -1922,7 +1922,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                {
                   await AddToRitchText($"The probe's current X coordinate is {focusedZone.X} mm, moving to {stepX} mm will exceed the maximun distance {maxX.ToString()} mm");
                }
-               else if ((int)focusedZone.ActiveRectangle != 0)
+               else if (focusedZone.ActiveRectangle != RectangleName.Zone)
                   drawZones.UpdateZonePointColor(ActiveZoneIdx, focusedZone.ZoneIdx, focusedZone.ActiveRectangle, FocusedZone.Status.Error);
             }
          }
@@ -2001,7 +2001,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                   focusedZone.W = (Convert.ToDouble(cp[3], CultureInfo.InvariantCulture.NumberFormat) / 100.0).ToString();
 
                await UpdateProbeLocatonDisplay(focusedZone.X, focusedZone.Y, focusedZone.Z, hasWaxis ? focusedZone.W : "0");
-               if ((int)focusedZone.ActiveRectangle != 0)
+               if (focusedZone.ActiveRectangle != RectangleName.Zone)
                {
                   // During Z-height work the landmark is coloured SettingZHeight rather than
                   // InLocation.
@@ -2049,7 +2049,7 @@ namespace Autosampler_Alignment_Utility.ViewModels
                   await AddToRitchText("W axis does not exist on this system. Are you sure you have the correct alignment file?", "⚠");
                   drawZones.UpdateZonePointColor(ActiveZoneIdx, focusedZone.ZoneIdx, focusedZone.ActiveRectangle, FocusedZone.Status.Error);
                }
-               else if ((int)focusedZone.ActiveRectangle != 0)
+               else if (focusedZone.ActiveRectangle != RectangleName.Zone)
                   drawZones.UpdateZonePointColor(ActiveZoneIdx, focusedZone.ZoneIdx, focusedZone.ActiveRectangle, FocusedZone.Status.Error);
             }
          }
@@ -2334,9 +2334,9 @@ namespace Autosampler_Alignment_Utility.ViewModels
       async void HardwareComs_Messaging(object sender, System.EventArgs e)
       {
          var type = e.GetType();
-         var typeInst = Activator.CreateInstance(type);
+         var instance = Activator.CreateInstance(type);
          
-         if (typeInst is ConnectionStatusChangedEventArgs)
+         if (instance is ConnectionStatusChangedEventArgs)
          {
             var ce = (ConnectionStatusChangedEventArgs)e;
             // Connected and GridEnabled are set together from the event, so the grid is disabled
@@ -2364,12 +2364,12 @@ namespace Autosampler_Alignment_Utility.ViewModels
                AlignmentStarted_XY_Axis = false;
             }
          }
-         else if (typeInst is BusyStatusChangedEventArgs)
+         else if (instance is BusyStatusChangedEventArgs)
          {
             var bc = (BusyStatusChangedEventArgs)e;
             Busy = bc.IsBusy;
          }
-         else if (typeInst is AutosamplerMessageEventArgs)
+         else if (instance is AutosamplerMessageEventArgs)
          {
             var ame = (AutosamplerMessageEventArgs) e;
             AttentionIconVisibility = Visibility.Hidden;
@@ -2440,13 +2440,12 @@ namespace Autosampler_Alignment_Utility.ViewModels
 
       void ListenForBroadcastedMessages(object sender, System.EventArgs e)
       {
-         var instanceType = Activator.CreateInstance(e.GetType());
+         var instance = Activator.CreateInstance(e.GetType());
 
-         if (instanceType is BroadCastEventArgs)
+         if (instance is BroadCastEventArgs)
          {
             var re = (BroadCastEventArgs)e;
-            var discardMsg = re.Topic;
-            switch (discardMsg)
+            switch (re.Topic)
             {
                case BroadCastEventArgs.BroadCastTopics.DisableGrid:
                   GridEnabled = re.State;
@@ -2482,11 +2481,11 @@ namespace Autosampler_Alignment_Utility.ViewModels
                      const int zIndex = 2;
                      // The three values are the bare numbers that BroadCast_MaxExtents produces,
                      // in the device's own units.
-                     var bdv = re.BroadcastMessage.Split(new [] {','}, StringSplitOptions.RemoveEmptyEntries);
+                     var maxCoordinates = re.BroadcastMessage.Split(new [] {','}, StringSplitOptions.RemoveEmptyEntries);
 
-                     MaxX_Coord = bdv[xIndex];
-                     MaxY_Coord = bdv[yIndex];
-                     MaxZ_Coord = bdv[zIndex];
+                     MaxX_Coord = maxCoordinates[xIndex];
+                     MaxY_Coord = maxCoordinates[yIndex];
+                     MaxZ_Coord = maxCoordinates[zIndex];
                   }
                   break;
                case BroadCastEventArgs.BroadCastTopics.Error:
