@@ -226,13 +226,13 @@ namespace SplashGenerator
                     break;
             }
 
-            var matches = Regex.Match(fileContent, PatternPrefix + pattern + PatternSuffix);
-            if (matches.Groups.Count > matchesMin)
+            var match = Regex.Match(fileContent, PatternPrefix + pattern + PatternSuffix);
+            if (match.Groups.Count > matchesMin)
             {
                 if (info == AssemblyInfoField.FileVersion)
-                    value = matches.Groups[1].Value + "." + matches.Groups[2].Value + "." + matches.Groups[3].Value;
+                    value = match.Groups[1].Value + "." + match.Groups[2].Value + "." + match.Groups[3].Value;
                 else
-                    value += matches.Groups[1].Value;
+                    value += match.Groups[1].Value;
             }
             else
             {

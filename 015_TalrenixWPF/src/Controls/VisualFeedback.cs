@@ -288,16 +288,16 @@ namespace Talrenix.WPF.Controls
 
       // The focus square is centred on the control. For 100x40 with a size of 113.09, FocusX = 50
       // − 56.55 = −6.55, so the square extends past the edges.
-      var center = this.FocusSize / 2.0;
-      this.FocusX = this.CenterX - center;
-      this.FocusY = this.CenterY - center;
+      var focusRadius = this.FocusSize / 2.0;
+      this.FocusX = this.CenterX - focusRadius;
+      this.FocusY = this.CenterY - focusRadius;
       // A reaction that is not centered is positioned from the pointer on each press, so it is
       // only placed here when centered.
       if (this.IsCentered)
       {
-        var reactionCenter = this.ReactionSize / 2.0;
-        this.ReactionX = this.CenterX - reactionCenter;
-        this.ReactionY = this.CenterY - reactionCenter;
+        var reactionRadius = this.ReactionSize / 2.0;
+        this.ReactionX = this.CenterX - reactionRadius;
+        this.ReactionY = this.CenterY - reactionRadius;
       }
     }
 
