@@ -165,7 +165,7 @@ namespace XpressConfig
                 // FailedHWConnection.
                 if (!String.IsNullOrWhiteSpace(port))
                 {
-                    var result = (Result<bool, string>)instrument.Open(port);
+                    var result = instrument.Open(port);
                     if (result.IsError)
                     {
                         Stop((int)exitCodes.FailedHWConnection);
@@ -173,9 +173,7 @@ namespace XpressConfig
                     }
 
                     // PopulateTemplateSettingsData
-                    string PathToTemplate;
-                    PathToTemplate = FilePathProvider.ToStandardMacro;
-                    templateSettingsData = new TemplateSettingsData(PathToTemplate, out var error);
+                    templateSettingsData = new TemplateSettingsData(FilePathProvider.ToStandardMacro, out var error);
 
                     // TemplateSettingsData reports a load failure through the error out value, not
                     // by throwing.
@@ -307,11 +305,11 @@ namespace XpressConfig
                         return false;
                     }
                     // Wait for the response to the command to be complete or very large timeout
-                    int timeout = 0;
+                    int waitedMs = 0;
                     // The reply is complete when it ends with a carriage return. After 10 seconds
                     // the wait gives up, and the partial text is evaluated anyway.
-                    while (!instrument.Response.EndsWith("\r") && timeout < 10000)
-                    { System.Threading.Thread.Sleep(125); timeout += 125; }
+                    while (!instrument.Response.EndsWith("\r") && waitedMs < 10000)
+                    { System.Threading.Thread.Sleep(125); waitedMs += 125; }
 
                     cmd.HWResponse = instrument.Response;
                     var lastError = string.Empty;
@@ -529,7 +527,7 @@ namespace XpressConfig
                 log.Append(System.Environment.NewLine);
 
                 // Along with the replies, the log records the template document that was in use.
-                var Xdoc = templateSettingsData.TemplateXDocToString.ToString();
+                var Xdoc = templateSettingsData.TemplateXDocToString;
                 var XDocResponse = Xdoc.Split(new string[] { "\r" }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var line in XDocResponse)
                 {

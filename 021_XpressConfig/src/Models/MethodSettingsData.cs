@@ -264,27 +264,27 @@ namespace XpressConfig.Models
 		public MethodSettingsData()
 		{
 			ContextSet = false;
-			SyringeSpeed = 20M;
+			SyringeSpeed = DEF_SYRINGE_SPEED;
 			SyringeSolutionIsOils = true;
-			SyringeTotalSamplePullVolume = 3.4M;
-			SyringeRinseVolume = 4.0M;
+			SyringeTotalSamplePullVolume = DEF_TOTALSAMPLE_VOL;
+			SyringeRinseVolume = DEF_SYRINGE_RINSE_VOL;
 			// The default loop, 1.36, must be in the oils list, because the solution defaults to
 			// oils.
 			SolutionActiveLoopVolumes = SyringeLoopVolumes_Oils;
-			ActiveLoop = 1.36M;
+			ActiveLoop = DEF_ACTIVE_LOOP;
 			EnableVacuumMacro = true;
 			ExtraLoopRinse = false;
-			LoopEvacuationDelayValue = 1.0M;
-			RinseEvacuationDelayValue = 1.0M;
-			LoopLoadValue = 1.0M;
-			EqualizationDelayValue = 1.0M;
-			StirDelayValue = 0M;
-			TimeToEvacProbeValue = 1.0M;
-			ProbeRinseValue = 1.0M;
-			RinseStationFillValue = 1.0M;
+			LoopEvacuationDelayValue = DEF_LOOP_EVAC_DELAY;
+			RinseEvacuationDelayValue = DEF_RINSE_EVAC_DELAY;
+			LoopLoadValue = DEF_LOOP_LOAD_VAL;
+			EqualizationDelayValue = DEF_EQUALIZATION_DELAY_VAL;
+			StirDelayValue = DEF_STIR_DELAY_VAL;
+			TimeToEvacProbeValue = DEF_TIME_TO_EVAC_PROBE_VAL;
+			ProbeRinseValue = DEF_PROBE_RINSE_VAL;
+			RinseStationFillValue = DEF_RINSE_STATION_FILL_VAL;
 			EnableVacASXPumpTimeout = false;
 			PumpTimeoutValue = 0;
-			RinseStationReFillValue = 0;
+			RinseStationReFillValue = DEF_RINSE_STATION_REFILL_VAL;
 			ReturnProbeToPreviousSample = false;
 		}
 

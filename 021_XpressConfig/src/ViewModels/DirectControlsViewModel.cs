@@ -328,7 +328,7 @@ namespace XpressConfig.ViewModels
 
         public System.Windows.Input.ICommand SyringeToHaftCommand
         {
-            get { return new RelayCommand(() => Execute(SyringeToHaft)); }
+            get { return new RelayCommand(() => Execute(SyringeToHalf)); }
         }
 
         #endregion Commands
@@ -492,7 +492,7 @@ namespace XpressConfig.ViewModels
         /// <summary>
         /// Moves the syringe to half position.
         /// </summary>
-        private void SyringeToHaft()
+        private void SyringeToHalf()
         {
             // These two strings also have no syringe wait, so the busy flag can clear before the
             // motion ends.
@@ -551,7 +551,7 @@ namespace XpressConfig.ViewModels
                 return false;
             }
 
-            Result<bool, string> result = (Result<bool, string>)InstrumentCOM.Write(command.FullCmdName);
+            var result = InstrumentCOM.Write(command.FullCmdName);
 
             if (result.IsError)
             {

@@ -62,7 +62,7 @@ namespace Talrenix.logging
             // The pattern strips backslash, forward slash and colon; the timestamp format below
             // contains none of them, so today it leaves the name unchanged.
             var rx = "[\\\\/:]"; // Characters that must be removed from a directory path in Windows
-            var iterator = 0;
+            var logNumber = 0;
 
             // Assert if the directory exists.  Create it if it doesn't
             DirectoryRoot = GetRootDirectory(BaseDirectory);
@@ -82,12 +82,12 @@ namespace Talrenix.logging
             logFile = LogPath + FileName;
 
             // In case we get multple files with the same name, append a number 01 - 99
-            do { iterator++; } while (File.Exists(Regex.Replace(logFile, LOGFILE_EXT, $"{iterator.ToString("0#")}.txt")) && iterator < 100);
+            do { logNumber++; } while (File.Exists(Regex.Replace(logFile, LOGFILE_EXT, $"{logNumber.ToString("0#")}.txt")) && logNumber < 100);
             // LOGFILE_EXT is used as a regex pattern, so its dot matches any character, and every
             // match in the path is replaced, not only the final extension. With the default name
             // this turns logfile.txt into logfile01.txt. The loop stops at 100, so once 01 to 99
             // all exist the counter is 100 and it formats as "100".
-            logFile = Regex.Replace(logFile, LOGFILE_EXT, $"{iterator.ToString("0#")}.txt");
+            logFile = Regex.Replace(logFile, LOGFILE_EXT, $"{logNumber.ToString("0#")}.txt");
 
             // ========================================================================
             // Unique string hash for multi threads
@@ -144,21 +144,21 @@ namespace Talrenix.logging
         /// <returns></returns>
         protected string GetRootDirectory(string BaseDirectory = "")
         {
-            string logFilePath;
+            string logDirectory;
 
             if (BaseDirectory == "")
             {
                 // The folder name comes from the assembly file name, so renaming the executable
                 // moves the default log root.
                 var appName = Path.GetFileNameWithoutExtension(GetType().Assembly.Location);
-                logFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + $"\\Zenritro TALRENIX\\{appName}\\Logs\\";
+                logDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + $"\\Zenritro TALRENIX\\{appName}\\Logs\\";
             }//if (BaseDir..
             else
             {
-                logFilePath = BaseDirectory;
+                logDirectory = BaseDirectory;
             }
 
-            return logFilePath;
+            return logDirectory;
         }// private string GetRootDirectory...
 
         /// <summary>
