@@ -12,20 +12,20 @@ namespace ASX_Config
         [STAThread]
         public static void Main()
         {
-            SplashScreen d;
+            SplashScreen splash;
             // The theme is read before the App exists, so the splash image choice cannot depend on
             // application resources.
             if (ThemeManager.Theme == Talrenix.WPF.Themes.AppTheme.Dark)
             {
-                d = new SplashScreen("images/splash_dark.png");
+                splash = new SplashScreen("images/splash_dark.png");
             }
             else
             {
-                d = new SplashScreen("images/splash.png");
+                splash = new SplashScreen("images/splash.png");
             }
 
             // Auto-close and topmost: the splash fades once the dispatcher is running.
-            d.Show(true, true);
+            splash.Show(true, true);
 
             var app = new App();
             // Main is supplied by hand, so InitializeComponent must be called here for StartupUri

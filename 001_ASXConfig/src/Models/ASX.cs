@@ -279,8 +279,8 @@ namespace ASX_Config.Models
 			int xlimit = 0;
 			int ylimit = 0;
 			int zlimit = 0;
-			bool supportsPumpsAndDevices = false;
-			bool supportsStandardStirring = false;
+			bool hasDualRinse = false;
+			bool hasSampleAvoidance = false;
 
 			var result = Send(device, "VERSS" );
 			if( !result.IsError ) {
@@ -337,10 +337,10 @@ namespace ASX_Config.Models
 
 			var drResult = Send( device, "GETDR" );
 			// A unit that answers GETDR or GETSA with an error is taken to lack that feature.
-			supportsPumpsAndDevices = !drResult.IsError;
+			hasDualRinse = !drResult.IsError;
 
 			var saResult = Send( device, "GETSA" );
-			supportsStandardStirring = !saResult.IsError;
+			hasSampleAvoidance = !saResult.IsError;
 
 			// GETDEVICESTRPARAM-1 is the platform, -2 the device type and -3 the serial number.
 			result = Send( device, "GETDEVICESTRPARAM", 1 );
@@ -349,7 +349,7 @@ namespace ASX_Config.Models
 				platform = result.Value;
 			}
 
-			return new ASXInfo( type, model, platform, version, date, serial, xlimit, ylimit, zlimit, supportsPumpsAndDevices, supportsStandardStirring );
+			return new ASXInfo( type, model, platform, version, date, serial, xlimit, ylimit, zlimit, hasDualRinse, hasSampleAvoidance );
 		}
 
         private static ResultString Send(Device device, string command, params object[] parameters)

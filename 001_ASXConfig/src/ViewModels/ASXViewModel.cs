@@ -98,7 +98,7 @@ namespace ASX_Config.ViewModels
 
             // Edits stay marked as unsaved when the write fails, keeping the overwrite warning
             // active.
-            if (!((Result<bool, string>)result).IsError)
+            if (!result.IsError)
             {
                 ChangeObserved = false;
             }
@@ -138,17 +138,17 @@ namespace ASX_Config.ViewModels
             // Runs on the calling thread and reports any error in a dialog instead of returning
             // it.
             var setPumpResult = Asx.SetPump(index, on);
-            if (((Result<bool, string>)setPumpResult).IsError)
+            if (setPumpResult.IsError)
             {
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Content = ((Result<bool, string>)setPumpResult).Error });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Content = setPumpResult.Error });
             }
         }
         protected void SetPump(bool on)
         {
             var setPumpResult = Asx.SetPump(on);
-            if (((Result<bool, string>)setPumpResult).IsError)
+            if (setPumpResult.IsError)
             {
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Content = ((Result<bool, string>)setPumpResult).Error });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Content = setPumpResult.Error });
             }
         }
         protected virtual void OnConnect() { }

@@ -349,9 +349,9 @@ namespace ASX_Config.ViewModels
             }
 
             var readResult = await AsxViewModel.Read();
-            if (((Result<bool, string>)readResult).IsError)
+            if (readResult.IsError)
             {
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Title = "Read Error", Content = ((Result<bool, string>)readResult).Error });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Title = "Read Error", Content = readResult.Error });
             }
 
             // Reset after every read so later reads ask again when edits exist.
@@ -362,9 +362,9 @@ namespace ASX_Config.ViewModels
         private async void DoWrite()
         {
             var writeResult = await AsxViewModel.Write();
-            if (((Result<bool, string>)writeResult).IsError)
+            if (writeResult.IsError)
             {
-                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Title = "Write Error", Content = ((Result<bool, string>)writeResult).Error });
+                DialogManager.Show(this, new Dialog() { DialogStyle = DialogStyle.Okay, Title = "Write Error", Content = writeResult.Error });
             }
 
             // Sent whether or not the write failed, so the app always leaves Writing.
