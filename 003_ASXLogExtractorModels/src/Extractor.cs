@@ -41,7 +41,7 @@ namespace ASX_Log_Extractor.Models
 		/// Evaluated once when the instance is created, so every default file name offered by this
 		/// instance carries that creation time, in 12-hour form without AM/PM.
 		/// </summary>
-		public string fileNameFormat = string.Format("Log-{0:yyyy-MM-dd_hh-mm}.txt", DateTime.Now);
+		public string defaultFileName = string.Format("Log-{0:yyyy-MM-dd_hh-mm}.txt", DateTime.Now);
 		Regex error = new Regex("Error:\\d+ .*", RegexOptions.IgnoreCase);
 
 		public Extractor(object seriesType, string path)
@@ -177,7 +177,7 @@ namespace ASX_Log_Extractor.Models
 			SaveFileDialog sfd = new SaveFileDialog()
 			{
 				InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
-				FileName = fileNameFormat
+				FileName = defaultFileName
 			};
 
 			// A cancelled dialog writes nothing and reports nothing.
@@ -188,9 +188,9 @@ namespace ASX_Log_Extractor.Models
 					File.WriteAllLines(sfd.FileName, logData);
 				}
 
-				catch (IOException NR)
+				catch (IOException ex)
 				{
-					throw new IOException(Properties.Resources.STR_Extractor_CouldNotBuild, NR);
+					throw new IOException(Properties.Resources.STR_Extractor_CouldNotBuild, ex);
 				}
 			}
 		}

@@ -555,7 +555,7 @@ namespace ASX_IQOQ.Models
 
             string returnStr = string.Empty;
             int timeElapsed = 0;
-            bool willTimeOut = false;
+            bool repliedInTime = false;
             if (!_coms.BusyFlag)
             {
                 if (_coms.Write(command).IsError)
@@ -570,9 +570,9 @@ namespace ASX_IQOQ.Models
                 // This flag is true when the reply finished before the 10 s limit. When it is
                 // false, the reply is treated as incomplete and null is returned.
                 if (timeElapsed < 10000)
-                    willTimeOut = true;
+                    repliedInTime = true;
 
-                if (!willTimeOut)
+                if (!repliedInTime)
                     return null;
 
               
@@ -626,7 +626,7 @@ namespace ASX_IQOQ.Models
             _Corner1[X] = 0;
             _Corner1[Y] = 0;
             _Corner1[Z] = limits[Z];
-            if (limits.Length == 4)
+            if (limits.Length == HAS_W_AXIS)
                 _Corner1[W] = limits[W];
             Corner1 = _Corner1;
 
@@ -634,7 +634,7 @@ namespace ASX_IQOQ.Models
             _Corner2[X] = limits[X];
             _Corner2[Y] = 0;
             _Corner2[Z] = limits[Z];
-            if (limits.Length == 4)
+            if (limits.Length == HAS_W_AXIS)
                 _Corner2[W] = limits[W];
             Corner2 = _Corner2;
 
@@ -642,7 +642,7 @@ namespace ASX_IQOQ.Models
             _Corner3[X] = limits[X];
             _Corner3[Y] = limits[Y];
             _Corner3[Z] = limits[Z];
-            if (limits.Length == 4)
+            if (limits.Length == HAS_W_AXIS)
                 _Corner3[W] = limits[W];
             Corner3 = _Corner3;
 
@@ -650,7 +650,7 @@ namespace ASX_IQOQ.Models
             _Corner4[X] = 0;
             _Corner4[Y] = limits[Y];
             _Corner4[Z] = limits[Z];
-            if (limits.Length == 4)
+            if (limits.Length == HAS_W_AXIS)
                 _Corner4[W] = limits[W];
             Corner4 = _Corner4;
         }
