@@ -6,7 +6,7 @@ namespace ASX_Programming_Utility.Controls
     public enum TransitionAnimation
     {
         /// <summary>
-        /// The cast of 0 in the selected-page handler makes FadeIn the fallback when a map entry
+        /// The 0 in the selected-page handler makes FadeIn the fallback when a map entry
         /// has no animation.
         /// </summary>
         FadeIn = 0,

@@ -122,11 +122,11 @@ namespace ASX_Programming_Utility.Controls
                 // The map is indexed by the page being left and then by the page being entered, so
                 // every pair used at run time needs an entry in both levels.
                 Transition transition = control.Map[control.CurrentPage][control.SelectedPage];
-                // An unset field casts 0 to its enum, so the fallbacks are FadeIn, Left and Sine,
+                // An unset field gives 0 as its enum, so the fallbacks are FadeIn, Left and Sine,
                 // the first member of each enum, and not the property defaults.
-                control.Animation = (TransitionAnimation)(transition.Animation.HasValue ? transition.Animation.Value : 0);
-                control.Direction = (TransitionDirection)(transition.Direction.HasValue ? transition.Direction.Value : 0);
-                control.Easing = (TransitionEase)(transition.Easing.HasValue ? transition.Easing.Value : 0);
+                control.Animation = transition.Animation.HasValue ? transition.Animation.Value : 0;
+                control.Direction = transition.Direction.HasValue ? transition.Direction.Value : 0;
+                control.Easing = transition.Easing.HasValue ? transition.Easing.Value : 0;
                 control.Duration = transition.Duration.HasValue ? transition.Duration.Value : DefaultDuration;
                 control.Linked = transition.Linked.HasValue ? transition.Linked.Value : DefaultLinked;
             }
@@ -169,9 +169,9 @@ namespace ASX_Programming_Utility.Controls
         /// </summary>
         private static void OnCurrentPageChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TransitionControl TransitionControl = d as TransitionControl;
+            TransitionControl control = d as TransitionControl;
             // A tag set before load is only stored here, and is applied in the Loaded handler.
-            TransitionControl.SetPage(e.NewValue);
+            control.SetPage(e.NewValue);
         }
 
         #endregion

@@ -92,7 +92,7 @@ namespace ASX_Programming_Utility.Models
 		{
 			// Runs only when OpenDevice has left an open port; the bootloader uses Reboot to enter
 			// boot mode.
-			var open = new PipeAction<GenericContext>("Connect", canExecute:(ref GenericContext c) => c.Device?.IsOpen ?? false, execute:(ref GenericContext c, PipeProgress p) =>
+			var connect = new PipeAction<GenericContext>("Connect", canExecute:(ref GenericContext c) => c.Device?.IsOpen ?? false, execute:(ref GenericContext c, PipeProgress p) =>
 			{
 				c.Bootloader = new Bootloader(c.Device, c.Device.Reboot);
 				if (!c.Bootloader.Connect())  //No transparent USB-serial on Asterix so reset here
@@ -114,7 +114,7 @@ namespace ASX_Programming_Utility.Models
 			{
 				if (!c.Bootloader.Program(c.Upgrade.MCU.Data, p)) { throw new Exception("Program failed"); }
 			}, 60 + 5);
-			var close = new PipeAction<GenericContext>("Disconnect", (ref GenericContext c, PipeProgress p) =>
+			var disconnect = new PipeAction<GenericContext>("Disconnect", (ref GenericContext c, PipeProgress p) =>
 			{
 				if (c.JumpToApplication)
 				{
@@ -134,11 +134,11 @@ namespace ASX_Programming_Utility.Models
 			// port.
 			var flash = new Pipeline<GenericContext>("Firmware", Cleanup, RetryPolicy.Retry, 2, 1);
 			flash.Add(OpenDevice(false));
-			flash.Add(open);
+			flash.Add(connect);
 			flash.Add(unprotect);
 			flash.Add(erase);
 			flash.Add(program);
-			flash.Add(close);
+			flash.Add(disconnect);
 			flash.Add(CloseDevice());
 			return flash;
 		}
@@ -172,13 +172,13 @@ namespace ASX_Programming_Utility.Models
 					++index;
 				}
 			}, RetryPolicy.None, 1, 1);
-			var flash = new Pipeline<GenericContext>("Configuration", Cleanup, RetryPolicy.Retry, 2, 1);
+			var pipeline = new Pipeline<GenericContext>("Configuration", Cleanup, RetryPolicy.Retry, 2, 1);
 			//Need to follow bootloader with a Open and Close
-			flash.Add(OpenDevice(true));
-			flash.Add(reboot);
-			flash.Add(program);
-			flash.Add(CloseDevice());
-			return flash;
+			pipeline.Add(OpenDevice(true));
+			pipeline.Add(reboot);
+			pipeline.Add(program);
+			pipeline.Add(CloseDevice());
+			return pipeline;
 		}
 
 		private static IPipeAction<GenericContext> OpenDevice(bool buffered = true)
