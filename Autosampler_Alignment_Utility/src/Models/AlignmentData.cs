@@ -139,17 +139,14 @@ namespace Autosampler_Alignment_Utility.Models
                 erMsg = Properties.Resources.Msg_InvalideAlignmentFile;
                 return false;
             }
-            if (File.Exists(filePath))
+            try
             {
-                try
-                {
-                    _xdoc = XDocument.Load(filePath);
-                }
-                catch (System.Xml.XmlException ex)
-                {
-                    erMsg = ex.Message;
-                    return false;
-                }
+                _xdoc = XDocument.Load(filePath);
+            }
+            catch (System.Xml.XmlException ex)
+            {
+                erMsg = ex.Message;
+                return false;
             }
             // A missing file or a load failure returns above, so this is only reached with a loaded document.
             return ReadAlignmentData(_xdoc, out erMsg);

@@ -331,6 +331,8 @@ namespace Autosampler_Alignment_Utility.Models
         /// <returns>A bool value. True if another test point exists. Otherwise false</returns>
         public async Task<bool> ProvideNextTestPoint()
         {
+            // Edits made from here on are not stored on any land mark. Test points get no
+            // user-adjusted values from these setters.
             AllowUpdatesToUserAdjustedCoords = false;
             //Verify another test point is available and set X, Y and Z coordinates
             if (TestPointIdx <= Convert.ToInt32(ZoneInfo.TestPointCount) - 1)
@@ -346,9 +348,6 @@ namespace Autosampler_Alignment_Utility.Models
                     TestPointIdx++;
                 }
                     );
-                // Edits made after this are not stored on any land mark. Test points
-                // get no user-adjusted values from these setters.
-                AllowUpdatesToUserAdjustedCoords = false;
                 return true;
             }
             else

@@ -202,9 +202,6 @@ namespace notational {
       return x * Math.Pow ( 10, scalar );
     }
 
-    private static int RenderRescaledEntry ( this int x, int scalar ) {
-      return (int)(x * Math.Pow ( 10, scalar ));
-    }
     /// <summary>
     /// desiredScaling is a power of ten from -6 to 0; only "&lt;number&gt; mm" or "&lt;number&gt;
     /// um" entries convert, anything else returns unchanged. Example: "2.5 mm" with -6 gives "2500
