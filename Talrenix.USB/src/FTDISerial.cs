@@ -463,8 +463,9 @@ namespace Talrenix.USB
         }
 
         /// <summary>
-        /// Raises one PinChanged per line that changed and updates the cache afterwards. Break is
-        /// not cached, so it fires on every callback while the flag is set.
+        /// Raises one PinChanged per line that changed, after updating the cache, so a handler
+        /// reads the new level. Break is not cached, so it fires on every callback while the flag
+        /// is set.
         /// </summary>
         private void OnModemStatusChanged()
         {
@@ -477,23 +478,23 @@ namespace Talrenix.USB
 
             if (cts != lastCTS)
             {
-                PinChanged?.Invoke(this, CreatePinChangedEventArgs(SerialPinChange.CtsChanged));
                 lastCTS = cts;
+                PinChanged?.Invoke(this, CreatePinChangedEventArgs(SerialPinChange.CtsChanged));
             }
             if (dsr != lastDSR)
             {
-                PinChanged?.Invoke(this, CreatePinChangedEventArgs(SerialPinChange.DsrChanged));
                 lastDSR = dsr;
+                PinChanged?.Invoke(this, CreatePinChangedEventArgs(SerialPinChange.DsrChanged));
             }
             if (dcd != lastDCD)
             {
-                PinChanged?.Invoke(this, CreatePinChangedEventArgs(SerialPinChange.CDChanged));
                 lastDCD = dcd;
+                PinChanged?.Invoke(this, CreatePinChangedEventArgs(SerialPinChange.CDChanged));
             }
             if (ring != lastRING)
             {
-                PinChanged?.Invoke(this, CreatePinChangedEventArgs(SerialPinChange.Ring));
                 lastRING = ring;
+                PinChanged?.Invoke(this, CreatePinChangedEventArgs(SerialPinChange.Ring));
             }
             if (status.HasFlag(ModemStatus.Break))
             {

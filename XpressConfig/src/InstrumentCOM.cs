@@ -133,11 +133,14 @@ namespace XpressConfig
         /// <summary>
         /// Collects every COM port of the serial device that can be opened,
         /// and loads the recently used ports file if it isn't loaded yet.
+        /// A port open at the time is closed for the probing and opened again after it.
         /// </summary>
         public void SeekValidPortNames()
         {
 
             List<String> newPorts = new List<string>();
+            string connectedPort = serialPort.IsOpen ? serialPort.PortName : null;
+            Close();
 
             foreach (var serialPortName in System.IO.Ports.SerialPort.GetPortNames())
             {
@@ -167,6 +170,10 @@ namespace XpressConfig
             }
 
             PortNames = newPorts;
+            if (connectedPort != null)
+            {
+                Open(connectedPort);
+            }
         }
 
         // ========================================================================

@@ -146,6 +146,24 @@ namespace Talrenix.Tests
         }
 
         [Fact]
+        public void CommandArgumentsAreInvariantWithFixedPlacesForBothSigns()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("0.250000000000", AlignmentVariables.Convert_double_ToAlignmentVarArgs(0.25));
+                Assert.Equal("(0.250000000000)", AlignmentVariables.Convert_double_ToAlignmentVarArgs(-0.25));
+                Assert.Equal("12346", AlignmentVariables.Convert_double_ZeroPlace(12345.6));
+                Assert.Equal("1.5000", AlignmentVariables.Convert_double_TwoPlace(1.5));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public async Task FocusedZoneCarriesEachLandmarkCorrectionToTheNextAndThenHandsOutTestPoints()
         {
             var zone = new FocusedZone(Load("Rack").ZoneParameters[0]);

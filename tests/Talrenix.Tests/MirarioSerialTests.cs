@@ -5,6 +5,7 @@ using Talrenix.Mirario;
 using TALRENIX.Mirario.ASX7x00.Scaling;
 using TALRENIX.Mirario.ASX7x00CommandSet;
 using TALRENIX.Mirario.ASX7x00Common;
+using TALRENIX.Mirario.ExtensionsSpace;
 using TALRENIX.Mirario.RS232Comm;
 using TALRENIX.Mirario.segmentedVersionNo_Space;
 using Xunit;
@@ -81,6 +82,13 @@ namespace Talrenix.Tests
         {
             Assert.Equal("INJ_SET=2-1\r", Send(new CS.INJ_SET(2, 1).GetCommandStrings()).CommandAsTransmitted);
             Assert.Equal("INJ_GET=2\r", Send(new CS.INJ_GET(2).GetCommandStrings()).CommandAsTransmitted);
+
+            // The valve's own reply is kept, and an error reply stays an error.
+            var valve = Send("INJ_GET", "2");
+            Reply(valve, "0\r");
+            Assert.Equal("0\r", valve.targetCompliant_Response_To_8K());
+            Reply(valve, "Error:005\r");
+            Assert.Equal("", valve.targetCompliant_Response_To_8K());
         }
 
         [Fact]
@@ -188,6 +196,19 @@ namespace Talrenix.Tests
         }
 
         [Fact]
+        public void AUserLoggerTakesOverFromAnotherAndClearEmptiesADelegate()
+        {
+            ASX_7000.StringLogger mine = (s, e) => { };
+            asx.logger = mine;
+            Assert.Same(mine, asx.logger);
+
+            System.Action handlers = () => { };
+            handlers += () => { };
+            additionalExtensions.Clear(ref handlers);
+            Assert.Null(handlers);
+        }
+
+        [Fact]
         public void SerialLineTestQueuesOneVersionQuery()
         {
             asx.p7x00_DLL.serialLineTestHandler("VER", System.EventArgs.Empty);
@@ -208,6 +229,8 @@ namespace Talrenix.Tests
         {
             Assert.True(SegmentedVerNo.IsFirmwareVerNo_1p2p5_orMoreRecent("1.2.5"));
             Assert.False(SegmentedVerNo.IsFirmwareVerNo_1p2p5_orMoreRecent("1.2.4"));
+            Assert.False(SegmentedVerNo.IsFirmwareVerNo_1p2p5_orMoreRecent("1.2.4.1"));
+            Assert.True(SegmentedVerNo.IsFirmwareVerNo_1p2p5_orMoreRecent("1.2.5.0"));
             Assert.True(new SegmentedVerNo("1.3") > new SegmentedVerNo("1.2.4"));
             Assert.False(new SegmentedVerNo("1.300.2").Success);
         }

@@ -30,6 +30,18 @@ namespace Talrenix.Tests
         }
 
         [Fact]
+        public void AnOddLengthKeyReplyIsReportedAsABadPair()
+        {
+            var portal = new Portal.Portal(Portal.Portal.AutosamplerModel.Any);
+            var messages = new List<EventArgs>();
+            portal.HardwareComs.Messaging += (s, e) => messages.Add(e);
+            var toBytes = typeof(HardwareComs).GetMethod("StringToByteArray", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+            Assert.Equal(new byte[] { 0x0A }, toBytes.Invoke(portal.HardwareComs, new object[] { "0A1" }));
+            Assert.Equal("0A1", Assert.IsType<UnlockMonitorEventArgs>(Assert.Single(messages)).HexStringValue);
+        }
+
+        [Fact]
         public async Task PumpCommandOnALostLinkReportsAnError()
         {
             var portal = new Portal.Portal(Portal.Portal.AutosamplerModel.Any);

@@ -180,6 +180,13 @@ namespace Talrenix.Tests
             Assert.True(Directory.Exists(logs));
             Assert.Empty(Directory.EnumerateFileSystemEntries(logs));
             Assert.False(Sync.Folder(Path.Combine(temp, "missing"), share));
+
+            // Moving with deleteExtra keeps what it moved and drops only what the source never had.
+            Directory.CreateDirectory(Path.Combine(logs, "SN2"));
+            File.WriteAllText(Path.Combine(logs, "SN2", "next.log"), "next");
+            Assert.True(Sync.Folder(logs, share, true, true));
+            Assert.Equal("next", File.ReadAllText(Path.Combine(share, "SN2", "next.log")));
+            Assert.False(Directory.Exists(Path.Combine(share, "SN1")));
         }
 
         [Fact]

@@ -142,13 +142,14 @@ namespace Talrenix.Tests
         public void SerialRaisesOnePinChangePerChangedLine()
         {
             var (ftdi, serial) = OpenSerial();
-            var pins = new List<SerialPinChange>();
-            serial.PinChanged += (s, e) => pins.Add(e.EventType);
+            var pins = new List<string>();
+            // A handler reads the line's new level.
+            serial.PinChanged += (s, e) => pins.Add(e.EventType + (e.EventType == SerialPinChange.CtsChanged ? "=" + serial.CTS : ""));
 
             ftdi.RaiseModemStatus(ModemStatus.CTS | ModemStatus.DCD);
             ftdi.RaiseModemStatus(ModemStatus.CTS | ModemStatus.DCD | ModemStatus.Break);
 
-            Assert.Equal("CtsChanged,CDChanged,Break", string.Join(",", pins));
+            Assert.Equal("CtsChanged=True,CDChanged,Break", string.Join(",", pins));
             Assert.True(serial.CTS && serial.DCD && !serial.DSR);
         }
 

@@ -66,14 +66,15 @@ namespace ASX_Config.Models
 		}
 		
 		/// <summary>
-		/// Returns an error text instead of throwing; an unsupported unit has its device disposed
-		/// before returning.
+		/// Returns an error text instead of throwing; an unsupported unit, or a failure once the
+		/// device exists, has its device disposed before returning.
 		/// </summary>
 		public static Result<ASX, string> Connect( IUSBDevice info )
 		{
+			Device device = null;
 			try
 			{
-				var device = Device.Create( info );
+				device = Device.Create( info );
 				device.Timeout = 5 * 1000;
 				device.Open();
 				
@@ -90,6 +91,7 @@ namespace ASX_Config.Models
 			}
 			catch( Exception ex )
 			{
+				device?.Dispose();
 				return ex.Message;
 			}
 		}

@@ -1,4 +1,5 @@
 using Talrenix;
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -44,6 +45,8 @@ namespace ASX_Programming_Utility.Models
             try
             {
                 if (!Directory.Exists(dest)) { Directory.CreateDirectory(dest); }
+                // Taken before copying, since a move empties the source of what it has synced.
+                var srcNames = Directory.GetFileSystemEntries(src).Select(Path.GetFileName).ToList();
                 foreach (var srcDir in Directory.GetDirectories(src))
                 {
                     // Exclusions are matched against full paths, for folders and files alike.
@@ -63,20 +66,20 @@ namespace ASX_Programming_Utility.Models
                         success &= File(srcFile, destFile, move);
                     }
                 }
-                // Extra entries are removed only after copying, and only by name, for folders and
-                // files.
+                // Extra entries are removed only after copying, and only by the names the source held
+                // before it, for folders and files.
                 if (deleteExtra)  //Remove destination files if folder removed from source
                 {
                     foreach (var destDir in Directory.GetDirectories(dest))
                     {
-                        if (!Directory.Exists(Path.Combine(src, Path.GetFileName(destDir))))
+                        if (!srcNames.Contains(Path.GetFileName(destDir), StringComparer.OrdinalIgnoreCase))
                         {
                             Directory.Delete(destDir, true);
                         }
                     }
                     foreach (var destFile in Directory.GetFiles(dest))
                     {
-                        if (!System.IO.File.Exists(Path.Combine(src, Path.GetFileName(destFile))))
+                        if (!srcNames.Contains(Path.GetFileName(destFile), StringComparer.OrdinalIgnoreCase))
                         {
                             System.IO.File.Delete(destFile);
                         }

@@ -185,15 +185,14 @@ namespace Autosampler_Alignment_Utility.Models
 
         public static string Convert_double_ToAlignmentVarArgs(double arg)
         {
-            // Only the negative path is forced to 12 decimals in the invariant culture. Positive
-            // values use the current culture's default formatting.
+            // Both signs are written with 12 decimals in the invariant culture.
             if (arg < 0)
             {
                 return $"({(arg * -1).ToString("F12", CultureInfo.InvariantCulture)})";
             }
             else
             {
-                return Convert.ToString(arg);
+                return arg.ToString("F12", CultureInfo.InvariantCulture);
             }
         }
 
@@ -206,7 +205,7 @@ namespace Autosampler_Alignment_Utility.Models
             }
             else
             {
-                return Convert.ToString(arg);
+                return arg.ToString("F0", CultureInfo.InvariantCulture);
             }
         }
 
@@ -219,7 +218,7 @@ namespace Autosampler_Alignment_Utility.Models
             }
             else
             {
-                return Convert.ToString(arg);
+                return arg.ToString("F4", CultureInfo.InvariantCulture);
             }
         }
 

@@ -59,9 +59,6 @@ namespace TALRENIX.Mirario.ASX7x00CommandSet
         {
             timer.Stop();
             Autosampler.p7x00_DLL.events.sequesterCallToLogger(CmdName + ": elapsed MS => " + timer.ElapsedMilliseconds.ToString());
-            // The reply is replaced with "1\r" before the shared handling, so the instrument's
-            // actual content is not used.
-            ResponseAsReceived = "1\r";
             AnalysisCompleted = true;
             return this.instanceAppropriate_SerialPortResponse();
         }

@@ -21,7 +21,7 @@ namespace TALRENIX.Mirario.Extensibles
             bool userLessLogged = x == null || x.PointsToDefaultLogger();
 
             // Only a switch between default and user logging closes or creates the default logger;
-            // same-kind assignments change nothing.
+            // the handler given is taken in every case.
             if (hasDefaultLogger != userLessLogged)
             {
                 if (hasDefaultLogger)               // logger --> userlessLogger
@@ -32,9 +32,9 @@ namespace TALRENIX.Mirario.Extensibles
                 {
                     UI_ptr.p7x00_DLL.pLogger = new Logging.Logger(UI_ptr);
                 }
-                // Null selects the default handler of the logger that is current at this point.
-                UI_ptr.p7x00_DLL.events.logger = x == null ? new Talrenix.Mirario.ASX_7000.StringLogger(UI_ptr.p7x00_DLL.pLogger.default_StringLoggerEventHandler) : x;
             }
+            // Null selects the default handler of the logger that is current at this point.
+            UI_ptr.p7x00_DLL.events.logger = x == null ? new Talrenix.Mirario.ASX_7000.StringLogger(UI_ptr.p7x00_DLL.pLogger.default_StringLoggerEventHandler) : x;
 
         } // end-of-function AssignUserLoggerHandler
 

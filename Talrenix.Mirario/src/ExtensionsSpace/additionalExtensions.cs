@@ -24,15 +24,15 @@ namespace TALRENIX.Mirario.ExtensionsSpace
         }
 
         /// <summary>
-        /// Walks the invocation list of a multicast delegate and calls Delegate.Remove for each handler.
+        /// Walks the invocation list of a multicast delegate and removes each handler from it.
         /// </summary>
-        /// <param name="handler">The multicast delegate to walk.</param>
-        public static void Clear(this MulticastDelegate handler)
+        /// <param name="handler">The multicast delegate to walk; null once all are removed.</param>
+        public static void Clear<T>(ref T handler) where T : Delegate
         {
             if (handler != null)
             {
-                Array.ForEach(handler.GetInvocationList(), y =>
-                { Delegate.Remove(handler, y); });
+                foreach (var y in handler.GetInvocationList())
+                { handler = (T)Delegate.Remove(handler, y); }
             }
         }
     }

@@ -248,10 +248,10 @@ namespace TALRENIX.Mirario.lineTestSpace
                     cmdLaunchTimer.Dispose();
 
                     if (launchCommandEventHndlr != null)
-                        additionalExtensions.Clear(launchCommandEventHndlr);
+                        additionalExtensions.Clear(ref launchCommandEventHndlr);
 
                     if (cmdLaunchNotificationEvtHndlr != null)
-                        additionalExtensions.Clear(cmdLaunchNotificationEvtHndlr);
+                        additionalExtensions.Clear(ref cmdLaunchNotificationEvtHndlr);
 
                 }
 

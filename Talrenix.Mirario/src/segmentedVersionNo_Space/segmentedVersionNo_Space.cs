@@ -292,9 +292,10 @@ namespace TALRENIX.Mirario.segmentedVersionNo_Space
         #region Readying the Firmware Version Relevance Threshold
         static SegmentedVerNo FirmwareVerNoThreshold;
         /// <summary>
-        /// The threshold packs to 66052 with revision "zz".
+        /// The threshold packs to 16909567 with revision "zz": the last 1.2.4 there is, in four
+        /// segments, so a four-part 1.2.4.x stays below it as well.
         /// </summary>
-        static SegmentedVerNo() { FirmwareVerNoThreshold = new SegmentedVerNo("1.2.4 zz"); }
+        static SegmentedVerNo() { FirmwareVerNoThreshold = new SegmentedVerNo("1.2.4.255 zz"); }
         #endregion
 
         public SegmentedVerNo(String candidate)
@@ -313,7 +314,7 @@ namespace TALRENIX.Mirario.segmentedVersionNo_Space
         }
 
         /// <summary>
-        /// Strictly greater: "1.3" (66304 after scaling) gives true; "1.2", "1.2.4" and "1.2.4 zz"
+        /// Strictly greater: "1.3" (16973824 after scaling) gives true; "1.2", "1.2.4" and "1.2.4 zz"
         /// give false, as does an unparsable string.
         /// </summary>
         public static Boolean IsFirmwareVerNo_1p2p5_orMoreRecent(String verNo)

@@ -37,7 +37,7 @@ namespace Talrenix.Portal.Communication
 
         public bool BusyFlag { get; internal set; }
 
-        public string Response { get { return stringBuilder.ToString(); } }
+        public string Response { get { lock (stringBuilder) return stringBuilder.ToString(); } }
 
         public bool IsPortOpen { get { return serialPort.IsOpen; } }
 
@@ -188,8 +188,9 @@ namespace Talrenix.Portal.Communication
         }
 
         /// <summary>
-        /// Parses pairs of hex characters, e.g. "0A1F" becomes {0x0A, 0x1F}. On a bad pair it
-        /// raises a message and returns the bytes parsed so far, with the rest left zero.
+        /// Parses pairs of hex characters, e.g. "0A1F" becomes {0x0A, 0x1F}. On a bad pair, or a
+        /// lone last character, it raises a message and returns the bytes parsed so far, with the
+        /// rest left zero.
         /// </summary>
         private byte[] StringToByteArray(string HexString)
         {
@@ -207,7 +208,7 @@ namespace Talrenix.Portal.Communication
                     bytes[i / 2] = Convert.ToByte(sub_string, 16);
                 }
             }
-            catch (FormatException fe)
+            catch (Exception fe) when (fe is FormatException || fe is ArgumentOutOfRangeException)
             {
                 e.HexStringValue = HexString;
                 e.SubString = sub_string;
@@ -301,8 +302,8 @@ namespace Talrenix.Portal.Communication
         protected Result Write(string command, int timeOur_ms)
         {
             // Reply text is gathered by ResponseHandler on the port's event thread into this
-            // shared builder.
-            stringBuilder.Clear();
+            // shared builder, so every use of it takes its lock.
+            lock (stringBuilder) stringBuilder.Clear();
             busyStatusChangedEventArgs.IsBusy = BusyFlag;
             busyStatusChangedEventArgs.CmdInQueue = command;
 
@@ -341,7 +342,7 @@ namespace Talrenix.Portal.Communication
             BusyFlag = true;
 
             response = string.Empty;
-            stringBuilder.Clear();
+            lock (stringBuilder) stringBuilder.Clear();
             int loopAttempts = 0;
             bool waitingForReply = true;
             Result Result = Write(command, timeOut_ms);
@@ -354,12 +355,12 @@ namespace Talrenix.Portal.Communication
                     // ends with CR 25 ms later, so trailing data is not cut off.
                     while (waitingForReply)
                     {
-                        if (stringBuilder.ToString().EndsWith(CR))
+                        if (Response.EndsWith(CR))
                         {
                             Thread.Sleep(25);
                             loopAttempts += 25;
 
-                            if (stringBuilder.ToString().EndsWith(CR))
+                            if (Response.EndsWith(CR))
                             {
                                 waitingForReply = false;
                             }
@@ -379,7 +380,7 @@ namespace Talrenix.Portal.Communication
                 }
                 catch (ArgumentOutOfRangeException)
                 {
-                    stringBuilder.Clear();
+                    lock (stringBuilder) stringBuilder.Clear();
                 }
             }
             else
@@ -398,7 +399,7 @@ namespace Talrenix.Portal.Communication
             }
 
             response = Response;
-            stringBuilder.Clear();
+            lock (stringBuilder) stringBuilder.Clear();
             BusyFlag = false;
             busyStatusChangedEventArgs.IsBusy = BusyFlag;
             busyStatusChangedEventArgs.CmdInQueue = string.Empty;
@@ -410,7 +411,11 @@ namespace Talrenix.Portal.Communication
         /// <summary>
         /// ReadExisting returns whatever has arrived, so one reply may come in over several events.
         /// </summary>
-        private void ResponseHandler(object sender, SerialDataReceivedEventArgs args) => stringBuilder.Append(serialPort.ReadExisting());
+        private void ResponseHandler(object sender, SerialDataReceivedEventArgs args)
+        {
+            var data = serialPort.ReadExisting();
+            lock (stringBuilder) stringBuilder.Append(data);
+        }
 
         public event EventHandler Messaging;
     }
